@@ -49,41 +49,4 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou {
         public static readonly string[] EmsChargeSlam = { "Play_SasukeMangekyouSfx_EmsChargeSlam_0" };
         public static readonly string[] Blind = { "Play_SasukeMangekyouSfx_Blind_0" };
     }
-
-    // Cue names used by the Sasuke code; each resolves through StormVoice
-    // with a base-game cue as the fallback.
-    public static class SasukeSounds {
-        /// <summary>
-        /// These properties are expression-bodied, so StormVoice.Sfx runs again on every read. A
-        /// cached result will not follow a later settings change. The second argument is the
-        /// stock-game cue used as the fallback.
-        /// </summary>
-        public static string kusanagiSwing => StormVoice.Sfx(SasukeSfx.KusanagiSwing, "Play_merc_sword_swing");
-        public static string kusanagiHit => StormVoice.Sfx(SasukeSfx.KusanagiHit, "Play_merc_sword_impact");
-        public static string lightningHit => StormVoice.Sfx(SasukeSfx.LightningHit, "Play_mage_m2_impact");
-        public static string bladeLightning => StormVoice.Sfx(SasukeSfx.BladeLightning, "Play_mage_m1_cast_lightning");
-        public static string bladeLightningHit => StormVoice.Sfx(SasukeSfx.BladeLightningHit, "Play_mage_m1_impact_lightning");
-        public static string chidoriGather => StormVoice.Sfx(SasukeSfx.ChidoriGather, "Play_mage_m2_charge");
-        public static string chidoriDash => StormVoice.Sfx(SasukeSfx.ChidoriDash, "Play_loader_shift_release");
-        public static string chidoriBlast => StormVoice.Sfx(SasukeSfx.ChidoriBlast, "Play_mage_m2_impact");
-        public static string chidoriBladeReady => StormVoice.Sfx(SasukeSfx.ChidoriBladeReady, "Play_merc_m2_uppercut");
-        public static string shunshin => StormVoice.Sfx(SasukeSfx.Shunshin, "Play_huntress_shift_mini_blink");
-        public static string perfectDodge => StormVoice.Sfx(SasukeSfx.PerfectDodge, "Play_item_proc_crit_cooldown");
-        public static string amaterasuCast => StormVoice.Sfx(SasukeSfx.AmaterasuCast, "Play_mage_R_start");
-        public static string amaterasuIgnite => StormVoice.Sfx(SasukeSfx.AmaterasuIgnite, "Play_item_proc_igniteOnKill");
-        public static string susanooForm => StormVoice.Sfx(SasukeSfx.Susanoo, "Play_mage_shift_wall_build");
-        /// <summary>
-        /// Unlike the other cues, this one does not go through StormVoice.Sfx. It yields null,
-        /// meaning no cue, when StormVoice.effects is unset or its Value is true. The stock bear
-        /// cue comes back only when the setting is explicitly false, so callers must accept a null
-        /// name.
-        /// </summary>
-        public static string susanooBlock => StormVoice.effects == null || StormVoice.effects.Value ? null : "Play_item_proc_bear";
-
-        /// <summary>
-        /// These are the stock character banks matching the merc, mage, loader and huntress
-        /// fallback cues above.
-        /// </summary>
-        public static readonly string[] soundbanks = { "char_Merc", "char_Mage", "char_loader", "char_Huntress" };
-    }
 }

@@ -3,6 +3,7 @@ using RoR2.Achievements;
 using SasukeMangekyouMod.Modules;
 using System;
 using UnityEngine;
+using Language = SasukeMangekyouMod.Modules.Language;
 
 namespace SasukeMangekyouMod.Survivors.SasukeMangekyou
 {

@@ -40,7 +40,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Bonds
             // Only a hit that would leave the ally at or below the threshold is answered.
             if (health.combinedHealth - damageInfo.damage > health.fullCombinedHealth * threshold) return;
 
-            foreach (var taka in KizunaGifts.Givers("SasukeMangekyouBody"))
+            foreach (var taka in KizunaGifts.Givers("QuaneniaSasukeMangekyouBody"))
             {
                 if (!KizunaGifts.Receives(taka, ally) || !KizunaKit.Within(taka, ally, range)) continue;
                 // Once per cooldown — asking again sooner does nothing.

@@ -61,24 +61,24 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Bonds
             lentSusanooBuff = Content.CreateAndAddBuff("SasukeLentSusanoo", null, new Color(0.6f, 0.3f, 1f), false, false);
             lentSusanooBuff.isHidden = true;
             LentRibcage.Register();
-            Kizuna.RegisterCharacter("SasukeMangekyouBody", FormController.Shown, charge);
-            KizunaRivals.RegisterMastery("SasukeMangekyouBody", false, FormMastery.AddLevels);
+            Kizuna.RegisterCharacter("QuaneniaSasukeMangekyouBody", FormController.Shown, charge);
+            KizunaRivals.RegisterMastery("QuaneniaSasukeMangekyouBody", false, FormMastery.AddLevels);
 
-            Kizuna.RegisterPart<EntonRasenShurikenTaka>("EntonRasenShuriken", "SasukeMangekyouBody");
-            Kizuna.RegisterPart<HawkCrossCutTaka>("HawkCrossCut", "SasukeMangekyouBody");
-            Kizuna.RegisterPart<TeamSevenFumaTaka>("TeamSevenFuma", "SasukeMangekyouBody");
-            Kizuna.RegisterPart<BlackKunaiTaka>("BlackKunai", "SasukeMangekyouBody");
+            Kizuna.RegisterPart<EntonRasenShurikenTaka>("EntonRasenShuriken", "QuaneniaSasukeMangekyouBody");
+            Kizuna.RegisterPart<HawkCrossCutTaka>("HawkCrossCut", "QuaneniaSasukeMangekyouBody");
+            Kizuna.RegisterPart<TeamSevenFumaTaka>("TeamSevenFuma", "QuaneniaSasukeMangekyouBody");
+            Kizuna.RegisterPart<BlackKunaiTaka>("BlackKunai", "QuaneniaSasukeMangekyouBody");
             // Every registered part also needs its entity state added to content.
             foreach (var part in new[] { typeof(EntonRasenShurikenTaka), typeof(HawkCrossCutTaka), typeof(TeamSevenFumaTaka), typeof(BlackKunaiTaka) })
                 Content.AddEntityState(part);
-            Kizuna.RegisterPart<EclipseTaka>("Eclipse", "SasukeMangekyouBody");
-            Kizuna.RegisterPart<KagutsuchiBladeTaka>("KagutsuchiBlade", "SasukeMangekyouBody");
+            Kizuna.RegisterPart<EclipseTaka>("Eclipse", "QuaneniaSasukeMangekyouBody");
+            Kizuna.RegisterPart<KagutsuchiBladeTaka>("KagutsuchiBlade", "QuaneniaSasukeMangekyouBody");
             Content.AddEntityState(typeof(EclipseTaka));
             Content.AddEntityState(typeof(KagutsuchiBladeTaka));
 
-            Kizuna.RegisterPart<MirrorAmaterasuTaka>("MirrorAmaterasu", "SasukeMangekyouBody");
+            Kizuna.RegisterPart<MirrorAmaterasuTaka>("MirrorAmaterasu", "QuaneniaSasukeMangekyouBody");
             Content.AddEntityState(typeof(MirrorAmaterasuTaka));
-            Kizuna.RegisterPart<UnquenchedFlamesTaka>("UnquenchedFlames", "SasukeMangekyouBody");
+            Kizuna.RegisterPart<UnquenchedFlamesTaka>("UnquenchedFlames", "QuaneniaSasukeMangekyouBody");
             Content.AddEntityState(typeof(UnquenchedFlamesTaka));
             TakaValley.Register();
 
@@ -144,7 +144,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Bonds
         static void OnSixPathsVolley(Kizuna.Signal signal)
         {
             if (!signal.source || !MangekyouContent.blindBuff) return;
-            foreach (var taka in Kizuna.Partners(signal.source, "SasukeMangekyouBody"))
+            foreach (var taka in Kizuna.Partners(signal.source, "QuaneniaSasukeMangekyouBody"))
                 if (MangekyouContent.IsBlind(taka) && (taka.corePosition - signal.source.corePosition).sqrMagnitude <= sightRange * sightRange
                     && (!lastSight.TryGetValue(taka, out var last) || Time.fixedTime - last >= sightInterval))
                 {
@@ -196,7 +196,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Bonds
         /// </summary>
         public static bool Marked(CharacterBody body) =>
             body && (body.HasBuff(SasukeBuffs.sharinganMarkBuff)
-                || Kizuna.AnyPair("SasukeMangekyouBody", "MinatoBody") && Kizuna.Check("Minato.Marked", body));
+                || Kizuna.AnyPair("QuaneniaSasukeMangekyouBody", "MinatoBody") && Kizuna.Check("Minato.Marked", body));
 
         /// <summary>
         /// A hit carrying the sharingan-crit mark on a body with the sharingan mark always crits.
@@ -229,7 +229,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Bonds
             // This uses the same 0.3 near-death rule as TakaGift, together with the same exclusion
             // of flag-64 hits.
             if (health.combinedHealth - damageInfo.damage > health.fullCombinedHealth * 0.3f) return;
-            foreach (var taka in Kizuna.Partners(naruto, "SasukeMangekyouBody"))
+            foreach (var taka in Kizuna.Partners(naruto, "QuaneniaSasukeMangekyouBody"))
             {
                 // The partner must have Susanoo ready and be within 30 units (900 squared).
                 // Otherwise the next partner is tried.
@@ -262,7 +262,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Bonds
             if ((damageInfo.damageType.damageType & (DamageType)67108864) == 0
                 && report.victim.alive && Kizuna.Is(attacker, "SasukeShippudenBody")
                 && report.attackerTeamIndex != report.victimTeamIndex)
-                foreach (var taka in Kizuna.Partners(attacker, "SasukeMangekyouBody"))
+                foreach (var taka in Kizuna.Partners(attacker, "QuaneniaSasukeMangekyouBody"))
                     if (!MangekyouContent.IsBlind(taka)) { victim.AddTimedBuff(SasukeBuffs.sharinganMarkBuff, uchihaMarkDuration); break; }
 
             if (KizunaMarks.Has(damageInfo, KizunaMarks.enton) && report.victim.alive)
@@ -281,10 +281,10 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Bonds
         static CharacterBody TakaOf(CharacterBody attacker, Vector3 near)
         {
             // With no partnered Taka this returns null. On ties the first one found is kept.
-            if (Kizuna.Is(attacker, "SasukeMangekyouBody")) return attacker;
+            if (Kizuna.Is(attacker, "QuaneniaSasukeMangekyouBody")) return attacker;
             CharacterBody nearest = null;
             var best = float.MaxValue;
-            foreach (var body in Kizuna.Partners(attacker, "SasukeMangekyouBody"))
+            foreach (var body in Kizuna.Partners(attacker, "QuaneniaSasukeMangekyouBody"))
             {
                 var d = (body.corePosition - near).sqrMagnitude;
                 if (d < best) { best = d; nearest = body; }

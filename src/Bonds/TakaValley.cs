@@ -25,7 +25,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Bonds
             glow = new Color(0.6f, 0.8f, 1);
         }
 
-        protected override GameObject MakeModel() => ModelOf(KizunaMod.Kizuna.OwnBodyPrefab("SasukeMangekyouBody"));
+        protected override GameObject MakeModel() => ModelOf(KizunaMod.Kizuna.OwnBodyPrefab("QuaneniaSasukeMangekyouBody"));
         protected override void Formed() => Sound(SasukeSounds.chidoriGather);
         protected override void Met() => Sound(SasukeSounds.chidoriDash);
         protected override void Burst()

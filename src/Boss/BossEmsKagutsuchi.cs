@@ -35,7 +35,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss {
                 // Every peer calls Spawn and passes whether it is the server. Field damage is body
                 // damage × kagutsuchiScale, with scale 1 meaning equal to it.
                 KagutsuchiField.Spawn(characterBody, at, way, NetworkServer.active,
-                                      characterBody.damage * TakaBossSusanooValues.kagutsuchiScale);
+                                      characterBody.damage * TakaBossSusanooValues.kagutsuchiScale, RollCrit());
                 if (NetworkServer.active) {
                     BossStrike.Shake(at, 2.5f, 0.4f, 60f);
                 }

@@ -138,10 +138,10 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
             System.Func<CharacterBody, bool> inside = body => BossStrike.InSector(apex, way, 9.5f, 60f, body, 6f);
             BossStrike.Hit(characterBody, body => held.Contains(body.healthComponent) && inside(body), 6f,
                 body => way * 1800f + Vector3.up * 500f,
-                RoR2.DamageTypeCombo.GenericUtility, 1f, null, hitEffect: MangekyouContent.darkHitEffect);
+                RoR2.DamageTypeCombo.GenericUtility, 1f, null, effect: MangekyouContent.darkHitEffect);
             BossStrike.Hit(characterBody, body => !held.Contains(body.healthComponent) && inside(body), 3f,
                 body => way * 1800f + Vector3.up * 500f,
-                RoR2.DamageTypeCombo.GenericUtility, 1f, null, hitEffect: MangekyouContent.darkHitEffect);
+                RoR2.DamageTypeCombo.GenericUtility, 1f, null, effect: MangekyouContent.darkHitEffect);
             if (MangekyouContent.slashSoundEvent)
                 EffectManager.SimpleSoundEffect(MangekyouContent.slashSoundEvent.index, characterBody.corePosition, true);
         }

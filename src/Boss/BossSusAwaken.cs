@@ -98,7 +98,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
             GetComponent<TakaBossArmor>()?.Mend();
             Vector3 at = characterBody.footPosition;
             BossStrike.Hit(characterBody, body => BossStrike.InCircle(at,
-                8f, body, 8f, 5f), 2.5f, BossStrike.Away(at, 2600f, 700f));
+                8f, body, 8f, 5f), 2.5f, BossStrike.Away(at, 2600f, 700f), DamageTypeCombo.Generic);
             if (SusanooContent.burstEffect)
                 EffectManager.SpawnEffect(SusanooContent.burstEffect,
                     new EffectData { origin = at, scale = 8f }, true);
@@ -232,7 +232,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
                     Vector3 at = characterBody.footPosition;
                     BossStrike.Hit(characterBody, body => BossStrike.InCircle(at,
                         10f, body, 8f,
-                        5f), 3f, BossStrike.Away(at, 3000f, 800f));
+                        5f), 3f, BossStrike.Away(at, 3000f, 800f), DamageTypeCombo.Generic);
                     if (SusanooContent.burstEffect)
                         EffectManager.SpawnEffect(SusanooContent.burstEffect,
                             new EffectData { origin = at, scale = 10f }, true);

@@ -41,7 +41,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
         void Rain()
         {
             var bow = SusanooLook.BowPoint(characterBody, Forward);
-            BossVfx.Fly(BossVfx.Look.Arrow, bow, bow + Vector3.up * 60f, 0.4f, 8f);
+            BossVfx.Fly(BossVfx.Look.Arrow, bow, bow + Vector3.up * 60f, 0.4f, 8f, 0f);
             var foes = TakaBossBrain.Foes(Team);
             // With no foes the upward shot still flies but nothing rains.
             if (foes.Count == 0) return;
@@ -63,7 +63,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
                     // The body may be gone when this fires, so each callback checks it first.
                     if (!self) return;
                     BossVfx.Warn(BossVfx.Shape.Circle, point, Vector3.forward, 2.4f, gap, BossVfx.violet, 0f);
-                    BossVfx.Fly(BossVfx.Look.Arrow, point + Vector3.up * 45f, point, gap, 5f);
+                    BossVfx.Fly(BossVfx.Look.Arrow, point + Vector3.up * 45f, point, gap, 5f, 0f);
                 });
                 BossStrike.After(t + gap, () => { if (!self) return;
                     BossStrike.Hit(self, body => BossStrike.InCircle(point, 1.6f, body, 4f, 3f), 1.2f, _ => Vector3.up * 400f, DamageTypeCombo.GenericSpecial);

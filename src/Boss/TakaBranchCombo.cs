@@ -174,7 +174,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
                     6f, 4f);
                 if (reached) caught.Add(body);
                 return reached;
-            }, 2f, BossStrike.Away(at, 1600f, 600f));
+            }, 2f, BossStrike.Away(at, 1600f, 600f), DamageTypeCombo.GenericPrimary);
             foreach (CharacterBody body in caught) BossStrike.Burn(boss, body, 4f, 0.4f);
             if (SasukeAssets.amaterasuGroundEffect)
                 EffectManager.SpawnEffect(SasukeAssets.amaterasuGroundEffect,

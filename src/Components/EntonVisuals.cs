@@ -137,7 +137,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Components
             {
                 if (!stakeMaterial)
                 {
-                    stakeMaterial = BossVfx.Chakra(new Color(0.02f, 0.004f, 0.008f), 1f, glowing: false, fresnel: 0f, noise: 2f);
+                    stakeMaterial = BossVfx.Chakra(new Color(0.02f, 0.004f, 0.008f), 1f, false, noise: 2f);
                     if (stakeMaterial)
                     {
                         stakeMaterial.SetColor("_RimColor", new Color(1.6f, 0.07f, 0.09f));
@@ -230,7 +230,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Components
             get
             {
                 if (!trailMaterial)
-                    trailMaterial = BossVfx.Chakra(new Color(0.5f, 0.02f, 0.04f), 0.9f, glowing: false, fresnel: 0.4f);
+                    trailMaterial = BossVfx.Chakra(new Color(0.5f, 0.02f, 0.04f), 0.9f, false);
                 return trailMaterial;
             }
         }
@@ -517,7 +517,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Components
                 });
             }
 
-            domeMaterial = BossVfx.Shell(new Color(0.03f, 0.004f, 0.01f), new Color(1.4f, 0.05f, 0.07f), intensity: 0.5f, noise: 1f);
+            domeMaterial = BossVfx.Shell(new Color(0.03f, 0.004f, 0.01f), new Color(1.4f, 0.05f, 0.07f), 0.5f, 1f, false);
             if (domeMaterial)
             {
                 domeMaterial.SetFloat("_RimPower", 5f);
@@ -530,7 +530,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Components
             ringMaterial = BossVfx.FromAbove(BossVfx.Chakra(new Color(0.75f, 0.03f, 0.05f), 1f, false, 0.3f));
             if (ringMaterial)
             {
-                if (!ringMesh) ringMesh = BossVfx.Annulus(0.78f, 1f, 72);
+                if (!ringMesh) ringMesh = BossVfx.Annulus(0.78f, 1f, 72, Color.white, Color.white);
                 ring = BossVfx.MeshObject("Ring", transform, ringMesh, ringMaterial).transform;
                 // Raised 0.1 above the BossVfx.Ground point.
                 ring.position = BossVfx.Ground(center) + Vector3.up * 0.1f;

@@ -72,6 +72,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Components {
             Afterimage.Spawn(gameObject, counterRim, counterFill, 0.6f);
             Util.PlaySound(SasukeSounds.perfectDodge, gameObject);
             Modules.StormVoice.Say(gameObject, SasukeVoiceLines.PerfectDodge, 0.35f, true);
+            MangekyouForm.DodgeFlash.Dodged(gameObject);
             // The utility stock is only given on the side with authority, so it isn't added twice.
             // It never goes past the maximum.
             if (body.hasEffectiveAuthority && skills && skills.utility && skills.utility.stock < skills.utility.maxStock) skills.utility.AddOneStock();

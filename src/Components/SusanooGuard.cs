@@ -54,6 +54,20 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Components {
             cooldown = 45f;
         }
 
+        // spends the guard and keeps it down for at least the given seconds
+        public static void Lock(GameObject bodyObject, float seconds) {
+            SusanooGuard component = bodyObject ? bodyObject.GetComponent<SusanooGuard>() : null;
+            if (!component) return;
+            component.SetStacks(SasukeBuffs.susanooReadyBuff, 0);
+            component.cooldown = Mathf.Max(component.cooldown, seconds);
+        }
+
+        // takes the given seconds off a running cooldown; the next step ends it if nothing is left
+        public static void Recharge(GameObject bodyObject, float seconds) {
+            SusanooGuard component = bodyObject ? bodyObject.GetComponent<SusanooGuard>() : null;
+            if (component && component.cooldown > 0f) component.cooldown = Mathf.Max(0.001f, component.cooldown - seconds);
+        }
+
         private void Raise() {
             SetStacks(SasukeBuffs.susanooReadyBuff, 0);
             cooldown = 45f;

@@ -27,6 +27,31 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Items
         static Transform holder;
 
         /// <summary>
+        /// Creates the three items and their behaviours; the boss drops the flame or the ribcage,
+        /// the Susanoo branch the shield.
+        /// </summary>
+        public static void Init(AssetBundle bundle)
+        {
+            flame = CreateItem("SasukeMangekyouAmaterasuFlame", "FLAME", bundle.LoadAsset<Sprite>("texSasukeMangekyouItemFlameIcon"), FlamePickup(), ItemTag.Damage);
+            ribcage = CreateItem("SasukeMangekyouSusanooRibcage", "RIBCAGE", bundle.LoadAsset<Sprite>("texSasukeMangekyouItemRibcageIcon"), RibcagePickup(), ItemTag.Utility);
+            shield = CreateItem("SasukeMangekyouSusanooShield", "SHIELD", bundle.LoadAsset<Sprite>("texSasukeMangekyouItemShieldIcon"), null, ItemTag.Utility);
+            dropTable = DropTable(flame, ribcage);
+            susanooDropTable = DropTable(shield);
+            AmaterasuFlameItem.Init(bundle);
+            SusanooRibcageItem.Init(bundle);
+            SusanooShieldItem.Init(bundle);
+            AddTokens();
+            CharacterBody.onBodyInventoryChangedGlobal += OnInventoryChanged;
+        }
+
+        static ExplicitPickupDropTable DropTable(params ItemDef[] items)
+        {
+            var table = ScriptableObject.CreateInstance<ExplicitPickupDropTable>();
+            table.pickupEntries = items.Select(item => new ExplicitPickupDropTable.PickupDefEntry { pickupDef = item, pickupWeight = 1f }).ToArray();
+            return table;
+        }
+
+        /// <summary>
         /// Re-syncs both item behaviors to the current stack counts. RoR2 removes a behavior when
         /// its count drops to zero.
         /// </summary>

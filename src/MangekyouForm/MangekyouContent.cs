@@ -109,6 +109,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.MangekyouForm
             FullIgnite.Init(body => FormController.DefinitionOf(body) != null);
             HitStop.Init(body => FormController.DefinitionOf(body) != null);
             BlindOverlay.Init();
+            DodgeFlash.Init();
         }
 
         public static bool IsTransformed(CharacterBody body) => body && formBuff && body.HasBuff(formBuff);
@@ -220,7 +221,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.MangekyouForm
                 // fire.
                 damageInfo.damageType.damageType &= ~DamageType.IgniteOnHit;
                 if (victim.body && victim.body.HasBuff(SasukeBuffs.sharinganMarkBuff))
-                    AmaterasuFlames.Ignite(attacker.gameObject, victim, damageInfo.crit);
+                    AmaterasuFlames.Ignite(attacker.gameObject, victim, damageInfo.crit, false, true);
             }
         }
 

@@ -69,6 +69,8 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.SkillStates
                     direction = direction.sqrMagnitude > 0.001f ? direction.normalized
                         : characterDirection ? characterDirection.forward : transform.forward;
                 }
+                // Off a held wall the line never runs back into that face: aimed into it, it is mirrored off it.
+                if (Vector3.Dot(direction, wallInto) > 0f) direction = Vector3.Reflect(direction, wallInto.normalized);
                 if (blade)
                 {
                     DamageTypeCombo tb = DamageTypeCombo.GenericSecondary;
@@ -237,34 +239,6 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.SkillStates
             // While travelling, only a Death-priority interrupt can take over. After the burst,
             // anything can.
             return burst ? InterruptPriority.Any : InterruptPriority.Death;
-        }
-    }
-
-    internal static class ChidoriBlast
-    {
-        public static void Fire(GameObject attacker, TeamIndex team, float damageStat, bool crit,
-                                Vector3 position, float coefficient, float radius)
-        {
-            // Stun1s is added on top of the generic secondary damage type.
-            DamageTypeCombo burst = DamageTypeCombo.GenericSecondary;
-            burst.damageType |= DamageType.Stun1s;
-            // With no falloff, every body inside the radius takes the full coefficient times
-            // damageStat. The attacker is never hit.
-            new BlastAttack
-            {
-                attacker = attacker, inflictor = attacker, teamIndex = team,
-                attackerFiltering = AttackerFiltering.NeverHitSelf,
-                position = position, radius = radius,
-                falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = coefficient * damageStat, baseForce = 500f,
-                crit = crit, damageType = burst, procCoefficient = 1f
-            }.Fire();
-            EffectManager.SpawnEffect(SasukeAssets.lightningBurstEffect,
-                new EffectData { origin = position, scale = radius }, true);
-            EffectManager.SimpleSoundEffect(SasukeAssets.chidoriBlastSoundEvent.index, position, true);
-            // The radius also sizes the shake. A radius of 5 shakes out to 15.
-            RoR2.ShakeEmitter.CreateSimpleShakeEmitter(position,
-                new Wave { amplitude = 2.5f, frequency = 25f }, 0.3f, radius * 3f, true);
         }
     }
 }

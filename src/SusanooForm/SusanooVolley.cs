@@ -90,7 +90,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.SusanooForm
                 : far) + Vector3.up * SusanooStaticValues.volleySkyHeight;
 
             // the arrow goes up into the sky above the targets, not along the bow's line.
-            SusanooArrowVisuals.Fly(point, center, SusanooStaticValues.volleySkyTime, 1.3f, arrowFire: true);
+            SusanooArrowVisuals.Fly(point, center, SusanooStaticValues.volleySkyTime, 1.3f, true, false);
 
             var arrows = SusanooArrows.Of(characterBody);
             if (arrows) arrows.Rain(enemies, center, far, damageStat, RollCrit());

@@ -1,28 +1,102 @@
-// Stand-in for the Unity engine (UnityEngine): the base object types. Declarations the other stand-ins build on.
+// Stand-in for the Unity engine (UnityEngine): the base Object (identity, "destroyed" test, Instantiate, Destroy), ScriptableObject and the script attributes.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 namespace UnityEngine
 {
-    public partial class Object { }
-    public partial class GameObject : Object { }
-    public partial class Component : Object { }
-    public partial class Behaviour : Component { }
-    public partial class MonoBehaviour : Behaviour { }
-    public partial class Transform : Component { }
-    public partial class ScriptableObject : Object { }
-    public partial class Material : Object { }
-    public partial class Shader : Object { }
-    public partial class Texture : Object { }
-    public partial class Texture2D : Texture { }
-    public partial class Sprite : Object { }
-    public partial class Mesh : Object { }
-    public partial class Renderer : Component { }
-    public partial class Collider : Component { }
-    public partial class Animator : Behaviour { }
-    public partial class AssetBundle : Object { }
-    public partial struct Vector2 { }
-    public partial struct Vector3 { }
-    public partial struct Vector4 { }
-    public partial struct Quaternion { }
-    public partial struct Color { }
-    public partial struct Ray { }
-    public partial struct RaycastHit { }
+    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+
+    public partial class Object
+    {
+        static int nextId;
+        readonly int instanceId = ++nextId;
+        internal bool destroyed;
+        public string name { get; set; } = "";
+        public HideFlags hideFlags { get; set; }
+        public int GetInstanceID() => instanceId;
+        public override string ToString() => name + " (" + GetType().FullName + ")";
+        public override bool Equals(object other) => other is Object o ? this == o : other == null && !this;
+        public override int GetHashCode() => instanceId;
+        internal bool alive => !destroyed;
+        /// <summary>Called on a fresh copy made by Instantiate, to un-share collections the copy must own.</summary>
+        internal virtual void AfterClone() { }
+
+        public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
+        public static bool operator ==(Object a, Object b)
+        {
+            bool an = ReferenceEquals(a, null) || a.destroyed, bn = ReferenceEquals(b, null) || b.destroyed;
+            if (an || bn) return an && bn;
+            return ReferenceEquals(a, b);
+        }
+        public static bool operator !=(Object a, Object b) => !(a == b);
+
+        public static Object Instantiate(Object original) => Engine.Clone(original, null, false, null, null);
+        public static Object Instantiate(Object original, Transform parent) => Engine.Clone(original, parent, false, null, null);
+        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Engine.Clone(original, parent, instantiateInWorldSpace, null, null);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, null, false, position, rotation);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Engine.Clone(original, parent, false, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false, null, null);
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Engine.Clone(original, parent, worldPositionStays, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, false, position, rotation);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false, position, rotation);
+
+        public static void Destroy(Object obj) => Destroy(obj, 0f);
+        public static void Destroy(Object obj, float t) { if (obj) Engine.QueueDestroy(obj, t); }
+        public static void DestroyImmediate(Object obj) { if (obj) Engine.DestroyNow(obj); }
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
+        public static void DontDestroyOnLoad(Object target) { }
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
+        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var r = new List<Object>();
+            foreach (var g in Engine.LiveObjects())
+            {
+                if (!g.activeInHierarchy) continue;
+                if (type.IsInstanceOfType(g)) r.Add(g);
+                foreach (var c in g.comps) if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) r.Add(c);
+            }
+            return r.ToArray();
+        }
+    }
+
+    public partial class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            so.name = "";
+            Engine.Send(so, "Awake"); Engine.Send(so, "OnEnable");
+            return so;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public class SerializeReference : Attribute { }
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class MinAttribute : Attribute { public MinAttribute(float min) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int a, int b) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class ColorUsageAttribute : Attribute { public ColorUsageAttribute(bool showAlpha) { } public ColorUsageAttribute(bool showAlpha, bool hdr) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float h) { } }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute
+    {
+        public Type m_Type0, m_Type1, m_Type2;
+        public RequireComponent(Type t) { m_Type0 = t; }
+        public RequireComponent(Type t, Type t1) { m_Type0 = t; m_Type1 = t1; }
+        public RequireComponent(Type t, Type t1, Type t2) { m_Type0 = t; m_Type1 = t1; m_Type2 = t2; }
+    }
+    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public class ExecuteAlways : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
+    [AttributeUsage(AttributeTargets.Class)] public class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }
+    [AttributeUsage(AttributeTargets.Method)] public class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Method)] public class ContextMenu : Attribute { public ContextMenu(string name) { } }
 }

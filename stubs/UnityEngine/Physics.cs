@@ -1,0 +1,330 @@
+// Stand-in for Unity physics (UnityEngine): casts and overlaps against one flat ground at y = 0 (layer Physics.groundLayer) and the live colliders' bounds; Rigidbody, colliders.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+    [Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
+    public enum PhysicMaterialCombine { Average, Minimum = 2, Multiply = 1, Maximum = 3 }
+
+    public partial struct RaycastHit
+    {
+        public Vector3 point, normal, barycentricCoordinate;
+        public float distance;
+        public int triangleIndex;
+        public Vector2 textureCoord;
+        internal Collider col;
+        public Collider collider => col;
+        public Transform transform => col ? col.transform : null;
+        public Rigidbody rigidbody => col ? col.attachedRigidbody : null;
+    }
+
+    public static class Physics
+    {
+        /// <summary>The layer of the flat ground at y = 0 (the game's world layer).</summary>
+        public static int groundLayer = 11;
+        public const int DefaultRaycastLayers = -5, AllLayers = -1, IgnoreRaycastLayer = 4;
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static bool queriesHitTriggers { get; set; } = true;
+        public static bool autoSyncTransforms { get; set; }
+        internal static GameObject ground;
+        /// <summary>The ground's collider (an object outside the live world).</summary>
+        public static Collider groundCollider
+        {
+            get
+            {
+                if (!ground) { ground = new GameObject("Ground", true) { layer = groundLayer }; ground.AddComponent<BoxCollider>().size = new Vector3(1e6f, 0f, 1e6f); }
+                return ground.GetComponent<Collider>();
+            }
+        }
+
+        static bool Takes(Collider c, int mask, QueryTriggerInteraction q) =>
+            c && c.enabled && c.gameObject.inWorld && c.gameObject.activeInHierarchy && (mask & (1 << c.gameObject.layer)) != 0
+            && (!c.isTrigger || q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+        static IEnumerable<Collider> Colliders(int mask, QueryTriggerInteraction q) =>
+            Engine.LiveObjects().SelectMany(g => g.comps.OfType<Collider>()).Where(c => Takes(c, mask, q)).ToArray();
+
+        static List<RaycastHit> Sweep(Vector3 origin, Vector3 dir, float radius, float maxDistance, int mask, QueryTriggerInteraction q)
+        {
+            var hits = new List<RaycastHit>();
+            dir = dir.normalized;
+            if (dir.sqrMagnitude == 0f) return hits;
+            if ((mask & (1 << groundLayer)) != 0 && dir.y < 0f && origin.y >= radius)
+            {
+                float d = (origin.y - radius) / -dir.y;
+                if (d <= maxDistance) { var c = origin + dir * d; hits.Add(new RaycastHit { point = new Vector3(c.x, 0f, c.z), normal = Vector3.up, distance = d, col = groundCollider }); }
+            }
+            foreach (var col in Colliders(mask, q))
+            {
+                col.Sphere(out var center, out var r);
+                r += radius;
+                var oc = origin - center; float b = Vector3.Dot(oc, dir), c2 = oc.sqrMagnitude - r * r;
+                if (c2 <= 0f) continue;
+                float disc = b * b - c2;
+                if (disc < 0f) continue;
+                float dist = -b - Mathf.Sqrt(disc);
+                if (dist < 0f || dist > maxDistance) continue;
+                var n = (origin + dir * dist - center).normalized;
+                hits.Add(new RaycastHit { point = center + n * (r - radius), normal = n, distance = dist, col = col });
+            }
+            hits.Sort((a, b2) => a.distance.CompareTo(b2.distance));
+            return hits;
+        }
+        static bool First(List<RaycastHit> l, out RaycastHit hit) { hit = l.Count > 0 ? l[0] : default; return l.Count > 0; }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Sweep(origin, direction, 0f, maxDistance, layerMask, q).Count > 0;
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(Sweep(origin, direction, 0f, maxDistance, layerMask, q), out hitInfo);
+        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(ray.origin, ray.direction, maxDistance, layerMask, q);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, q);
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Sweep(origin, direction, 0f, maxDistance, layerMask, q).ToArray();
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, q);
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(RaycastAll(ray, maxDistance, layerMask, q), results);
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(start, end - start, (end - start).magnitude, layerMask, q);
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, q);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(Sweep(origin, direction, radius, maxDistance, layerMask, q), out hitInfo);
+        public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Sweep(ray.origin, ray.direction, radius, maxDistance, layerMask, q).Count > 0;
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, q);
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SweepAll(origin, direction, radius, maxDistance, layerMask, q);
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SweepAll(ray.origin, ray.direction, radius, maxDistance, layerMask, q);
+        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(SphereCastAll(origin, radius, direction, maxDistance, layerMask, q), results);
+        // A cast-all also reports what already overlaps the start (distance 0), as the engine does.
+        static RaycastHit[] SweepAll(Vector3 origin, Vector3 dir, float radius, float maxDistance, int mask, QueryTriggerInteraction q)
+        {
+            var l = Sweep(origin, dir, radius, maxDistance, mask, q);
+            foreach (var c in OverlapSphere(origin, radius, mask, q)) if (!l.Any(h => h.col == c)) l.Insert(0, new RaycastHit { point = origin, normal = -dir.normalized, distance = 0f, col = c });
+            return l.ToArray();
+        }
+        static int Fill<T>(T[] found, T[] results) { int n = Math.Min(found.Length, results.Length); Array.Copy(found, results, n); return n; }
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var r = new List<Collider>();
+            if ((layerMask & (1 << groundLayer)) != 0 && position.y - radius <= 0f) r.Add(groundCollider);
+            foreach (var c in Colliders(layerMask, q)) { c.Sphere(out var ce, out var cr); if ((ce - position).sqrMagnitude <= (cr + radius) * (cr + radius)) r.Add(c); }
+            return r.ToArray();
+        }
+        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(OverlapSphere(position, radius, layerMask, q), results);
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => OverlapSphere(position, radius, layerMask, q).Length > 0;
+        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            if (orientation == default(Quaternion) && orientation.w == 0f) orientation = Quaternion.identity;
+            var inv = Quaternion.Inverse(orientation);
+            var r = new List<Collider>();
+            float low = center.y - Mathf.Abs((orientation * new Vector3(halfExtents.x, 0, 0)).y) - Mathf.Abs((orientation * new Vector3(0, halfExtents.y, 0)).y) - Mathf.Abs((orientation * new Vector3(0, 0, halfExtents.z)).y);
+            if ((layerMask & (1 << groundLayer)) != 0 && low <= 0f) r.Add(groundCollider);
+            foreach (var c in Colliders(layerMask, q))
+            {
+                c.Sphere(out var ce, out var cr);
+                var local = inv * (ce - center);
+                var closest = Vector3.Max(-halfExtents, Vector3.Min(halfExtents, local));
+                if ((closest - local).sqrMagnitude <= cr * cr) r.Add(c);
+            }
+            return r.ToArray();
+        }
+        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => OverlapBox(center, halfExtents, orientation, layerMask, q).Length > 0;
+        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var seg = point1 - point0; var r = new List<Collider>();
+            if ((layerMask & (1 << groundLayer)) != 0 && Mathf.Min(point0.y, point1.y) - radius <= 0f) r.Add(groundCollider);
+            foreach (var c in Colliders(layerMask, q))
+            {
+                c.Sphere(out var ce, out var cr);
+                float t = seg.sqrMagnitude > 0 ? Mathf.Clamp01(Vector3.Dot(ce - point0, seg) / seg.sqrMagnitude) : 0f;
+                if ((point0 + seg * t - ce).sqrMagnitude <= (cr + radius) * (cr + radius)) r.Add(c);
+            }
+            return r.ToArray();
+        }
+        public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var low = point1.y < point2.y ? point1 : point2;
+            return First(Sweep(low, direction, radius, maxDistance, layerMask, q), out hitInfo);
+        }
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
+        public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
+        public static bool GetIgnoreLayerCollision(int a, int b) => false;
+        public static void SyncTransforms() { }
+        public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation) => collider.ClosestPoint(point);
+    }
+
+    public class PhysicMaterial : Object
+    {
+        public float dynamicFriction = 0.6f, staticFriction = 0.6f, bounciness;
+        public PhysicMaterialCombine frictionCombine, bounceCombine;
+        public PhysicMaterial() { }
+        public PhysicMaterial(string name) { this.name = name; }
+    }
+
+    public partial class Collider : Component
+    {
+        bool en = true;
+        public bool enabled { get => en; set => en = value; }
+        public bool isTrigger { get; set; }
+        public float contactOffset { get; set; } = 0.01f;
+        public PhysicMaterial material { get; set; }
+        public PhysicMaterial sharedMaterial { get => material; set => material = value; }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
+        internal virtual void Sphere(out Vector3 center, out float radius) { var b = bounds; center = b.center; radius = Mathf.Max(b.extents.x, Mathf.Max(b.extents.y, b.extents.z)); }
+        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
+        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default;
+            foreach (var h in Physics.RaycastAll(ray, maxDistance, -1, QueryTriggerInteraction.Collide)) if (h.collider == this) { hitInfo = h; return true; }
+            return false;
+        }
+    }
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public override Bounds bounds { get { var s = transform.lossyScale; float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); return new Bounds(transform.TransformPoint(center), Vector3.one * 2f * r); } }
+    }
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        public override Bounds bounds { get { var s = transform.lossyScale; return new Bounds(transform.TransformPoint(center), new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), Mathf.Abs(size.z * s.z))); } }
+    }
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public int direction { get; set; } = 1;
+        public override Bounds bounds
+        {
+            get
+            {
+                var s = transform.lossyScale; var size = Vector3.one * 2f * radius; size[direction] = Mathf.Max(height, 2f * radius);
+                return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z))));
+            }
+        }
+    }
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+        public override Bounds bounds { get { var b = sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one); return new Bounds(transform.TransformPoint(b.center), Vector3.Scale(b.size, transform.lossyScale)); } }
+    }
+    public class WheelCollider : Collider { }
+    public class TerrainCollider : Collider { }
+
+    public struct ContactPoint
+    {
+        public Vector3 point, normal;
+        public Collider thisCollider, otherCollider;
+        public float separation;
+    }
+    public class Collision
+    {
+        public Collider collider { get; set; }
+        public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
+        public GameObject gameObject => collider ? collider.gameObject : null;
+        public Transform transform => collider ? collider.transform : null;
+        public Vector3 relativeVelocity { get; set; }
+        public Vector3 impulse { get; set; }
+        public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
+        public int contactCount => contacts.Length;
+        public ContactPoint GetContact(int index) => contacts[index];
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool useGravity { get; set; } = true;
+        public bool isKinematic { get; set; }
+        public bool freezeRotation { get; set; }
+        public bool detectCollisions { get; set; } = true;
+        public float maxAngularVelocity { get; set; } = 7f;
+        public float maxDepenetrationVelocity { get; set; } = 1e10f;
+        public float sleepThreshold { get; set; } = 0.005f;
+        public Vector3 centerOfMass { get; set; }
+        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
+        public Vector3 inertiaTensor { get; set; } = Vector3.one;
+        public RigidbodyConstraints constraints { get; set; }
+        public RigidbodyInterpolation interpolation { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        bool sleeping;
+        public void MovePosition(Vector3 p) => transform.position = p;
+        public void MoveRotation(Quaternion r) => transform.rotation = r;
+        public void Sleep() => sleeping = true;
+        public void WakeUp() => sleeping = false;
+        public bool IsSleeping() => sleeping;
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            float dt = Time.fixedDeltaTime;
+            switch (mode)
+            {
+                case ForceMode.Force: velocity += force / mass * dt; break;
+                case ForceMode.Acceleration: velocity += force * dt; break;
+                case ForceMode.Impulse: velocity += force / mass; break;
+                default: velocity += force; break;
+            }
+            sleeping = false;
+        }
+        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
+        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(force, mode);
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => angularVelocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? torque / (mode == ForceMode.Impulse ? mass : 1f) : torque * Time.fixedDeltaTime / (mode == ForceMode.Force ? mass : 1f);
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(torque), mode);
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
+        {
+            var d = position - explosionPosition + Vector3.up * upwardsModifier; float m = d.magnitude;
+            if (explosionRadius > 0f && m > explosionRadius) return;
+            float f = explosionRadius > 0f ? explosionForce * (1f - m / explosionRadius) : explosionForce;
+            AddForce(m > 0f ? d / m * f : Vector3.up * f, mode);
+        }
+        public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
+        public Vector3 ClosestPointOnBounds(Vector3 position) { var c = GetComponent<Collider>(); return c ? c.ClosestPoint(position) : this.position; }
+
+        internal static void Simulate(float dt)
+        {
+            foreach (var g in Engine.LiveObjects())
+            {
+                if (!g.activeInHierarchy) continue;
+                foreach (var rb in g.comps.OfType<Rigidbody>().ToArray())
+                {
+                    if (rb.isKinematic || rb.sleeping) continue;
+                    if (rb.useGravity) rb.velocity += Physics.gravity * dt;
+                    if (rb.drag > 0f) rb.velocity *= 1f / (1f + rb.drag * dt);
+                    var v = rb.velocity; var c = rb.constraints;
+                    if ((c & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0; if ((c & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0; if ((c & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
+                    var p = rb.position + v * dt;
+                    if (p.y < 0f && rb.position.y >= 0f && rb.detectCollisions && rb.GetComponent<Collider>()) { p.y = 0f; v.y = Mathf.Max(0f, v.y); rb.velocity = v; }
+                    rb.position = p;
+                    if (!rb.freezeRotation && rb.angularVelocity.sqrMagnitude > 0f)
+                        rb.rotation = Quaternion.AngleAxis(rb.angularVelocity.magnitude * Mathf.Rad2Deg * dt, rb.angularVelocity) * rb.rotation;
+                }
+            }
+        }
+    }
+
+    public class Joint : Component
+    {
+        public Rigidbody connectedBody { get; set; }
+        public Vector3 anchor { get; set; }
+        public Vector3 connectedAnchor { get; set; }
+        public bool autoConfigureConnectedAnchor { get; set; } = true;
+        public float breakForce { get; set; } = Mathf.Infinity;
+        public float breakTorque { get; set; } = Mathf.Infinity;
+        public bool enableCollision { get; set; }
+    }
+    public class FixedJoint : Joint { }
+    public class HingeJoint : Joint { public Vector3 axis { get; set; } = Vector3.right; }
+    public struct JointSpring { public float spring, damper, targetPosition; }
+    public class SpringJoint : Joint { public float spring { get; set; } = 10f; public float damper { get; set; } = 0.2f; public float minDistance { get; set; } public float maxDistance { get; set; } }
+    public class CharacterJoint : Joint { }
+    public class ConfigurableJoint : Joint { }
+}

@@ -1,0 +1,123 @@
+// Stand-in for the Unity engine (UnityEngine): Transform, the position/rotation/scale tree of GameObjects.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space { World, Self }
+
+    public partial class Transform : Component, IEnumerable
+    {
+        internal Transform parentT;
+        internal List<Transform> children = new List<Transform>();
+        Vector3 lp, ls = Vector3.one;
+        Quaternion lr = Quaternion.identity;
+
+        internal void CopyFrom(Transform o) { parentT = o.parentT; children = o.children; lp = o.lp; lr = o.lr; ls = o.ls; }
+        internal void CopyLocal(Transform o) { lp = o.lp; lr = o.lr; ls = o.ls; }
+
+        public Vector3 localPosition { get => lp; set { lp = value; hasChanged = true; } }
+        public Quaternion localRotation { get => lr; set { lr = value.Normalized(); hasChanged = true; } }
+        public Vector3 localScale { get => ls; set { ls = value; hasChanged = true; } }
+        public bool hasChanged { get; set; }
+        public Vector3 position { get => parentT == null ? lp : parentT.TransformPoint(lp); set => localPosition = parentT == null ? value : parentT.InverseTransformPoint(value); }
+        public Quaternion rotation { get => parentT == null ? lr : parentT.rotation * lr; set => localRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
+        public Vector3 lossyScale => parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls);
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 localEulerAngles { get => lr.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
+        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+        public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
+        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+
+        public Transform parent { get => parentT; set => SetParent(value, true); }
+        public Transform root { get { var x = this; while (x.parentT != null) x = x.parentT; return x; } }
+        public int childCount => children.Count;
+        public Transform GetChild(int index) => children[index];
+        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+        public bool IsChildOf(Transform parent) { for (var x = this; x != null; x = x.parentT) if (x == parent) return true; return false; }
+        public int GetSiblingIndex() => parentT == null ? 0 : parentT.children.IndexOf(this);
+        public void SetSiblingIndex(int index) { if (parentT == null) return; var l = parentT.children; l.Remove(this); l.Insert(Mathf.Clamp(index, 0, l.Count), this); }
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null, true); }
+
+        public void SetParent(Transform p) => SetParent(p, true);
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == parentT) return;
+            Vector3 wp = position, sc = lossyScale; Quaternion wr = rotation;
+            bool was = Engine.Running(go);
+            parentT?.children.Remove(this);
+            parentT = p;
+            p?.children.Add(this);
+            if (worldPositionStays)
+            {
+                position = wp; rotation = wr;
+                var ps = p == null ? Vector3.one : p.lossyScale;
+                localScale = new Vector3(ps.x == 0 ? 0 : sc.x / ps.x, ps.y == 0 ? 0 : sc.y / ps.y, ps.z == 0 ? 0 : sc.z / ps.z);
+            }
+            Engine.ActivationChanged(go, was);
+        }
+
+        public Transform Find(string n)
+        {
+            var x = this;
+            foreach (var part in n.Split('/'))
+            {
+                Transform hit = null;
+                foreach (var c in x.children) if (c.go.name == part) { hit = c; break; }
+                if (hit == null) return null;
+                x = hit;
+            }
+            return x;
+        }
+        public Transform FindChild(string n) => Find(n);
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
+        public void SetLocalPositionAndRotation(Vector3 position, Quaternion rotation) { localPosition = position; localRotation = rotation; }
+        public Vector3 TransformPoint(Vector3 p) { var l = lp + lr * Vector3.Scale(ls, p); return parentT == null ? l : parentT.TransformPoint(l); }
+        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            if (parentT != null) p = parentT.InverseTransformPoint(p);
+            var v = Quaternion.Inverse(lr) * (p - lp);
+            return new Vector3(ls.x == 0 ? 0 : v.x / ls.x, ls.y == 0 ? 0 : v.y / ls.y, ls.z == 0 ? 0 : v.z / ls.z);
+        }
+        public Vector3 TransformDirection(Vector3 d) => rotation * d;
+        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
+        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
+        public Vector3 InverseTransformVector(Vector3 v) { var s = lossyScale; var r = Quaternion.Inverse(rotation) * v; return new Vector3(s.x == 0 ? 0 : r.x / s.x, s.y == 0 ? 0 : r.y / s.y, s.z == 0 ? 0 : r.z / s.z); }
+
+        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+        public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.World ? translation : TransformDirection(translation);
+        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
+        public void Translate(Vector3 translation, Transform relativeTo) => position += relativeTo ? relativeTo.TransformDirection(translation) : translation;
+        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            var q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) localRotation = lr * q; else rotation = q * rotation;
+        }
+        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
+        public void Rotate(float x, float y, float z, Space relativeTo) => Rotate(new Vector3(x, y, z), relativeTo);
+        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            if (relativeTo == Space.Self) localRotation = lr * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            var q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp) { var d = worldPosition - position; if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp); }
+    }
+}
