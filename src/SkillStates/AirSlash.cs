@@ -1,3 +1,4 @@
+using RoR2;
 using UnityEngine;
 using SasukeMangekyouMod.Survivors.SasukeMangekyou.Components;
 

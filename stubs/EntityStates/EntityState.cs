@@ -54,6 +54,7 @@ namespace EntityStates
 
         protected Transform GetModelTransform() { var ml = modelLocator; return ml ? ml.modelTransform : null; }
         protected Animator GetModelAnimator() { var t = GetModelTransform(); return t ? t.GetComponent<Animator>() : null; }
+        protected AimAnimator GetAimAnimator() { var t = GetModelTransform(); return t ? t.GetComponent<AimAnimator>() : null; }
         protected ChildLocator GetModelChildLocator() { var t = GetModelTransform(); return t ? t.GetComponent<ChildLocator>() : null; }
         protected Transform FindModelChild(string childName) { var cl = GetModelChildLocator(); return cl ? cl.FindChild(childName) : null; }
         protected HitBoxGroup FindHitBoxGroup(string groupName)
@@ -234,6 +235,23 @@ namespace EntityStates
     {
         public override void FixedUpdate() { base.FixedUpdate(); if (fixedAge >= 1f && isAuthority) outer.SetNextStateToMain(); }
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Death;
+    }
+
+    // A stun: the body stands still until the time is up.
+    public class StunState : BaseState
+    {
+        public float stunDuration = 0.35f;
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            var m = characterMotor; if (m) m.moveDirection = Vector3.zero;
+        }
+        public override void FixedUpdate()
+        {
+            base.FixedUpdate();
+            if (isAuthority && fixedAge >= stunDuration) outer.SetNextStateToMain();
+        }
+        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Frozen;
     }
 
     public class GenericCharacterDeath : BaseState

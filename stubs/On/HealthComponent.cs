@@ -19,9 +19,3 @@ namespace On.RoR2
         }
     }
 }
-
-namespace On
-{
-    // The generator's root namespace; `using On;` imports it.
-    internal static class HookNamespace { }
-}

@@ -98,7 +98,7 @@ namespace RoR2.ContentManagement
             BodyCatalog.SetBodyPrefabs(All(c => c.bodyPrefabs));
             MasterCatalog.SetMasterPrefabs(All(c => c.masterPrefabs));
             SurvivorCatalog.SetSurvivorDefs(All(c => c.survivorDefs));
-            BuffCatalog.SetBuffDefs(BuffCatalog.builtIn.Concat(All(c => c.buffDefs)).Distinct().ToArray());
+            BuffCatalog.SetBuffDefs(All(c => c.buffDefs));
             ItemCatalog.SetItemDefs(All(c => c.itemDefs));
             SkillCatalog.SetSkillDefs(All(c => c.skillDefs));
             SkillCatalog.SetSkillFamilies(All(c => c.skillFamilies));

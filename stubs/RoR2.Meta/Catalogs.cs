@@ -63,8 +63,6 @@ namespace RoR2
 
     public static class BuffCatalog
     {
-        // The game's own buffs (added by the game's stand-in) come first, then those of the packs.
-        public static readonly List<BuffDef> builtIn = new List<BuffDef>();
         public static BuffDef[] buffDefs { get; private set; } = Array.Empty<BuffDef>();
         public static int buffCount => buffDefs.Length;
         internal static void SetBuffDefs(BuffDef[] defs) { buffDefs = defs; for (int i = 0; i < defs.Length; i++) defs[i].buffIndex = (BuffIndex)i; }

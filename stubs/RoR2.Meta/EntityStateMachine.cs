@@ -101,5 +101,6 @@ namespace RoR2
         public static int GetStateIndex(Type type) => types.IndexOf(type);
         public static EntityState InstantiateState(Type stateType) => stateType != null ? (EntityState)Activator.CreateInstance(stateType) : null;
         public static EntityState InstantiateState(SerializableEntityStateType t) => InstantiateState(t.stateType);
+        public static EntityState InstantiateState(ref SerializableEntityStateType t) => InstantiateState(t.stateType);
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the game's HUD (RoR2.UI): the player's HUD with its main container and skill icons; draws nothing.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using TMPro;
 using UnityEngine;
 
 namespace RoR2.UI
@@ -53,6 +52,6 @@ namespace RoR2.UI
     {
         public GenericSkill targetSkill;
         public SkillSlot targetSkillSlot;
-        public TextMeshProUGUI stockText, cooldownText;
+        public TMPro.TextMeshProUGUI stockText, cooldownText;
     }
 }

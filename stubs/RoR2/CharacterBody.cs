@@ -8,7 +8,6 @@ using UnityEngine.Networking;
 
 namespace RoR2
 {
-    public enum BodyIndex { None = -1 }
     public enum HullClassification { Human, Golem, BeetleQueen, Count }
 
     public partial class CharacterBody : NetworkBehaviour
@@ -223,9 +222,37 @@ namespace RoR2
         {
             UpdateBuffs(Time.fixedDeltaTime);
             if (statsDirty) RecalculateStats();
+            R2API.TempVisualEffectAPI.UpdateTemporaryVisualEffects(this);
+        }
+
+        // Makes the visual when it turns active and none is shown; an inactive one is told to exit (its exit components end it).
+        public void UpdateSingleTemporaryVisualEffect(ref TemporaryVisualEffect tempEffect, GameObject tempEffectPrefab, float effectRadius, bool active, string childLocatorOverride = "")
+        {
+            bool has = tempEffect;
+            if (active == has && (!has || tempEffect.visualState == TemporaryVisualEffect.VisualState.Enter)) return;
+            if (active)
+            {
+                if (has) { tempEffect.visualState = TemporaryVisualEffect.VisualState.Enter; return; }
+                if (!tempEffectPrefab) return;
+                Transform parent = transform;
+                if (!string.IsNullOrEmpty(childLocatorOverride))
+                {
+                    var ml = modelLocator;
+                    var cl = ml && ml.modelTransform ? ml.modelTransform.GetComponent<ChildLocator>() : null;
+                    var c = cl ? cl.FindChild(childLocatorOverride) : null;
+                    if (c) parent = c;
+                }
+                var go = Instantiate(tempEffectPrefab, parent.position, Quaternion.identity);
+                tempEffect = go.GetComponent<TemporaryVisualEffect>();
+                if (!tempEffect) return;
+                tempEffect.parentTransform = parent;
+                tempEffect.visualState = TemporaryVisualEffect.VisualState.Enter;
+                tempEffect.healthComponent = healthComponent;
+                tempEffect.radius = effectRadius;
+            }
+            else if (has) tempEffect.visualState = TemporaryVisualEffect.VisualState.Exit;
         }
         void OnDestroy() { instancesList.Remove(this); onBodyDestroyGlobal?.Invoke(this); }
     }
 
-    public enum BuffIndex { None = -1 }
 }

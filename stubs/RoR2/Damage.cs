@@ -47,14 +47,10 @@ namespace RoR2
     public struct ProcChainMask : IEquatable<ProcChainMask>
     {
         private ulong mask;
-        public void AddProc(ProcType p) => mask |= 1UL << (int)p;
-        public void RemoveProc(ProcType p) => mask &= ~(1UL << (int)p);
-        public bool HasProc(ProcType p) => (mask & (1UL << (int)p)) != 0;
         public bool Equals(ProcChainMask o) => mask == o.mask;
         public override bool Equals(object o) => o is ProcChainMask m && Equals(m);
         public override int GetHashCode() => mask.GetHashCode();
     }
-    public enum ProcType { Behemoth, ChainLightning, Missile, Thorns, Rings, HealOnHit, BleedOnHit, LoaderLightning, Count }
 
     public class DamageInfo
     {
@@ -97,20 +93,39 @@ namespace RoR2
         public bool victimIsChampion => victimBody && victimBody.isChampion;
     }
 
-    // Damage over time: ticks of damage on a victim, each through TakeDamage.
+    public struct InflictDotInfo
+    {
+        public GameObject victimObject, attackerObject;
+        public DotController.DotIndex dotIndex;
+        public float duration, damageMultiplier;
+        public float? totalDamage;
+        public uint? maxStacksFromAttacker;
+    }
+
+    // Damage over time: each stack ticks a share of the attacker's damage on the victim through TakeDamage until its total is dealt.
     public class DotController : MonoBehaviour
     {
         public enum DotIndex { None = -1, Bleed, Burn, Helfire, PercentBurn, Poison, Blight, SuperBleed, StrongerBurn, Count }
-        public GameObject victimObject;
-        class Stack { public DotIndex dotIndex; public GameObject attacker; public float damage, timer, tick; }
+        class Stack { public DotIndex dotIndex; public GameObject attacker; public float perTick, left, interval, timer; }
         readonly System.Collections.Generic.List<Stack> stacks = new System.Collections.Generic.List<Stack>();
+        public GameObject victimObject => gameObject;
         public static void InflictDot(GameObject victimObject, GameObject attackerObject, DotIndex dotIndex, float duration = 8f, float damageMultiplier = 1f, uint? maxStacksFromAttacker = null)
         {
-            if (!victimObject || !victimObject.GetComponent<HealthComponent>()) return;
-            var dc = victimObject.GetComponent<DotController>() ?? victimObject.AddComponent<DotController>();
-            dc.victimObject = victimObject;
-            var ab = attackerObject ? attackerObject.GetComponent<CharacterBody>() : null;
-            dc.stacks.Add(new Stack { dotIndex = dotIndex, attacker = attackerObject, timer = duration, damage = (ab ? ab.damage : 1f) * damageMultiplier * 0.2f });
+            var info = new InflictDotInfo { victimObject = victimObject, attackerObject = attackerObject, dotIndex = dotIndex, duration = duration, damageMultiplier = damageMultiplier, maxStacksFromAttacker = maxStacksFromAttacker };
+            InflictDot(ref info);
+        }
+        public static void InflictDot(ref InflictDotInfo info)
+        {
+            var victim = info.victimObject;
+            if (!victim || !victim.GetComponent<HealthComponent>() || info.dotIndex == DotIndex.None) return;
+            var dc = victim.GetComponent<DotController>() ?? victim.AddComponent<DotController>();
+            var ab = info.attackerObject ? info.attackerObject.GetComponent<CharacterBody>() : null;
+            float interval = info.dotIndex == DotIndex.Burn || info.dotIndex == DotIndex.StrongerBurn ? 0.2f : 0.25f;
+            float coefficient = info.dotIndex == DotIndex.Burn || info.dotIndex == DotIndex.StrongerBurn ? 0.1f : 0.2f;
+            float perTick = (ab ? ab.damage : 1f) * coefficient * (info.damageMultiplier == 0f ? 1f : info.damageMultiplier);
+            float total = info.totalDamage ?? perTick * Mathf.Max(1f, Mathf.Round(info.duration / interval));
+            if (total <= 0f || perTick <= 0f) return;
+            dc.stacks.Add(new Stack { dotIndex = info.dotIndex, attacker = info.attackerObject, perTick = perTick, left = total, interval = interval });
         }
         public bool HasDotActive(DotIndex i) => stacks.Exists(s => s.dotIndex == i);
         void FixedUpdate()
@@ -118,14 +133,16 @@ namespace RoR2
             var hc = GetComponent<HealthComponent>();
             for (int i = stacks.Count - 1; i >= 0; i--)
             {
+                if (i >= stacks.Count) continue;
                 var s = stacks[i];
-                s.timer -= Time.fixedDeltaTime; s.tick += Time.fixedDeltaTime;
-                if (s.tick >= 0.25f && hc && hc.alive)
-                {
-                    s.tick -= 0.25f;
-                    hc.TakeDamage(new DamageInfo { damage = s.damage, attacker = s.attacker, position = hc.body ? hc.body.corePosition : transform.position, damageType = DamageType.DoT, dotIndex = s.dotIndex, procCoefficient = 0f });
-                }
-                if (s.timer <= 0f) stacks.RemoveAt(i);
+                s.timer += Time.fixedDeltaTime;
+                if (s.timer < s.interval) continue;
+                s.timer -= s.interval;
+                float d = Mathf.Min(s.perTick, s.left);
+                s.left -= d;
+                if (s.left <= 0f) stacks.RemoveAt(i);
+                if (hc && hc.alive)
+                    hc.TakeDamage(new DamageInfo { damage = d, attacker = s.attacker, position = hc.body ? hc.body.corePosition : transform.position, damageType = DamageType.DoT, dotIndex = s.dotIndex, procCoefficient = 0f, damageColorIndex = DamageColorIndex.Bleed });
             }
         }
     }

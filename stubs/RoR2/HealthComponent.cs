@@ -122,8 +122,6 @@ namespace RoR2
             return health - before;
         }
         public void AddBarrier(float value) { if (alive) barrier = Mathf.Min(fullBarrier, barrier + value); }
-        public void RechargeShieldFull() => shield = fullShield;
-        public void HealFraction(float fraction, ProcChainMask procChainMask) => Heal(fraction * fullHealth, procChainMask);
 
         public void Suicide(GameObject killerOverride = null, GameObject inflictorOverride = null, DamageTypeCombo damageType = default)
         {

@@ -44,7 +44,7 @@ namespace UnityEngine
             foreach (var g in all.ToArray()) if (!g.InPrefab()) { g.destroyed = true; foreach (var c in g.comps) c.destroyed = true; }
             all.RemoveAll(g => g.destroyed);
             routines.Clear(); invokes.Clear(); doomed.Clear(); errors.Clear();
-            Time.Reset(); Input.Reset(); Physics.ground = null;
+            Time.Reset(); Input.Reset(); all.Remove(Physics.ground); Physics.ground = null;
             Networking.NetworkServer.Reset();
         }
 
@@ -80,7 +80,14 @@ namespace UnityEngine
         {
             var r = new List<MonoBehaviour>();
             foreach (var g in all.ToArray()) if (Running(g)) foreach (var c in g.comps) if (c is MonoBehaviour m && m.enabled && m.awoken) r.Add(m);
-            return r;
+            return r.OrderBy(OrderOf).ToList();
+        }
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+        static int OrderOf(MonoBehaviour b)
+        {
+            var t = b.GetType();
+            if (!orders.TryGetValue(t, out var o)) orders[t] = o = (t.GetCustomAttributes(typeof(DefaultExecutionOrder), true).FirstOrDefault() as DefaultExecutionOrder)?.order ?? 0;
+            return o;
         }
         static void Start(MonoBehaviour b) { if (b.started || !b || !b.enabled || !Running(b.gameObject)) return; b.started = true; Send(b, "Start"); }
         static void Frame(MonoBehaviour b, string msg) { if (!b || !b.enabled || !Running(b.gameObject)) return; Start(b); Send(b, msg); }
@@ -130,11 +137,8 @@ namespace UnityEngine
             if (now == wasRunning) return;
             if (now) foreach (var x in g.Tree(false).ToArray()) foreach (var c in x.comps.ToArray())
                     { if (c is MonoBehaviour m && !m.awoken) Wake(m); else if (c is MonoBehaviour m2 && m2.enabled) Send(m2, "OnEnable"); }
-            else foreach (var x in g.Tree(true).ToArray())
-                {
-                    if (x != g && !x.activeSelf) continue;
+            else foreach (var x in new[] { g }.Concat(g.transform.children.SelectMany(ch => ch.gameObject.Tree(false))).ToArray())
                     foreach (var c in x.comps.ToArray()) if (c is MonoBehaviour m && m.awoken && m.enabled) { Send(m, "OnDisable"); StopAll(m); }
-                }
         }
         static void StopAll(MonoBehaviour m) { foreach (var r in routines) if (r.owner == m) r.done = true; }
 
@@ -153,7 +157,7 @@ namespace UnityEngine
             foreach (var r in routines.ToArray())
             {
                 if (r.done || !r.owner || !Running(r.owner.gameObject)) { r.done = true; continue; }
-                if (ready(r)) Advance(r);
+                if ((r.frame < Time.frameCount || r.waiting is WaitForEndOfFrame) && ready(r)) Advance(r);
             }
             routines.RemoveAll(r => r.done);
         }
@@ -169,7 +173,7 @@ namespace UnityEngine
                 if (!more) { r.stack.Pop(); continue; }
                 var y = top.Current;
                 if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { r.stack.Push(nested); continue; }
-                r.waiting = y;
+                r.waiting = y; r.frame = Time.frameCount;
                 if (y is WaitForSeconds w) r.until = Time.time + w.seconds;
                 return;
             }
@@ -240,17 +244,17 @@ namespace UnityEngine
                     t.parentT = parent; parent.children.Add(t);
                     if (worldStays && pos == null) { t.position = src.transform.position; t.rotation = src.transform.rotation; }
                 }
+                else if (pos == null) { t.localPosition = src.transform.position; t.localRotation = src.transform.rotation; }
                 if (pos != null) { t.position = pos.Value; t.rotation = rot.Value; }
                 Finish(g);
                 return (Object)map[original];
             }
             var copy = (Object)ShallowClone(original);
-            copy.name = original.name + "(Clone)";
+            copy.NewId(); copy.name = original.name + "(Clone)";
             copy.AfterClone();
             return copy;
         }
         static object ShallowClone(object o) => typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, null);
-        static readonly FieldInfo idField = typeof(Object).GetField("instanceId", BindingFlags.Instance | BindingFlags.NonPublic);
 
         internal static Object CloneTree(GameObject src, bool asPrefab) { var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance); var g = CloneTree(src, asPrefab, map, false); Finish(g); return g; }
         static GameObject CloneTree(GameObject src, bool asPrefab, Dictionary<object, object> map, bool rename)
@@ -274,7 +278,7 @@ namespace UnityEngine
             {
                 if (c is Transform) continue;
                 var d = (Component)Activator.CreateInstance(c.GetType(), true);
-                d.go = g; d.name = c.name; g.comps.Add(d); map[c] = d; pairs.Add((c, d));
+                d.go = g; g.comps.Add(d); map[c] = d; pairs.Add((c, d));
                 if (c is Behaviour b) ((Behaviour)d).SetEnabledRaw(b.enabled);
             }
             foreach (var ch in src.transform.children) Build(ch.gameObject, g.transform, asPrefab, map, pairs);
@@ -362,12 +366,6 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float fixedUnscaledTime => unscaledTime;
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
-        public static float smoothDeltaTime => deltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         internal static void Advance(float dt)

@@ -65,7 +65,7 @@ namespace UnityEngine
                 foreach (var rt in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                     if (rt != null && !GetComponent(rt) && !rt.IsAbstract) AddComponent(rt);
             var c = (Component)Activator.CreateInstance(type, true);
-            c.go = this; c.name = name;
+            c.go = this;
             comps.Add(c);
             if (!building && Engine.Running(this)) Engine.Wake(c);
             return c;
@@ -95,7 +95,7 @@ namespace UnityEngine
 
         internal IEnumerable<GameObject> Tree(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            if (!includeInactive && !activeSelf) yield break;
             yield return this;
             foreach (var ch in t.children.ToArray()) foreach (var g in ch.go.Tree(includeInactive)) yield return g;
         }
@@ -120,9 +120,6 @@ namespace UnityEngine
             return g;
         }
         public static GameObject Find(string name) => Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
 
     public partial class Component : Object
@@ -130,6 +127,7 @@ namespace UnityEngine
         internal GameObject go;
         public GameObject gameObject => go;
         public Transform transform => go?.t;
+        public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
         public string tag { get => go.tag; set => go.tag = value; }
         public bool CompareTag(string tag) => go.tag == tag;
         public T GetComponent<T>() => go.GetComponent<T>();
@@ -178,7 +176,6 @@ namespace UnityEngine
     public partial class MonoBehaviour : Behaviour
     {
         internal bool awoken, started;
-        public bool useGUILayout { get; set; } = true;
         public static void print(object message) => Debug.Log(message);
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartRoutine(this, routine);
@@ -203,6 +200,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waiting;
         internal float until;
+        internal int frame;
         internal bool done;
         internal bool Holds(IEnumerator e) => stack.Contains(e);
     }
@@ -229,9 +227,7 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; } = true;
         public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
-        public event Action<AsyncOperation> completed { add { value(this); } remove { } }
     }
 }
 
@@ -240,7 +236,5 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name => "";
-        public bool IsValid() => true;
-        public int buildIndex => 0;
     }
 }

@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
     [Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
     public enum PhysicMaterialCombine { Average, Minimum = 2, Multiply = 1, Maximum = 3 }
 
@@ -16,8 +14,6 @@ namespace UnityEngine
     {
         public Vector3 point, normal, barycentricCoordinate;
         public float distance;
-        public int triangleIndex;
-        public Vector2 textureCoord;
         internal Collider col;
         public Collider collider => col;
         public Transform transform => col ? col.transform : null;
@@ -31,7 +27,6 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5, AllLayers = -1, IgnoreRaycastLayer = 4;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
         internal static GameObject ground;
         /// <summary>The ground's collider (an object outside the live world).</summary>
         public static Collider groundCollider
@@ -83,7 +78,6 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, q);
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Sweep(origin, direction, 0f, maxDistance, layerMask, q).ToArray();
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, q);
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(RaycastAll(ray, maxDistance, layerMask, q), results);
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(start, end - start, (end - start).magnitude, layerMask, q);
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, q);
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(Sweep(origin, direction, radius, maxDistance, layerMask, q), out hitInfo);
@@ -91,7 +85,6 @@ namespace UnityEngine
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, q);
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SweepAll(origin, direction, radius, maxDistance, layerMask, q);
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SweepAll(ray.origin, ray.direction, radius, maxDistance, layerMask, q);
-        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(SphereCastAll(origin, radius, direction, maxDistance, layerMask, q), results);
         // A cast-all also reports what already overlaps the start (distance 0), as the engine does.
         static RaycastHit[] SweepAll(Vector3 origin, Vector3 dir, float radius, float maxDistance, int mask, QueryTriggerInteraction q)
         {
@@ -108,46 +101,6 @@ namespace UnityEngine
             foreach (var c in Colliders(layerMask, q)) { c.Sphere(out var ce, out var cr); if ((ce - position).sqrMagnitude <= (cr + radius) * (cr + radius)) r.Add(c); }
             return r.ToArray();
         }
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(OverlapSphere(position, radius, layerMask, q), results);
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => OverlapSphere(position, radius, layerMask, q).Length > 0;
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            if (orientation == default(Quaternion) && orientation.w == 0f) orientation = Quaternion.identity;
-            var inv = Quaternion.Inverse(orientation);
-            var r = new List<Collider>();
-            float low = center.y - Mathf.Abs((orientation * new Vector3(halfExtents.x, 0, 0)).y) - Mathf.Abs((orientation * new Vector3(0, halfExtents.y, 0)).y) - Mathf.Abs((orientation * new Vector3(0, 0, halfExtents.z)).y);
-            if ((layerMask & (1 << groundLayer)) != 0 && low <= 0f) r.Add(groundCollider);
-            foreach (var c in Colliders(layerMask, q))
-            {
-                c.Sphere(out var ce, out var cr);
-                var local = inv * (ce - center);
-                var closest = Vector3.Max(-halfExtents, Vector3.Min(halfExtents, local));
-                if ((closest - local).sqrMagnitude <= cr * cr) r.Add(c);
-            }
-            return r.ToArray();
-        }
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => OverlapBox(center, halfExtents, orientation, layerMask, q).Length > 0;
-        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            var seg = point1 - point0; var r = new List<Collider>();
-            if ((layerMask & (1 << groundLayer)) != 0 && Mathf.Min(point0.y, point1.y) - radius <= 0f) r.Add(groundCollider);
-            foreach (var c in Colliders(layerMask, q))
-            {
-                c.Sphere(out var ce, out var cr);
-                float t = seg.sqrMagnitude > 0 ? Mathf.Clamp01(Vector3.Dot(ce - point0, seg) / seg.sqrMagnitude) : 0f;
-                if ((point0 + seg * t - ce).sqrMagnitude <= (cr + radius) * (cr + radius)) r.Add(c);
-            }
-            return r.ToArray();
-        }
-        public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            var low = point1.y < point2.y ? point1 : point2;
-            return First(Sweep(low, direction, radius, maxDistance, layerMask, q), out hitInfo);
-        }
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
-        public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
-        public static bool GetIgnoreLayerCollision(int a, int b) => false;
-        public static void SyncTransforms() { }
         public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation) => collider.ClosestPoint(point);
     }
 
@@ -164,14 +117,12 @@ namespace UnityEngine
         bool en = true;
         public bool enabled { get => en; set => en = value; }
         public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
         public PhysicMaterial material { get; set; }
         public PhysicMaterial sharedMaterial { get => material; set => material = value; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
         internal virtual void Sphere(out Vector3 center, out float radius) { var b = bounds; center = b.center; radius = Mathf.Max(b.extents.x, Mathf.Max(b.extents.y, b.extents.z)); }
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
@@ -209,30 +160,9 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         public override Bounds bounds { get { var b = sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one); return new Bounds(transform.TransformPoint(b.center), Vector3.Scale(b.size, transform.lossyScale)); } }
     }
-    public class WheelCollider : Collider { }
-    public class TerrainCollider : Collider { }
 
-    public struct ContactPoint
-    {
-        public Vector3 point, normal;
-        public Collider thisCollider, otherCollider;
-        public float separation;
-    }
-    public class Collision
-    {
-        public Collider collider { get; set; }
-        public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
-        public GameObject gameObject => collider ? collider.gameObject : null;
-        public Transform transform => collider ? collider.transform : null;
-        public Vector3 relativeVelocity { get; set; }
-        public Vector3 impulse { get; set; }
-        public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
-        public int contactCount => contacts.Length;
-        public ContactPoint GetContact(int index) => contacts[index];
-    }
 
     public class Rigidbody : Component
     {
@@ -240,28 +170,14 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool freezeRotation { get; set; }
         public bool detectCollisions { get; set; } = true;
-        public float maxAngularVelocity { get; set; } = 7f;
-        public float maxDepenetrationVelocity { get; set; } = 1e10f;
-        public float sleepThreshold { get; set; } = 0.005f;
-        public Vector3 centerOfMass { get; set; }
-        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
-        public Vector3 inertiaTensor { get; set; } = Vector3.one;
         public RigidbodyConstraints constraints { get; set; }
-        public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         bool sleeping;
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
-        public void Sleep() => sleeping = true;
-        public void WakeUp() => sleeping = false;
-        public bool IsSleeping() => sleeping;
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             float dt = Time.fixedDeltaTime;
@@ -275,19 +191,6 @@ namespace UnityEngine
             sleeping = false;
         }
         public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
-        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(force, mode);
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => angularVelocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? torque / (mode == ForceMode.Impulse ? mass : 1f) : torque * Time.fixedDeltaTime / (mode == ForceMode.Force ? mass : 1f);
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(torque), mode);
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
-        {
-            var d = position - explosionPosition + Vector3.up * upwardsModifier; float m = d.magnitude;
-            if (explosionRadius > 0f && m > explosionRadius) return;
-            float f = explosionRadius > 0f ? explosionForce * (1f - m / explosionRadius) : explosionForce;
-            AddForce(m > 0f ? d / m * f : Vector3.up * f, mode);
-        }
-        public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
-        public Vector3 ClosestPointOnBounds(Vector3 position) { var c = GetComponent<Collider>(); return c ? c.ClosestPoint(position) : this.position; }
 
         internal static void Simulate(float dt)
         {
@@ -311,20 +214,4 @@ namespace UnityEngine
         }
     }
 
-    public class Joint : Component
-    {
-        public Rigidbody connectedBody { get; set; }
-        public Vector3 anchor { get; set; }
-        public Vector3 connectedAnchor { get; set; }
-        public bool autoConfigureConnectedAnchor { get; set; } = true;
-        public float breakForce { get; set; } = Mathf.Infinity;
-        public float breakTorque { get; set; } = Mathf.Infinity;
-        public bool enableCollision { get; set; }
-    }
-    public class FixedJoint : Joint { }
-    public class HingeJoint : Joint { public Vector3 axis { get; set; } = Vector3.right; }
-    public struct JointSpring { public float spring, damper, targetPosition; }
-    public class SpringJoint : Joint { public float spring { get; set; } = 10f; public float damper { get; set; } = 0.2f; public float minDistance { get; set; } public float maxDistance { get; set; } }
-    public class CharacterJoint : Joint { }
-    public class ConfigurableJoint : Joint { }
 }

@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum AKRESULT { AK_NotImplemented = 0, AK_Success = 1, AK_Fail = 2 }
+public enum AKRESULT { AK_NotImplemented = 0, AK_Success = 1, AK_Fail = 2, AK_FileNotFound = 66 }
 public enum AkCurveInterpolation { AkCurveInterpolation_Log3, AkCurveInterpolation_Sine, AkCurveInterpolation_Log1, AkCurveInterpolation_InvSCurve,
     AkCurveInterpolation_Linear, AkCurveInterpolation_SCurve, AkCurveInterpolation_Exp1, AkCurveInterpolation_SineRecip, AkCurveInterpolation_Exp3 }
 
@@ -11,7 +11,7 @@ public static class AkSoundEngine
     public struct Posted { public uint playingId; public string eventName; public GameObject gameObject; }
     public static readonly List<Posted> posted = new List<Posted>();
     public static readonly HashSet<uint> playing = new HashSet<uint>();
-    public static readonly List<string> loadedBanks = new List<string>();
+    public static readonly List<string> loadedBanks = new List<string>(), basePaths = new List<string>();
     public static readonly Dictionary<string, float> rtpcValues = new Dictionary<string, float>();
     private static uint nextPlayingId = 1;
 
@@ -35,9 +35,13 @@ public static class AkSoundEngine
     public static uint PostEvent(uint eventId, GameObject gameObject) => PostEvent(eventId.ToString(), gameObject);
     public static void StopPlayingID(uint playingId) => playing.Remove(playingId);
     public static void StopPlayingID(uint playingId, int transitionDuration, AkCurveInterpolation fadeCurve) => playing.Remove(playingId);
+    public static AKRESULT AddBasePath(string basePath) { basePaths.Add(basePath); return AKRESULT.AK_Success; }
+    // A bank loads when its file (name or name.bnk) stands in one of the base paths.
     public static AKRESULT LoadBank(string bankName, out uint bankId)
     {
         bankId = GetIDFromString(bankName);
+        bool found = basePaths.Exists(p => System.IO.File.Exists(System.IO.Path.Combine(p, bankName)) || System.IO.File.Exists(System.IO.Path.Combine(p, bankName + ".bnk")));
+        if (!found) return AKRESULT.AK_FileNotFound;
         if (!loadedBanks.Contains(bankName)) loadedBanks.Add(bankName);
         return AKRESULT.AK_Success;
     }

@@ -1,0 +1,182 @@
+// Stand-in for Unity animation (UnityEngine, UnityEngine.Animations): Animator keeps parameters, layers and the state each layer plays; controllers list their layers, states and clips; nothing is animated.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+
+    public class AnimatorControllerParameter
+    {
+        public string name;
+        public AnimatorControllerParameterType type;
+        public float defaultFloat; public int defaultInt; public bool defaultBool;
+        public int nameHash => Animator.StringToHash(name);
+    }
+
+    public class AnimationEvent
+    {
+        public float time, floatParameter;
+        public string functionName, stringParameter;
+    }
+
+    public class AnimationClip : Object
+    {
+        public float length { get; set; } = 1f;
+        public WrapMode wrapMode { get; set; }
+        List<AnimationEvent> evts = new List<AnimationEvent>();
+        internal override void AfterClone() => evts = new List<AnimationEvent>(evts);
+        public AnimationEvent[] events { get => evts.ToArray(); set => evts = new List<AnimationEvent>(value ?? new AnimationEvent[0]); }
+    }
+
+    /// <summary>A controller lists its layers (each with its states), parameters and clips; a blank placeholder has only the base layer and nothing else.</summary>
+    public class RuntimeAnimatorController : Object
+    {
+        public class Layer { public string name; public readonly Dictionary<int, string> states = new Dictionary<int, string>(); }
+        public readonly List<Layer> layers = new List<Layer> { new Layer { name = "Base Layer" } };
+        public readonly List<AnimatorControllerParameter> parameterList = new List<AnimatorControllerParameter>();
+        public readonly List<AnimationClip> clips = new List<AnimationClip>();
+        public virtual AnimationClip[] animationClips => clips.ToArray();
+        /// <summary>Host entry: declares a state (and its clip, named after it) on a layer, adding the layer when new.</summary>
+        public void AddState(string layer, string state, float length = 1f)
+        {
+            var l = layers.FirstOrDefault(x => x.name == layer);
+            if (l == null) layers.Add(l = new Layer { name = layer });
+            l.states[Animator.StringToHash(state)] = state;
+            if (!clips.Any(c => c.name == state)) clips.Add(new AnimationClip { name = state, length = length });
+        }
+        internal float LengthOf(string state) => clips.FirstOrDefault(c => c.name == state)?.length ?? 1f;
+    }
+
+    public class AnimatorOverrideController : RuntimeAnimatorController
+    {
+        readonly Dictionary<string, AnimationClip> overrides = new Dictionary<string, AnimationClip>();
+        RuntimeAnimatorController baseController;
+        public AnimatorOverrideController() { }
+        public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get => baseController;
+            set { baseController = value; layers.Clear(); parameterList.Clear(); clips.Clear(); if (value) { layers.AddRange(value.layers); parameterList.AddRange(value.parameterList); clips.AddRange(value.clips); } }
+        }
+        public AnimationClip this[string name] { get => overrides.TryGetValue(name, out var c) ? c : clips.FirstOrDefault(x => x.name == name); set => overrides[name] = value; }
+        public AnimationClip this[AnimationClip clip] { get => this[clip.name]; set => overrides[clip.name] = value; }
+        public override AnimationClip[] animationClips => clips.Select(c => overrides.TryGetValue(c.name, out var o) && o ? o : c).ToArray();
+        public int overridesCount => clips.Count;
+    }
+
+
+
+    public partial class Animator : Behaviour
+    {
+        class Playing { public int hash; public string name; public float start, fade; }
+        Dictionary<int, object> values = new Dictionary<int, object>();
+        Dictionary<int, float> weights = new Dictionary<int, float>();
+        Dictionary<int, Playing> playing = new Dictionary<int, Playing>();
+        internal override void AfterClone() { values = new Dictionary<int, object>(values); weights = new Dictionary<int, float>(weights); playing = new Dictionary<int, Playing>(playing); }
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public float speed { get; set; } = 1f;
+        public Vector3 velocity => Vector3.zero;
+        public Vector3 angularVelocity => Vector3.zero;
+
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (var b in System.Text.Encoding.UTF8.GetBytes(name ?? ""))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            return (int)~crc;
+        }
+
+        public AnimatorControllerParameter[] parameters => runtimeAnimatorController ? runtimeAnimatorController.parameterList.ToArray() : new AnimatorControllerParameter[0];
+
+        T Get<T>(int id, T def) => values.TryGetValue(id, out var v) && v is T t ? t : DefaultOf(id, def);
+        T DefaultOf<T>(int id, T def)
+        {
+            var p = parameters.FirstOrDefault(x => x.nameHash == id);
+            if (p == null) return def;
+            object d = typeof(T) == typeof(float) ? p.defaultFloat : typeof(T) == typeof(int) ? p.defaultInt : (object)p.defaultBool;
+            return (T)d;
+        }
+        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
+        public void SetFloat(int id, float value) => values[id] = value;
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(StringToHash(name), value, dampTime, deltaTime);
+        public void SetFloat(int id, float value, float dampTime, float deltaTime)
+        {
+            float cur = GetFloat(id);
+            values[id] = dampTime <= 0f ? value : cur + (value - cur) * Mathf.Clamp01(deltaTime / dampTime);
+        }
+        public float GetFloat(string name) => GetFloat(StringToHash(name));
+        public float GetFloat(int id) => Get(id, 0f);
+        public void SetBool(string name, bool value) => values[StringToHash(name)] = value;
+        public void SetBool(int id, bool value) => values[id] = value;
+        public bool GetBool(string name) => GetBool(StringToHash(name));
+        public bool GetBool(int id) => Get(id, false);
+        public int GetInteger(string name) => GetInteger(StringToHash(name));
+        public int GetInteger(int id) => Get(id, 0);
+        public void SetTrigger(string name) => values[StringToHash(name)] = true;
+        public void SetTrigger(int id) => values[id] = true;
+        public void ResetTrigger(string name) => values[StringToHash(name)] = false;
+        public void ResetTrigger(int id) => values[id] = false;
+        /// <summary>Whether a trigger was set and not reset (a host/test reading).</summary>
+        public bool IsTriggerSet(string name) => Get(StringToHash(name), false);
+
+        List<RuntimeAnimatorController.Layer> Layers => runtimeAnimatorController ? runtimeAnimatorController.layers : null;
+        public int GetLayerIndex(string layerName) => Layers?.FindIndex(l => l.name == layerName) ?? -1;
+        public bool HasState(int layerIndex, int stateID) => Layers != null && layerIndex >= 0 && layerIndex < Layers.Count && Layers[layerIndex].states.ContainsKey(stateID);
+
+        string NameOf(int layer, int hash)
+        {
+            if (Layers == null) return null;
+            if (layer >= 0 && layer < Layers.Count && Layers[layer].states.TryGetValue(hash, out var n)) return n;
+            foreach (var l in Layers) if (l.states.TryGetValue(hash, out n)) return n;
+            return null;
+        }
+        int LayerOf(int layer, int hash) { if (layer >= 0 || Layers == null) return Math.Max(0, layer); int i = Layers.FindIndex(l => l.states.ContainsKey(hash)); return Math.Max(0, i); }
+        void Start(int hash, string name, int layer, float fade, float normalizedTime)
+        {
+            layer = LayerOf(layer, hash);
+            name = name ?? NameOf(layer, hash);
+            float len = runtimeAnimatorController && name != null ? runtimeAnimatorController.LengthOf(name) : 1f;
+            float offset = float.IsNegativeInfinity(normalizedTime) || normalizedTime < 0f ? 0f : normalizedTime * len / Mathf.Max(speed, 1e-4f);
+            playing[layer] = new Playing { hash = hash, name = name, start = Time.time - offset, fade = fade };
+        }
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Start(StringToHash(stateName), stateName, layer, 0f, normalizedTime);
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => Start(stateNameHash, null, layer, 0f, normalizedTime);
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Start(StringToHash(stateName), stateName, layer, normalizedTransitionDuration, normalizedTimeOffset);
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Start(stateHashName, null, layer, normalizedTransitionDuration, normalizedTimeOffset);
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Start(StringToHash(stateName), stateName, layer, fixedTransitionDuration, 0f);
+        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Start(stateHashName, null, layer, fixedTransitionDuration, 0f);
+        /// <summary>The name of the state a layer plays (null when none or unnamed), a host/test reading.</summary>
+        public string PlayingState(int layer = 0) => playing.TryGetValue(layer, out var p) ? p.name : null;
+
+        public void Update(float deltaTime) { }
+    }
+
+
+    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+    public class AnimationState { public string name; public float time, speed = 1f, weight, length = 1f; public bool enabled; public WrapMode wrapMode; public AnimationClip clip; }
+    public class Animation : Behaviour
+    {
+        readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+        public AnimationClip clip { get; set; }
+        public WrapMode wrapMode { get; set; }
+        public bool isPlaying { get; private set; }
+        public AnimationState this[string name] => states.TryGetValue(name, out var s) ? s : null;
+        public bool Play() => isPlaying = clip;
+        public bool Play(string animation) => isPlaying = states.ContainsKey(animation);
+        public bool Play(PlayMode mode) => Play();
+        public void CrossFade(string animation, float fadeLength = 0.3f) => Play(animation);
+        public void Stop() => isPlaying = false;
+    }
+}
+
+namespace UnityEngine.Animations
+{
+    // Nothing of this namespace is called: it stands so that `using UnityEngine.Animations;` resolves.
+    public struct ConstraintSource { public Transform sourceTransform { get; set; } public float weight { get; set; } }
+}
