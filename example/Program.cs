@@ -1,5 +1,11 @@
-// The host's part: loads the plug-in as the mod loader does and prints what it registered.
+// The example: plays the host around the real plug-in and prints what happened.
 using System;
+using System.Linq;
+using RoR2;
+using RoR2.ContentManagement;
+using RoR2.Skills;
+using UnityEngine;
+using Console = System.Console;
 
 namespace Example
 {
@@ -7,8 +13,65 @@ namespace Example
     {
         public static int Main(string[] args)
         {
-            Console.WriteLine("example: host not yet written");
-            return 0;
+            Host.Load();
+            PrintRegistered();
+            PlaySkills();
+            Console.WriteLine(Engine.errors.Count == 0 ? "\nno engine errors" : $"\n{Engine.errors.Count} engine errors:\n" + string.Join("\n", Engine.errors.Take(5)));
+            return Engine.errors.Count == 0 ? 0 : 1;
+        }
+
+        static void PrintRegistered()
+        {
+            Console.WriteLine("== content registered by the plug-in ==");
+            var pack = ContentManager.allLoadedContentPacks.First(p => p.bodyPrefabs.Any(b => b.name == Host.SasukeBody));
+            var survivor = pack.survivorDefs.First();
+            Console.WriteLine($"survivor: {survivor.cachedName} body {survivor.bodyPrefab.name} display {(survivor.displayPrefab ? survivor.displayPrefab.name : "none")}"
+                + $" — {Language.GetString(survivor.displayNameToken)}");
+            Console.WriteLine("bodies: " + string.Join(", ", pack.bodyPrefabs.Select(b => b.name)));
+            Console.WriteLine("masters: " + string.Join(", ", pack.masterPrefabs.Select(b => b.name)));
+            var body = BodyCatalog.FindBodyPrefab(Host.SasukeBody);
+            var passive = body.GetComponent<SkillLocator>().passiveSkill;
+            Console.WriteLine($"passive: {Language.GetString(passive.skillNameToken)}");
+            foreach (var skill in body.GetComponents<GenericSkill>())
+            {
+                Console.WriteLine($"slot {skill.skillFamily.name}:");
+                foreach (var v in skill.skillFamily.variants)
+                    Console.WriteLine($"  {v.skillDef.skillName} ({Language.GetString(v.skillDef.skillNameToken)}) -> {v.skillDef.activationState.stateType?.Name} on {v.skillDef.activationStateMachineName}"
+                        + (v.unlockableDef ? $", locked by {v.unlockableDef.cachedName}" : ""));
+            }
+            var skins = body.GetComponentInChildren<ModelSkinController>()?.skins ?? new SkinDef[0];
+            Console.WriteLine("skins: " + string.Join(", ", skins.Select(s => Language.GetString(s.nameToken) + (s.unlockableDef ? $" ({s.unlockableDef.cachedName})" : ""))));
+            Console.WriteLine($"buffs ({pack.buffDefs.Count()}): " + string.Join(", ", pack.buffDefs.Select(b => b.name)));
+            Console.WriteLine("items: " + string.Join(", ", pack.itemDefs.Select(i => $"{i.name} ({Language.GetString(i.nameToken)}, {i.tier})")));
+            Console.WriteLine($"effects: {pack.effectDefs.Count()}, network sounds: {pack.networkSoundEventDefs.Count()}, states: {pack.entityStateTypes.Count()}, skills: {pack.skillDefs.Count()}");
+            Console.WriteLine("unlockables: " + string.Join(", ", pack.unlockableDefs.Select(u => u.cachedName)));
+            Console.WriteLine("achievements: " + string.Join(", ", AchievementManager.allAchievementDefs.Select(a => a.identifier)));
+            Console.WriteLine("console commands: " + string.Join(", ", RoR2.Console.allCommands.Select(c => c.commandName).Where(n => n.StartsWith("tkboss"))));
+            foreach (var lang in new[] { "es-419", "es-ES" })
+                Console.WriteLine($"name in {lang}: {Language.GetString("QUANENIA_SASUKEMANGEKYOU_PRIMARY_KUSANAGI_NAME", lang)}");
+        }
+
+        static void PlaySkills()
+        {
+            Console.WriteLine("\n== a stage: Sasuke and an enemy ==");
+            Host.StartStage();
+            var sasuke = Host.SpawnSasuke(Vector3.zero);
+            var enemy = Host.SpawnEnemy(new Vector3(0f, 0f, 3f));
+            Console.WriteLine($"spawned {sasuke.name} (team {sasuke.teamComponent.teamIndex}, {sasuke.healthComponent.health:0} hp) and {enemy.name} ({enemy.healthComponent.health:0} hp)");
+            Host.Run(0.1f);
+            Console.WriteLine($"Body machine: {Host.StateOf(sasuke, "Body")}");
+            Host.Run(3f);
+            Console.WriteLine($"after the intro: {Host.StateOf(sasuke, "Body")}");
+            string[] names = { "", "primary", "secondary", "utility", "special" };
+            for (int i = 1; i <= 4; i++)
+            {
+                Host.Aim(sasuke, enemy);
+                float before = enemy.healthComponent.health;
+                Host.Button(sasuke, i, true); Host.Run(Host.Frame);
+                string weapon = Host.StateOf(sasuke, "Weapon"), bodyState = Host.StateOf(sasuke, "Body");
+                Host.Press(sasuke, i, 0.4f, 1.5f);
+                Console.WriteLine($"{names[i]} ({sasuke.skillLocator.GetSkill((SkillSlot)(i - 1)).skillDef.skillName}): Body {bodyState}, Weapon {weapon}; enemy {before:0} -> {enemy.healthComponent.health:0} hp");
+            }
         }
     }
 }

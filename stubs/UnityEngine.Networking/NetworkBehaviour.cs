@@ -36,7 +36,6 @@ namespace UnityEngine.Networking
         public bool serverOnly, localPlayerAuthority = true;
         public NetworkInstanceId netId { get { if (id.IsEmpty()) id = NetworkServer.IdOf(gameObject); return id; } }
         internal void SetId(NetworkInstanceId v) => id = v;
-        public NetworkHash128 assetId { get; set; }
         public bool hasAuthority => true;
         public bool isLocalPlayer => true;
         internal override void AfterClone() => id = default;

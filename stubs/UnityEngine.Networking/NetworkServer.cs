@@ -22,11 +22,6 @@ namespace UnityEngine.Networking
         public override string ToString() => v.ToString();
     }
 
-    [Serializable]
-    public struct NetworkHash128
-    {
-        public byte i0, i1, i2, i3, i4, i5, i6, i7, i8, i9, i10, i11, i12, i13, i14, i15;
-    }
 
     public class NetworkConnection
     {
@@ -39,16 +34,7 @@ namespace UnityEngine.Networking
 
     public abstract class MessageBase
     {
-        public virtual void Deserialize(NetworkReader reader) { }
         public virtual void Serialize(NetworkWriter writer) { }
-    }
-    public class StringMessage : MessageBase
-    {
-        public string value;
-        public StringMessage() { }
-        public StringMessage(string v) { value = v; }
-        public override void Serialize(NetworkWriter w) => w.Write(value);
-        public override void Deserialize(NetworkReader r) => value = r.ReadString();
     }
     public class NetworkMessage
     {
@@ -91,7 +77,6 @@ namespace UnityEngine.Networking
             if (ni) ni.SetId(id);
             foreach (var nb in obj.GetComponents<NetworkBehaviour>()) { nb.OnStartServer(); nb.OnStartClient(); nb.OnStartAuthority(); }
         }
-        public static void Spawn(GameObject obj, NetworkHash128 assetId) => Spawn(obj);
         public static void Destroy(GameObject obj) { if (!obj) return; foreach (var nb in obj.GetComponents<NetworkBehaviour>()) nb.OnNetworkDestroy(); Object.Destroy(obj); }
 
         internal static bool Deliver(short msgType, MessageBase msg, NetworkConnection conn)
@@ -117,11 +102,4 @@ namespace UnityEngine.Networking
         }
     }
 
-    [AttributeUsage(AttributeTargets.Method)] public class ServerAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public class ServerCallbackAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public class ClientAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public class ClientCallbackAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class SyncVarAttribute : Attribute { public string hook; }
-    [AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { public int channel; }
-    [AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { public int channel; }
 }

@@ -38,7 +38,6 @@ namespace UnityEngine.Networking
         public void Write(Ray v) { Write(v.origin); Write(v.direction); }
         public void Write(Matrix4x4 v) { for (int i = 0; i < 16; i++) Write(v[i % 4, i / 4]); }
         public void Write(NetworkInstanceId v) => WritePackedUInt32(v.Value);
-        public void Write(NetworkHash128 v) { foreach (var b in new[] { v.i0, v.i1, v.i2, v.i3, v.i4, v.i5, v.i6, v.i7, v.i8, v.i9, v.i10, v.i11, v.i12, v.i13, v.i14, v.i15 }) Write(b); }
         public void Write(GameObject value) => Write(value ? NetworkServer.IdOf(value) : NetworkInstanceId.Zero);
         public void Write(Transform value) => Write(value ? value.gameObject : null);
         public void Write(NetworkIdentity value) => Write(value ? value.gameObject : null);

@@ -38,20 +38,7 @@ namespace UnityEngine.UI
         public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public override Texture mainTexture => texture;
     }
-    public class Text : MaskableGraphic
-    {
-        public string text { get; set; } = "";
-        public Font font { get; set; }
-        public int fontSize { get; set; } = 14;
-        public FontStyle fontStyle { get; set; }
-        public TextAnchor alignment { get; set; }
-        public float lineSpacing { get; set; } = 1f;
-        public float preferredWidth => text.Length * fontSize * 0.5f;
-        public float preferredHeight => fontSize * lineSpacing;
-    }
 
-    public class Shadow : UIBehaviour { public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f); public Vector2 effectDistance { get; set; } = new Vector2(1, -1); public bool useGraphicAlpha { get; set; } = true; }
-    public class Outline : Shadow { }
 
 
     public interface ILayoutElement { float minWidth { get; } float preferredWidth { get; } float flexibleWidth { get; } float minHeight { get; } float preferredHeight { get; } float flexibleHeight { get; } int layoutPriority { get; } }

@@ -49,22 +49,6 @@ namespace UnityEngine
         internal float LengthOf(string state) => clips.FirstOrDefault(c => c.name == state)?.length ?? 1f;
     }
 
-    public class AnimatorOverrideController : RuntimeAnimatorController
-    {
-        readonly Dictionary<string, AnimationClip> overrides = new Dictionary<string, AnimationClip>();
-        RuntimeAnimatorController baseController;
-        public AnimatorOverrideController() { }
-        public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
-        public RuntimeAnimatorController runtimeAnimatorController
-        {
-            get => baseController;
-            set { baseController = value; layers.Clear(); parameterList.Clear(); clips.Clear(); if (value) { layers.AddRange(value.layers); parameterList.AddRange(value.parameterList); clips.AddRange(value.clips); } }
-        }
-        public AnimationClip this[string name] { get => overrides.TryGetValue(name, out var c) ? c : clips.FirstOrDefault(x => x.name == name); set => overrides[name] = value; }
-        public AnimationClip this[AnimationClip clip] { get => this[clip.name]; set => overrides[clip.name] = value; }
-        public override AnimationClip[] animationClips => clips.Select(c => overrides.TryGetValue(c.name, out var o) && o ? o : c).ToArray();
-        public int overridesCount => clips.Count;
-    }
 
 
 
@@ -158,21 +142,6 @@ namespace UnityEngine
     }
 
 
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-    public class AnimationState { public string name; public float time, speed = 1f, weight, length = 1f; public bool enabled; public WrapMode wrapMode; public AnimationClip clip; }
-    public class Animation : Behaviour
-    {
-        readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
-        public AnimationClip clip { get; set; }
-        public WrapMode wrapMode { get; set; }
-        public bool isPlaying { get; private set; }
-        public AnimationState this[string name] => states.TryGetValue(name, out var s) ? s : null;
-        public bool Play() => isPlaying = clip;
-        public bool Play(string animation) => isPlaying = states.ContainsKey(animation);
-        public bool Play(PlayMode mode) => Play();
-        public void CrossFade(string animation, float fadeLength = 0.3f) => Play(animation);
-        public void Stop() => isPlaying = false;
-    }
 }
 
 namespace UnityEngine.Animations

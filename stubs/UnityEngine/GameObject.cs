@@ -205,13 +205,6 @@ namespace UnityEngine
         internal bool Holds(IEnumerator e) => stack.Contains(e);
     }
     public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float end;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; end = Time.unscaledTime + time; }
-        public override bool keepWaiting => Time.unscaledTime < end;
-    }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
@@ -221,8 +214,6 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public void Reset() { }
     }
-    public sealed class WaitUntil : CustomYieldInstruction { readonly Func<bool> p; public WaitUntil(Func<bool> predicate) { p = predicate; } public override bool keepWaiting => !p(); }
-    public sealed class WaitWhile : CustomYieldInstruction { readonly Func<bool> p; public WaitWhile(Func<bool> predicate) { p = predicate; } public override bool keepWaiting => p(); }
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; } = true;

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
     public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
@@ -35,7 +34,6 @@ namespace UnityEngine
         int count;
         bool AutoPlay() { if (!started) { started = true; if (main.playOnAwake && gameObject.inWorld) Begin(); } return true; }
         void Begin() { playing = emitting = true; paused = false; playStart = Time.time; }
-        public bool isPlaying { get { AutoPlay(); return playing && !paused && (main.loop || Time.time - playStart < main.duration + main.startLifetimeMultiplier); } }
         public float time { get => playing ? Time.time - playStart : 0f; set => playStart = Time.time - value; }
 
         IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
@@ -61,9 +59,6 @@ namespace UnityEngine
         public EmissionModule emission => new EmissionModule { d = M("emission") };
         public ShapeModule shape => new ShapeModule { d = M("shape") };
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule { d = M("col") };
-        public NoiseModule noise => new NoiseModule { d = M("noise") };
-        public TrailModule trails => new TrailModule { d = M("trails") };
-        public LightsModule lights => new LightsModule { d = M("lights") };
 
         public struct MinMaxCurve
         {
@@ -109,8 +104,6 @@ namespace UnityEngine
             public float duration { get => d.G(5f); set => d.S(value); }
             public bool loop { get => d.G(true); set => d.S(value); }
             public bool playOnAwake { get => d.G(true); set => d.S(value); }
-            public MinMaxCurve startLifetime { get => d.G<MinMaxCurve>(5f); set => d.S(value); }
-            public float startLifetimeMultiplier { get => startLifetime.Scale; set => startLifetime = startLifetime.Scaled(value); }
             public MinMaxCurve startSize { get => d.G<MinMaxCurve>(1f); set => d.S(value); }
             public float startSizeMultiplier { get => startSize.Scale; set => startSize = startSize.Scaled(value); }
             public MinMaxGradient startColor { get => d.G<MinMaxGradient>(Color.white); set => d.S(value); }
@@ -155,32 +148,12 @@ namespace UnityEngine
             public bool enabled { get => d.G(false); set => d.S(value); }
             public MinMaxGradient color { get => d.G<MinMaxGradient>(Color.white); set => d.S(value); }
         }
-        public struct NoiseModule
-        {
-            internal Data d;
-            public bool enabled { get => d.G(false); set => d.S(value); }
-            public MinMaxCurve strength { get => d.G<MinMaxCurve>(1f); set => d.S(value); }
-            public float frequency { get => d.G(0.5f); set => d.S(value); }
-        }
-        public struct TrailModule
-        {
-            internal Data d;
-            public bool enabled { get => d.G(false); set => d.S(value); }
-            public MinMaxCurve lifetime { get => d.G<MinMaxCurve>(1f); set => d.S(value); }
-        }
-        public struct LightsModule
-        {
-            internal Data d;
-            public bool enabled { get => d.G(false); set => d.S(value); }
-            public Light light { get => d.G<Light>(null); set => d.S(value); }
-        }
         public struct EmitParams
         {
             Vector3 pos, vel; float life, size; Color32 col;
             bool hasPos, hasVel, hasLife, hasSize, hasCol;
             public Vector3 position { get => pos; set { pos = value; hasPos = true; } }
             public Vector3 velocity { get => vel; set { vel = value; hasVel = true; } }
-            public float startLifetime { get => life; set { life = value; hasLife = true; } }
             public float startSize { get => size; set { size = value; hasSize = true; } }
             public Color32 startColor { get => col; set { col = value; hasCol = true; } }
             public float rotation { get; set; }

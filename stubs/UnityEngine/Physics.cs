@@ -8,7 +8,6 @@ namespace UnityEngine
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
     [Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
-    public enum PhysicMaterialCombine { Average, Minimum = 2, Multiply = 1, Maximum = 3 }
 
     public partial struct RaycastHit
     {
@@ -104,21 +103,12 @@ namespace UnityEngine
         public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation) => collider.ClosestPoint(point);
     }
 
-    public class PhysicMaterial : Object
-    {
-        public float dynamicFriction = 0.6f, staticFriction = 0.6f, bounciness;
-        public PhysicMaterialCombine frictionCombine, bounceCombine;
-        public PhysicMaterial() { }
-        public PhysicMaterial(string name) { this.name = name; }
-    }
 
     public partial class Collider : Component
     {
         bool en = true;
         public bool enabled { get => en; set => en = value; }
         public bool isTrigger { get; set; }
-        public PhysicMaterial material { get; set; }
-        public PhysicMaterial sharedMaterial { get => material; set => material = value; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
         internal virtual void Sphere(out Vector3 center, out float radius) { var b = bounds; center = b.center; radius = Mathf.Max(b.extents.x, Mathf.Max(b.extents.y, b.extents.z)); }

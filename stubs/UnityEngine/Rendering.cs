@@ -8,10 +8,8 @@ namespace UnityEngine
 {
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAHalf = 17, RGBAFloat = 20, DXT1 = 10, DXT5 = 12, BC7 = 25 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RHalf = 15, RFloat = 14 }
     public enum LightType { Spot, Directional, Point, Area, Rectangle = 3, Disc }
     public enum LightShadows { None, Hard, Soft }
-    public enum LightRenderMode { Auto, ForcePixel, ForceVertex }
     public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment, Static }
     public enum LineAlignment { View, Local, TransformZ = 1 }
     public enum SpriteMeshType { FullRect, Tight }
@@ -137,14 +135,6 @@ namespace UnityEngine
         public bool Resize(int w, int h) { width = w; height = h; px = new Color[w * h]; return true; }
     }
 
-    public class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
-        public static RenderTexture active { get; set; }
-        public bool Create() => true;
-        public void Release() { }
-    }
 
     public partial class Sprite : Object
     {
@@ -266,12 +256,6 @@ namespace UnityEngine
             mesh.RecalculateBounds();
         }
     }
-    public class SpriteRenderer : Renderer
-    {
-        public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
-        public Vector2 size { get; set; } = Vector2.one;
-    }
 
     public class LineRenderer : Renderer
     {
@@ -313,7 +297,6 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public LightShadows shadows { get; set; }
-        public LightRenderMode renderMode { get; set; }
         public Flare flare { get; set; }
     }
     public class Flare : Object { }
@@ -322,23 +305,12 @@ namespace UnityEngine
     {
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Object.FindObjectOfType<Camera>();
         public static Camera current => main;
-        public float fieldOfView { get; set; } = 60f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height);
         public int pixelWidth => (int)pixelRect.width;
         public int pixelHeight => (int)pixelRect.height;
         public float aspect { get => pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; set { } }
-        public Vector3 WorldToViewportPoint(Vector3 p)
-        {
-            var l = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-            if (orthographic) return new Vector3(0.5f + l.x / (2f * orthographicSize * aspect), 0.5f + l.y / (2f * orthographicSize), l.z);
-            float h = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * (l.z == 0 ? 1e-6f : l.z);
-            return new Vector3(0.5f + l.x / (2f * h * aspect), 0.5f + l.y / (2f * h), l.z);
-        }
-        public Vector3 WorldToScreenPoint(Vector3 p) { var v = WorldToViewportPoint(p); var r = pixelRect; return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z); }
     }
 
 }

@@ -4,12 +4,9 @@ using System;
 namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
     public class RectTransform : Transform
     {
-        public enum Edge { Left, Right, Top, Bottom }
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
@@ -36,36 +33,5 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }
     }
-    public class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-    }
-    public class CanvasRenderer : Component
-    {
-        Color c = Color.white; float a = 1f;
-        public bool cull { get; set; }
-        public void SetColor(Color color) => c = color;
-        public Color GetColor() => c;
-        public void Clear() { }
-    }
 
-    public class Font : Object
-    {
-        public Font() { }
-        public Font(string name) { this.name = name; }
-        public int fontSize { get; set; } = 16;
-        public Material material { get; set; }
-    }
-    public class TextAsset : Object
-    {
-        public TextAsset() { }
-        public TextAsset(string text) { this.text = text; }
-        public string text { get; } = "";
-    }
-    public static class GUI
-    {
-        public static Color color { get; set; } = Color.white;
-        public static int depth { get; set; }
-        public static void Box(Rect position, string text) { }
-    }
 }
