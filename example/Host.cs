@@ -24,7 +24,9 @@ namespace Example
         {
             if (plugin) return plugin;
             BepInEx.Logging.ManualLogSource.LogEvent += (source, level, data) => log.Add($"[{level}] {data}");
-            plugin = new GameObject("BepInEx_Manager").AddComponent<SasukeMangekyouPlugin>();
+            var manager = new GameObject("BepInEx_Manager");
+            Object.DontDestroyOnLoad(manager);
+            plugin = manager.AddComponent<SasukeMangekyouPlugin>();
             ContentManager.LoadContent();
             RoR2Application.FinishLoad();
             return plugin;

@@ -1,11 +1,13 @@
 // The example: plays the host around the real plug-in and prints what happened.
 using System;
 using System.Linq;
+using KizunaMod;
 using RoR2;
 using RoR2.ContentManagement;
 using RoR2.Skills;
 using UnityEngine;
 using Console = System.Console;
+using Object = UnityEngine.Object;
 
 namespace Example
 {
@@ -16,6 +18,8 @@ namespace Example
             Host.Load();
             PrintRegistered();
             PlaySkills();
+            PlayBonds();
+            PlayBoss();
             Console.WriteLine(Engine.errors.Count == 0 ? "\nno engine errors" : $"\n{Engine.errors.Count} engine errors:\n" + string.Join("\n", Engine.errors.Take(5)));
             return Engine.errors.Count == 0 ? 0 : 1;
         }
@@ -56,21 +60,60 @@ namespace Example
             Console.WriteLine("\n== a stage: Sasuke and an enemy ==");
             Host.StartStage();
             var sasuke = Host.SpawnSasuke(Vector3.zero);
-            var enemy = Host.SpawnEnemy(new Vector3(0f, 0f, 3f));
-            Console.WriteLine($"spawned {sasuke.name} (team {sasuke.teamComponent.teamIndex}, {sasuke.healthComponent.health:0} hp) and {enemy.name} ({enemy.healthComponent.health:0} hp)");
             Host.Run(0.1f);
-            Console.WriteLine($"Body machine: {Host.StateOf(sasuke, "Body")}");
+            Console.WriteLine($"spawned {sasuke.name} (team {sasuke.teamComponent.teamIndex}, {sasuke.healthComponent.health:0} hp), Body machine: {Host.StateOf(sasuke, "Body")}");
             Host.Run(3f);
             Console.WriteLine($"after the intro: {Host.StateOf(sasuke, "Body")}");
             string[] names = { "", "primary", "secondary", "utility", "special" };
             for (int i = 1; i <= 4; i++)
             {
+                var enemy = Host.SpawnEnemy(new Vector3(0f, 0f, 3f));
+                Host.Run(0.1f);
                 Host.Aim(sasuke, enemy);
                 float before = enemy.healthComponent.health;
                 Host.Button(sasuke, i, true); Host.Run(Host.Frame);
                 string weapon = Host.StateOf(sasuke, "Weapon"), bodyState = Host.StateOf(sasuke, "Body");
                 Host.Press(sasuke, i, 0.4f, 1.5f);
-                Console.WriteLine($"{names[i]} ({sasuke.skillLocator.GetSkill((SkillSlot)(i - 1)).skillDef.skillName}): Body {bodyState}, Weapon {weapon}; enemy {before:0} -> {enemy.healthComponent.health:0} hp");
+                Console.WriteLine($"{names[i]} ({sasuke.skillLocator.GetSkill((SkillSlot)(i - 1)).skillDef.skillName}): Body {bodyState}, Weapon {weapon}; enemy {before:0} -> {(enemy ? enemy.healthComponent.health : 0):0} hp");
+                if (enemy) Object.Destroy(enemy.gameObject);
+                sasuke.characterMotor.Motor.SetPosition(Vector3.zero);
+                Host.Run(2f);
+            }
+        }
+
+        static void PlayBonds()
+        {
+            Console.WriteLine("\n== bond parts: two of him and a foe ==");
+            foreach (var combo in new[] { "EntonRasenShuriken", "HawkCrossCut", "TeamSevenFuma", "BlackKunai", "Eclipse", "KagutsuchiBlade", "MirrorAmaterasu", "UnquenchedFlames" })
+            {
+                Host.StartStage();
+                var a = Host.SpawnSasuke(Vector3.zero);
+                var b = Host.SpawnSasuke(new Vector3(2f, 0f, 0f));
+                var foe = Host.SpawnEnemy(new Vector3(0f, 0f, 8f));
+                Host.Run(3f);
+                var part = Kizuna.Start(combo, a, b);
+                Host.Run(0.1f);
+                string during = Host.StateOf(a, "Body");
+                Host.Run(4f);
+                Console.WriteLine($"{combo}: {(part != null ? during : "not started")} -> {Host.StateOf(a, "Body")}; foe {(foe ? foe.healthComponent.health : 0):0}/{(foe ? foe.healthComponent.fullHealth : 0):0} hp");
+            }
+        }
+
+        static void PlayBoss()
+        {
+            Console.WriteLine("\n== the rival boss ==");
+            Host.StartStage();
+            var sasuke = Host.SpawnSasuke(new Vector3(0f, 0f, -20f));
+            var boss = KizunaRivals.Spawn("Sage", Vector3.zero).GetBody();
+            Host.Run(0.1f);
+            Console.WriteLine($"spawned {boss.name}: {Host.StateOf(boss, "Body")}, {boss.healthComponent.health:0} hp");
+            var user = LocalUserManager.GetFirstLocalUser().currentNetworkUser;
+            foreach (var cmd in new[] { "tkboss_read", "tkboss_hurt 0.5", "tkboss_ribs", "tkboss_pattern", "tkboss_branch" })
+            {
+                int from = Host.log.Count;
+                RoR2.Console.instance.SubmitCmd(user, cmd);
+                Host.Run(2f);
+                Console.WriteLine($"> {cmd}: {Host.StateOf(boss, "Body")}, {(boss ? boss.healthComponent.health : 0):0} hp" + string.Concat(Host.log.Skip(from).Take(3).Select(l => "\n    " + l)));
             }
         }
     }

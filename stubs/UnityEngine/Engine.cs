@@ -41,7 +41,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var g in all.ToArray()) if (!g.InPrefab()) { g.destroyed = true; foreach (var c in g.comps) c.destroyed = true; }
+            foreach (var g in all.ToArray()) if (!g.InPrefab() && !g.Kept()) { g.destroyed = true; foreach (var c in g.comps) c.destroyed = true; }
             all.RemoveAll(g => g.destroyed);
             routines.Clear(); invokes.Clear(); doomed.Clear(); errors.Clear();
             Time.Reset(); Input.Reset(); all.Remove(Physics.ground); Physics.ground = null;

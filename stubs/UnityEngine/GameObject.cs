@@ -15,9 +15,11 @@ namespace UnityEngine
         internal Transform t;
         internal bool building;
         bool prefab;
+        internal bool kept;
         /// <summary>Host/R2API entry: a prefab (and everything under it) is out of the live world and gets no engine messages.</summary>
         public bool isPrefab { get => prefab; set => prefab = value; }
         public bool inWorld => !destroyed && !InPrefab();
+        internal bool Kept() { var x = t; while (x.parentT != null) x = x.parentT; return x.gameObject.kept; }
         internal bool InPrefab() { for (var x = t; x != null; x = x.parentT) if (x.gameObject.prefab) return true; return false; }
 
         public GameObject() : this("New Game Object") { }
