@@ -88,6 +88,13 @@ namespace Example
             }
         }
 
+        /// <summary>Presses and lets go of the form key (the config's default, X).</summary>
+        public static void FormKey()
+        {
+            Input.SetKey(KeyCode.X, true); Engine.Step(Frame);
+            Input.SetKey(KeyCode.X, false); Engine.Step(Frame);
+        }
+
         public static void Aim(CharacterBody body, CharacterBody target) =>
             body.inputBank.aimDirection = target.corePosition - body.inputBank.aimOrigin;
 

@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using KizunaMod;
 using RoR2;
+using SasukeMangekyouMod.Forms;
 using RoR2.ContentManagement;
 using RoR2.Skills;
 using UnityEngine;
@@ -18,6 +19,7 @@ namespace Example
             Host.Load();
             PrintRegistered();
             PlaySkills();
+            PlayForms();
             PlayBonds();
             PlayBoss();
             Console.WriteLine(Engine.errors.Count == 0 ? "\nno engine errors" : $"\n{Engine.errors.Count} engine errors:\n" + string.Join("\n", Engine.errors.Take(5)));
@@ -78,6 +80,30 @@ namespace Example
                 if (enemy) Object.Destroy(enemy.gameObject);
                 sasuke.characterMotor.Motor.SetPosition(Vector3.zero);
                 Host.Run(2f);
+            }
+        }
+
+        static void PlayForms()
+        {
+            Console.WriteLine("\n== the forms ==");
+            foreach (var (name, choice, mastery) in new[] { ("Mangekyou", 0, 0), ("Susanoo", 1, 0), ("Susanoo at mastery 20 (Ems)", 1, 20) })
+            {
+                Host.StartStage();
+                var sasuke = Host.SpawnSasuke(Vector3.zero, (4, choice));
+                Host.Run(3f);
+                FormMastery.AddLevels(sasuke, mastery - FormMastery.Level(sasuke));
+                FormGauge.Add(sasuke, 30f);
+                Host.FormKey();
+                Host.Run(0.2f);
+                string entered = Host.StateOf(sasuke, "Body");
+                Host.Run(1.5f);
+                string slots = string.Join(", ", sasuke.skillLocator.allSkills.Take(4).Select(k => k.skillDef.skillName));
+                float gauge = FormGauge.Of(sasuke).value;
+                Host.FormKey();
+                Host.Run(0.2f);
+                string left = Host.StateOf(sasuke, "Body");
+                Host.Run(3f);
+                Console.WriteLine($"{name}: key with 30 gauge -> {entered}; skills {slots}; gauge after 1.7 s {gauge:0.0}; key again -> {left}, gauge {FormGauge.Of(sasuke).value:0}, in form {FormController.Shown(sasuke)}");
             }
         }
 

@@ -12,24 +12,30 @@ namespace Tests
         readonly ITestOutputHelper o;
         public ScratchTskills(ITestOutputHelper o) { this.o = o; }
 
-        [Fact]
-        public void Explore()
+        void Trace(CharacterBody s, CharacterBody e, float t)
         {
-            Host.StartStage();
-            var s = Host.SpawnSasuke(Vector3.zero);
-            var e = Host.SpawnEnemy(new Vector3(0, 0, 3));
-            Host.Run(1.2f);
-            o.WriteLine($"body {Host.StateOf(s, "Body")} hp {e.healthComponent.health} sts {e.GetComponent<SetStateOnHurt>() != null}");
-            Host.Aim(s, e);
-            for (int i = 0; i < 5; i++)
+            for (float x = 0; x < t; x += Host.Frame * 3)
             {
-                Host.Button(s, 1, true); Host.Run(Host.Frame); Host.Button(s, 1, false); Host.Run(Host.Frame);
-                var st = EntityStateMachine.FindByCustomName(s.gameObject, "Weapon").state;
-                o.WriteLine($"{i}: {st?.GetType().Name} {(st as SasukeMangekyouMod.Modules.BaseStates.BaseMeleeAttack)?.swingIndex} hp {e.healthComponent.health}");
-                Host.Run(0.45f);
-                o.WriteLine($"   after hp {e.healthComponent.health} slowed {s.HasBuff(SasukeMangekyouMod.Survivors.SasukeMangekyou.SasukeBuffs.slowedBuff)} mark {e.HasBuff(SasukeMangekyouMod.Survivors.SasukeMangekyou.SasukeBuffs.sharinganMarkBuff)} pos {s.transform.position}");
+                Host.Run(Host.Frame * 3);
+                o.WriteLine($"{x:0.00} body {Host.StateOf(s, "Body")} weapon {Host.StateOf(s, "Weapon")} pos {s.transform.position} v {s.characterMotor.velocity} ehp {e.healthComponent.health:0.0}");
             }
-            o.WriteLine(string.Join("\n", Host.log.TakeLast(10)));
+        }
+        [Fact]
+        public void Chidori()
+        {
+            var s = SkillTests.Sasuke();
+            var e = SkillTests.Enemy(0f, 6f);
+            Host.Aim(s, e);
+            SkillTests.Tap(s, 2);
+            Trace(s, e, 1f);
+            o.WriteLine("blade");
+            var e2 = SkillTests.Enemy(0f, 20f);
+            Host.Aim(s, e2);
+            s.skillLocator.secondary.Reset();
+            Host.Button(s, 2, true);
+            Trace(s, e2, 0.7f);
+            Host.Button(s, 2, false);
+            Trace(s, e2, 1f);
             o.WriteLine(string.Join("\n", Engine.errors.Take(5)));
         }
     }

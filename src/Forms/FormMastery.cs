@@ -12,7 +12,7 @@ namespace SasukeMangekyouMod.Forms
 
         public static void Init()
         {
-            level = Config.BindAndOptions("Mastery", "Form mastery", 0, "The level of form mastery reached; raised by play", false);
+            level = Config.BindAndOptions("Mastery", "Form mastery", 0, "The form mastery reached: a boss felled in a form adds 1, a beaten rival its phases", false);
         }
 
         public static void AddHooks()

@@ -77,6 +77,7 @@ namespace RoR2.ContentManagement
     {
         public static event Action<AddContentPackProviderDelegate> collectContentPackProviders;
         private static readonly List<ContentPack> packs = new List<ContentPack>();
+        private static readonly string[] gameBodies = { "CommandoBody", "BrotherHurtBody" };
         public static IReadOnlyList<ContentPack> allLoadedContentPacks => packs;
 
         // The host's entry: collects the providers, runs them to the end, fills the catalogs, then finds the achievements.
@@ -95,7 +96,8 @@ namespace RoR2.ContentManagement
             }
             foreach (var p in providers) Run(p.FinalizeAsync(new FinalizeAsyncArgs()));
 
-            BodyCatalog.SetBodyPrefabs(All(c => c.bodyPrefabs));
+            // The game's own bodies (those its callers name) stand in the catalog beside the mods'.
+            BodyCatalog.SetBodyPrefabs(All(c => c.bodyPrefabs).Concat(gameBodies.Select(n => LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/" + n))).ToArray());
             MasterCatalog.SetMasterPrefabs(All(c => c.masterPrefabs));
             SurvivorCatalog.SetSurvivorDefs(All(c => c.survivorDefs));
             BuffCatalog.SetBuffDefs(All(c => c.buffDefs));

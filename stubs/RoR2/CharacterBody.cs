@@ -27,6 +27,7 @@ namespace RoR2
 
         public string baseNameToken, subtitleNameToken;
         public BodyIndex bodyIndex = BodyIndex.None;
+        public uint skinIndex;
         public BodyFlags bodyFlags;
         public HullClassification hullClassification;
         public SerializableEntityStateType preferredInitialStateType;

@@ -30,6 +30,7 @@ namespace RoR2
             var go = UnityEngine.Object.Instantiate(bodyPrefab, position, rotation);
             var body = go.GetComponent<CharacterBody>();
             body.masterObject = gameObject;
+            body.skinIndex = loadout.bodyLoadoutManager.GetSkinIndex(body.bodyIndex);
             var team = go.GetComponent<TeamComponent>();
             if (team) team.teamIndex = teamIndex;
             bodyInstanceObject = go;

@@ -67,6 +67,8 @@ namespace RoR2
     {
         public SkinDef[] skins = new SkinDef[0];
         public int currentSkinIndex { get; private set; } = -1;
+        // The body's model wears the skin its master picked.
+        void Start() { var m = GetComponent<CharacterModel>(); if (m && m.body) ApplySkin((int)m.body.skinIndex); }
         public void ApplySkin(int skinIndex)
         {
             if (skinIndex < 0 || skinIndex >= skins.Length || !skins[skinIndex]) return;
