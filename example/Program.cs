@@ -4,6 +4,7 @@ using System.Linq;
 using KizunaMod;
 using RoR2;
 using SasukeMangekyouMod.Forms;
+using SasukeMangekyouMod.Survivors.SasukeMangekyou.Items;
 using RoR2.ContentManagement;
 using RoR2.Skills;
 using UnityEngine;
@@ -19,6 +20,7 @@ namespace Example
             Host.Load();
             PrintRegistered();
             PlaySkills();
+            PlayVoiceItemsAndUnlocks();
             PlayForms();
             PlayBonds();
             PlayBoss();
@@ -62,9 +64,10 @@ namespace Example
             Console.WriteLine("\n== a stage: Sasuke and an enemy ==");
             Host.StartStage();
             var sasuke = Host.SpawnSasuke(Vector3.zero);
+            sasuke.SetBodyStateToPreferredInitialState();   // the game's first entry of a player without a pod
             Host.Run(0.1f);
             Console.WriteLine($"spawned {sasuke.name} (team {sasuke.teamComponent.teamIndex}, {sasuke.healthComponent.health:0} hp), Body machine: {Host.StateOf(sasuke, "Body")}");
-            Host.Run(3f);
+            Host.Run(3.5f);
             Console.WriteLine($"after the intro: {Host.StateOf(sasuke, "Body")}");
             string[] names = { "", "primary", "secondary", "utility", "special" };
             for (int i = 1; i <= 4; i++)
@@ -81,6 +84,35 @@ namespace Example
                 sasuke.characterMotor.Motor.SetPosition(Vector3.zero);
                 Host.Run(2f);
             }
+        }
+
+        static void PlayVoiceItemsAndUnlocks()
+        {
+            Console.WriteLine("\n== voice, items, achievements ==");
+            var run = Host.StartStage();
+            var sasuke = Host.SpawnSasuke(Vector3.zero);
+            var enemy = Host.SpawnEnemy(new Vector3(0f, 0f, 3f));
+            Host.Run(0.5f);
+            AkSoundEngine.posted.Clear();
+            sasuke.healthComponent.TakeDamage(new DamageInfo { attacker = enemy.gameObject, damage = 0.3f * sasuke.healthComponent.fullCombinedHealth, position = sasuke.corePosition });
+            Host.Run(0.1f);
+            Console.WriteLine("a heavy hit, he says: " + string.Join(", ", AkSoundEngine.posted.Where(p => p.gameObject == sasuke.gameObject).Select(p => p.eventName)));
+            var display = Object.Instantiate(SurvivorCatalog.FindSurvivorDefFromBody(BodyCatalog.FindBodyPrefab(Host.SasukeBody)).displayPrefab);
+            Host.Run(0.5f);
+            Console.WriteLine("in the lobby: " + string.Join(", ", AkSoundEngine.posted.Where(p => p.gameObject == display).Select(p => p.eventName)));
+
+            sasuke.inventory.GiveItem(TakaItems.flame);
+            float before = enemy.healthComponent.health;
+            enemy.healthComponent.TakeDamage(new DamageInfo { attacker = sasuke.gameObject, damage = 1f, procCoefficient = 5f, position = enemy.corePosition });
+            Host.Run(1f);
+            Console.WriteLine($"with {Language.GetString(TakaItems.flame.nameToken)}: the foe burns {enemy.HasBuff(AmaterasuFlameItem.burningBuff)}, {before:0} -> {enemy.healthComponent.health:0} hp in 1 s");
+            Console.WriteLine("boss drop table: " + string.Join(", ", TakaItems.dropTable.pickupEntries.Select(e => e.pickupDef.name)) + "; Susanoo's: " + string.Join(", ", TakaItems.susanooDropTable.pickupEntries.Select(e => e.pickupDef.name)));
+
+            run.selectedDifficulty = DifficultyIndex.Hard;
+            run.BeginGameOver(new GameEndingDef { isWin = true });
+            Host.Run(0.1f);
+            var profile = LocalUserManager.GetFirstLocalUser().userProfile;
+            Console.WriteLine("a Monsoon win as him earns: " + string.Join(", ", profile.achievementsList) + " -> unlocks " + string.Join(", ", profile.unlockables));
         }
 
         static void PlayForms()

@@ -3,6 +3,9 @@ using EntityStates.FalseSonBoss;
 using Example;
 using RoR2;
 using SasukeMangekyouMod.Survivors.SasukeMangekyou;
+using SasukeMangekyouMod.Survivors.SasukeMangekyou.Components;
+using SasukeMangekyouMod.Survivors.SasukeMangekyou.MangekyouForm;
+using SasukeMangekyouMod.Survivors.SasukeMangekyou.SusanooForm;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -29,7 +32,7 @@ namespace Tests
         static void Hit(CharacterBody from, CharacterBody to, float damage, DamageType type = DamageType.Generic) =>
             to.healthComponent.TakeDamage(new DamageInfo { attacker = from.gameObject, inflictor = from.gameObject, damage = damage, position = to.corePosition, procCoefficient = 1f, damageType = type });
 
-        static string[] Said(GameObject speaker) => AkSoundEngine.posted.Where(p => p.gameObject == speaker).Select(p => p.eventName).ToArray();
+        static string[] Said(GameObject speaker, string[] pool) => AkSoundEngine.posted.Where(p => p.gameObject == speaker && pool.Contains(p.eventName)).Select(p => p.eventName).ToArray();
 
         static (CharacterBody sasuke, CharacterBody enemy) Pair()
         {
@@ -38,6 +41,10 @@ namespace Tests
             Host.Run(0.5f);
             return (sasuke, enemy);
         }
+
+        // What locks the loadout choice of the given skill: earning its achievement must grant it.
+        static UnlockableDef LockOf(string skillName) => BodyCatalog.FindBodyPrefab(Host.SasukeBody).GetComponents<GenericSkill>()
+            .SelectMany(s => s.skillFamily.variants).Single(v => v.skillDef.skillName == skillName).unlockableDef;
 
         static SkinDef[] Skins(GameObject root) => root.GetComponentInChildren<ModelSkinController>().skins;
 
@@ -49,10 +56,10 @@ namespace Tests
             AkSoundEngine.posted.Clear();
             Hit(enemy, sasuke, sasuke.healthComponent.fullCombinedHealth * 0.3f);
             Host.Run(0.1f);
-            Assert.Contains(Said(sasuke.gameObject), SasukeVoiceLines.Hurt.Contains);
+            Assert.NotEmpty(Said(sasuke.gameObject, SasukeVoiceLines.Hurt));
             Hit(enemy, sasuke, 1e6f, DamageType.BypassBlock);
             Host.Run(0.1f);
-            Assert.Equal(SasukeVoiceLines.Death, Said(sasuke.gameObject).Where(SasukeVoiceLines.Death.Contains));
+            Assert.Single(Said(sasuke.gameObject, SasukeVoiceLines.Death));
 
             var display = Object.Instantiate(SurvivorCatalog.FindSurvivorDefFromBody(BodyCatalog.FindBodyPrefab(Host.SasukeBody)).displayPrefab);
             Host.Run(0.5f);
@@ -71,23 +78,32 @@ namespace Tests
             // A hit under 15% of his health is not voiced; a heavy one is, then not again within 4 s.
             Hit(enemy, sasuke, sasuke.healthComponent.fullCombinedHealth * 0.1f);
             Host.Run(0.1f);
-            Assert.Empty(Said(sasuke.gameObject));
+            Assert.Empty(Said(sasuke.gameObject, SasukeVoiceLines.Hurt));
             Hit(enemy, sasuke, sasuke.healthComponent.fullCombinedHealth * 0.2f);
             Host.Run(1f);
             Hit(enemy, sasuke, sasuke.healthComponent.fullCombinedHealth * 0.2f);
             Host.Run(0.1f);
-            Assert.Single(Said(sasuke.gameObject));
+            Assert.Single(Said(sasuke.gameObject, SasukeVoiceLines.Hurt));
             Host.Run(4f);
             Hit(enemy, sasuke, sasuke.healthComponent.fullCombinedHealth * 0.2f);
             Host.Run(0.1f);
-            Assert.Equal(2, Said(sasuke.gameObject).Length);
+            Assert.Equal(2, Said(sasuke.gameObject, SasukeVoiceLines.Hurt).Length);
+            // Past his first 5 s, the gauge rising to 25 is voiced.
+            for (int i = 0; i < 3; i++)
+            {
+                sasuke.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, 0.3f);
+                sasuke.AddTimedBuff(SasukeBuffs.shunshinDodgeBuff, 0.3f);
+                Hit(enemy, sasuke, 1f);
+            }
+            Host.Run(0.1f);
+            Assert.NotEmpty(Said(sasuke.gameObject, SasukeVoiceLines.AwakenReady));
 
             // In the lobby, an ally's preview stays quiet.
             var slot = new GameObject("Slot").AddComponent<RoR2.SurvivorMannequins.SurvivorMannequinSlotController>();
             slot.networkUser = new GameObject("Ally").AddComponent<NetworkUser>();
             var display = Object.Instantiate(SurvivorCatalog.FindSurvivorDefFromBody(BodyCatalog.FindBodyPrefab(Host.SasukeBody)).displayPrefab, slot.transform);
             Host.Run(1f);
-            Assert.Empty(Said(display));
+            Assert.Empty(Said(display, SasukeVoiceLines.Lobby));
         }
 
         [Fact]
@@ -161,7 +177,7 @@ namespace Tests
             Fresh();
             var (sasuke, enemy) = Pair();
             Assert.True(AmaterasuFlames.Ignite(sasuke.gameObject, enemy.healthComponent, false, false, true));
-            var burn = enemy.GetComponent<SasukeMangekyouMod.Survivors.SasukeMangekyou.Components.AmaterasuBurn>();
+            var burn = enemy.GetComponent<AmaterasuBurn>();
             // Each of his hits feeds the flame by 3%: 160 hits make +480%, not enough.
             for (int i = 0; i < 160; i++) Hit(sasuke, enemy, 0.01f);
             Host.Run(0.1f);
@@ -170,7 +186,7 @@ namespace Tests
             Host.Run(0.1f);
             Assert.True(burn.intensity >= 5f);
             Assert.True(Earned(TakaFlameAchievement.identifier));
-            Assert.True(Profile.HasUnlockable(TakaSkillUnlocks.enton));
+            Assert.True(Profile.HasUnlockable(LockOf("SasukeMangekyouEnton")));
         }
 
         [Fact]
@@ -182,7 +198,9 @@ namespace Tests
             {
                 for (int i = 0; i < n; i++)
                 {
-                    sasuke.AddTimedBuff(SasukeBuffs.shunshinDodgeBuff, 0.5f);
+                    // What the Shunshin gives for its window.
+                    sasuke.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, 0.3f);
+                    sasuke.AddTimedBuff(SasukeBuffs.shunshinDodgeBuff, 0.3f);
                     Hit(enemy, sasuke, 10f);
                 }
                 Host.Run(0.1f);
@@ -196,7 +214,7 @@ namespace Tests
             Assert.False(Earned(TakaDodgesAchievement.identifier));
             Dodges(1);
             Assert.True(Earned(TakaDodgesAchievement.identifier));
-            Assert.True(Profile.HasUnlockable(TakaSkillUnlocks.nagashi));
+            Assert.True(Profile.HasUnlockable(LockOf("SasukeMangekyouNagashi")));
         }
 
         [Fact]
@@ -214,26 +232,29 @@ namespace Tests
             }
             void KillMithrix(CharacterBody sasuke)
             {
-                Hit(sasuke, Host.SpawnEnemy(new Vector3(0f, 0f, 5f)), 1e6f);
+                var other = Host.SpawnEnemy(new Vector3(0f, 0f, 5f));
                 var mithrix = Host.SpawnEnemy(new Vector3(0f, 0f, 5f), "BrotherHurtBody");
                 Host.Run(0.1f);
+                Hit(sasuke, other, 1e6f);
+                Assert.False(Earned(TakaSusanooAchievement.identifier));
                 Hit(sasuke, mithrix, 1e6f);
                 Host.Run(0.1f);
             }
             var sasuke = Stage();
-            var gauge = SasukeMangekyouMod.Survivors.SasukeMangekyou.MangekyouForm.MangekyouContent.gaugeBuff;
+            var gauge = MangekyouContent.gaugeBuff;
             Assert.InRange(sasuke.GetBuffCount(gauge), 1, 29);
             Host.Run(8f);
             Assert.Equal(0, sasuke.GetBuffCount(gauge));
             KillMithrix(sasuke);
-            Assert.False(Earned(SasukeMangekyouMod.Survivors.SasukeMangekyou.SusanooForm.TakaSusanooAchievement.identifier));
+            Assert.False(Earned(TakaSusanooAchievement.identifier));
 
             // Turned off by hand before it empties: only Mithrix's death counts.
             sasuke = Stage();
             Input.SetKey(KeyCode.X, true); Host.Run(Host.Frame); Input.SetKey(KeyCode.X, false);
             Host.Run(1f);
             KillMithrix(sasuke);
-            Assert.True(Earned(SasukeMangekyouMod.Survivors.SasukeMangekyou.SusanooForm.TakaSusanooAchievement.identifier));
+            Assert.True(Earned(TakaSusanooAchievement.identifier));
+            Assert.True(Profile.HasUnlockable(LockOf("SasukeMangekyouFormSusanoo")));
         }
     }
 }

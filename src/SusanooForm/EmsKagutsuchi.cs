@@ -16,6 +16,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.SusanooForm
     {
         private Vector3 way;
         private Vector3 from;
+        private bool planted;
 
         // the flames along the blade for the cast, see EmsShared
         private readonly System.Collections.Generic.List<UnityEngine.GameObject> bladeFlames = new System.Collections.Generic.List<UnityEngine.GameObject>();
@@ -75,10 +76,11 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.SusanooForm
                 characterMotor.velocity = new Vector3(v.x * 0.5f, v.y, v.z * 0.5f);
             }
 
-            // from stays zero until the plant, which makes this block run once at 0.75s on every
+            // planted stays false until the plant, which makes this block run once at 0.75s on every
             // peer.
-            if (fixedAge >= EmsStaticValues.plantTime && from == Vector3.zero)
+            if (fixedAge >= EmsStaticValues.plantTime && !planted)
             {
+                planted = true;
                 from = characterBody.footPosition;
 
                 Util.PlaySound(SusanooSounds.slam, gameObject);

@@ -31,6 +31,12 @@ namespace RoR2
         public BodyFlags bodyFlags;
         public HullClassification hullClassification;
         public SerializableEntityStateType preferredInitialStateType;
+        /// <summary>The game's first entry of a player without a drop pod: the Body machine starts in the body's preferred state.</summary>
+        public void SetBodyStateToPreferredInitialState()
+        {
+            var machine = EntityStateMachine.FindByCustomName(gameObject, "Body");
+            if (machine && preferredInitialStateType.stateType != null) machine.SetState(EntityStateCatalog.InstantiateState(preferredInitialStateType.stateType));
+        }
         public GameObject preferredPodPrefab, _defaultCrosshairPrefab;
         public Texture portraitIcon;
         public Color bodyColor = Color.white;

@@ -89,11 +89,12 @@ namespace RoR2
             TakeDamageForce(damageInfo);
 
             var report = new DamageReport(damageInfo, this, damage, before);
+            bool died = health <= 0f && alive;
+            if (died) alive = false;   // as in the game, the hit's receivers already see the victim dead
             foreach (var r in GetComponents<IOnTakeDamageServerReceiver>()) r.OnTakeDamageServer(report);
             GlobalEventManager.ServerDamageDealt(report);
-            if (health <= 0f && alive)
+            if (died)
             {
-                alive = false;
                 if (b && b.master) b.master.OnBodyDeath(b);
                 var death = GetComponent<CharacterDeathBehavior>();
                 if (death) death.OnDeath();

@@ -41,6 +41,9 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // the scene goes: its behaviours get OnDisable and OnDestroy (what they spawn meanwhile goes too)
+            foreach (var g in all.ToArray()) if (!g.destroyed && !g.InPrefab() && !g.Kept())
+                foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour m && m.awoken) { if (m.enabled && Running(g)) Send(m, "OnDisable"); Send(m, "OnDestroy"); StopAll(m); }
             foreach (var g in all.ToArray()) if (!g.InPrefab() && !g.Kept()) { g.destroyed = true; foreach (var c in g.comps) c.destroyed = true; }
             all.RemoveAll(g => g.destroyed);
             routines.Clear(); invokes.Clear(); doomed.Clear(); errors.Clear();
