@@ -37,6 +37,7 @@ namespace Example
         {
             Load();
             Engine.Reset();
+            UnityEngine.Random.InitState(1);
             var run = new GameObject("Run").AddComponent<Run>();
             new GameObject("Stage").AddComponent<Stage>();
             return run;

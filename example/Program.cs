@@ -159,20 +159,26 @@ namespace Example
 
         static void PlayBoss()
         {
-            Console.WriteLine("\n== the rival boss ==");
+            Console.WriteLine("\n== the rival boss and its console commands ==");
             Host.StartStage();
             var sasuke = Host.SpawnSasuke(new Vector3(0f, 0f, -20f));
             var boss = KizunaRivals.Spawn("Sage", Vector3.zero).GetBody();
+            var rival = boss.GetComponent<KizunaRivalBoss>();
             Host.Run(0.1f);
             Console.WriteLine($"spawned {boss.name}: {Host.StateOf(boss, "Body")}, {boss.healthComponent.health:0} hp");
-            var user = LocalUserManager.GetFirstLocalUser().currentNetworkUser;
-            foreach (var cmd in new[] { "tkboss_read", "tkboss_hurt 0.5", "tkboss_ribs", "tkboss_pattern", "tkboss_branch" })
+            Host.Run(3.5f);
+            Console.WriteLine($"after the entrance: {Host.StateOf(boss, "Body")}");
+            foreach (var cmd in new[] { "tkboss_read", "tkboss_ribs 0.03", "tkboss_pattern sweep", "tkboss_ribs", "tkboss_ribs 0.03", "tkboss_branch susanoo", "tkboss_hurt 2" })
             {
+                if (cmd == "tkboss_pattern sweep" || cmd == "tkboss_branch susanoo") Host.Run(7f);
                 int from = Host.log.Count;
-                RoR2.Console.instance.SubmitCmd(user, cmd);
-                Host.Run(2f);
-                Console.WriteLine($"> {cmd}: {Host.StateOf(boss, "Body")}, {(boss ? boss.healthComponent.health : 0):0} hp" + string.Concat(Host.log.Skip(from).Take(3).Select(l => "\n    " + l)));
+                RoR2.Console.instance.SubmitCmd(LocalUserManager.GetFirstLocalUser().currentNetworkUser, cmd);
+                Host.Run(0.1f);
+                Console.WriteLine($"> {cmd}: {Host.StateOf(boss, "Body")}, {boss.healthComponent.health:0} hp, phase {rival.phase}/{rival.phaseCount}"
+                    + string.Concat(Host.log.Skip(from).Take(2).Select(l => "\n    " + l)));
             }
+            Host.Run(6f);
+            Console.WriteLine($"phase {rival.phase}, Susanoo stage {SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss.TakaBossSusanoo.Stage(boss)}: {Language.GetString(boss.subtitleNameToken)}, {boss.healthComponent.health:0} hp");
         }
     }
 }

@@ -10,11 +10,8 @@ using Xunit;
 namespace Tests
 {
     // Jobs 19-21: bond effects, bond combo parts, the gift and the valley.
-    public class BondTests : System.IDisposable
+    public class BondTests
     {
-        readonly Xunit.Abstractions.ITestOutputHelper o;
-        public BondTests(Xunit.Abstractions.ITestOutputHelper o) { this.o = o; }
-        public void Dispose() { o.WriteLine("ERR " + string.Join("\n", Engine.errors.Take(8).Concat(Host.log.Where(l => !l.StartsWith("[Info]")).Distinct()))); }
         const string Lent = "SasukeLentSusanoo", Mark = "SasukeSharinganMark", Ready = "SasukeSusanooReady", Blind = "SasukeMangekyouBlind";
         static readonly string[] combos = { "EntonRasenShuriken", "HawkCrossCut", "TeamSevenFuma", "BlackKunai", "Eclipse", "KagutsuchiBlade", "MirrorAmaterasu", "UnquenchedFlames" };
 
@@ -272,6 +269,27 @@ namespace Tests
             rinnegan.teamComponent.teamIndex = TeamIndex.Monster;
             Kizuna.Raise("SasukeRinnegan.AmaterasuHit", new Kizuna.Signal { source = rinnegan, other = foe });
             Assert.Equal(intensity + 0.1f, burn.intensity, 4);
+        }
+
+        // Minato's mark counts as his own (+20% from his special) only while he and Minato are partners.
+        [Fact]
+        public void MinatosMarkCountsOnlyWhilePaired()
+        {
+            var sasuke = Sasuke();
+            var minato = Ally("MinatoBody", new Vector3(80, 0, 0));
+            Kizuna.RegisterCheck("Minato.Marked", body => body.name.StartsWith("Commando"));
+            var foes = new[] { 8f, 10f }.Select(z => Tank(Host.SpawnEnemy(new Vector3(0, 0, z)))).ToArray();
+            Host.Run(0.1f);
+            float Loss(CharacterBody foe)
+            {
+                var info = new DamageInfo { attacker = sasuke.gameObject, damage = 100, position = foe.corePosition, damageType = DamageTypeCombo.GenericSpecial };
+                foe.healthComponent.TakeDamage(info);
+                return foe.healthComponent.fullHealth - foe.healthComponent.health;
+            }
+            float unpaired = Loss(foes[0]);
+            minato.characterMotor.Motor.SetPosition(new Vector3(3, 0, 0));
+            Host.Run(0.1f);
+            Assert.Equal(unpaired * 1.2f, Loss(foes[1]), 2);
         }
 
         // Job 21: an ally about to fall is covered by his ribcage (the hit is taken, the ally guarded), and a sweep
