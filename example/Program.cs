@@ -23,6 +23,7 @@ namespace Example
             PlayVoiceItemsAndUnlocks();
             PlayForms();
             PlayBonds();
+            PlayGiftAndValley();
             PlayBoss();
             Console.WriteLine(Engine.errors.Count == 0 ? "\nno engine errors" : $"\n{Engine.errors.Count} engine errors:\n" + string.Join("\n", Engine.errors.Take(5)));
             return Engine.errors.Count == 0 ? 0 : 1;
@@ -152,9 +153,34 @@ namespace Example
                 var part = Kizuna.Start(combo, a, b);
                 Host.Run(0.1f);
                 string during = Host.StateOf(a, "Body");
-                Host.Run(4f);
-                Console.WriteLine($"{combo}: {(part != null ? during : "not started")} -> {Host.StateOf(a, "Body")}; foe {(foe ? foe.healthComponent.health : 0):0}/{(foe ? foe.healthComponent.fullHealth : 0):0} hp");
+                Host.Run(4.5f);
+                Console.WriteLine($"{combo}: {(part != null ? during : "not started")} -> {Host.StateOf(a, "Body")}; " + (foe && foe.healthComponent.alive ? $"foe at {foe.healthComponent.health:0} hp" : "the foe is killed"));
             }
+        }
+
+        static void PlayGiftAndValley()
+        {
+            Console.WriteLine("\n== the gift and the valley ==");
+            Host.StartStage();
+            var sasuke = Host.SpawnSasuke(Vector3.zero);
+            var ally = Host.SpawnEnemy(new Vector3(3f, 0f, 0f));
+            ally.teamComponent.teamIndex = ally.master.teamIndex = TeamIndex.Player;
+            var foe = Host.SpawnEnemy(new Vector3(3f, 0f, 4f));
+            Host.Run(0.5f);
+            int from = Host.log.Count;
+            var hit = new DamageInfo { attacker = foe.gameObject, damage = ally.healthComponent.fullCombinedHealth, position = ally.corePosition };
+            ally.healthComponent.TakeDamage(hit);
+            float before = foe.healthComponent.health;
+            Host.Run(2.2f);
+            Console.WriteLine($"a near-fatal hit on an ally: rejected {hit.rejected}, ally {ally.healthComponent.health:0} hp; the sweep: foe {before:0} -> {(foe ? foe.healthComponent.health : 0):0} hp"
+                + string.Concat(Host.log.Skip(from).Take(1).Select(l => "\n    " + l)));
+
+            var valley = KizunaValley.Play("Sage", new Vector3(0f, 0f, 50f));
+            var actor = valley.actors[0];
+            AkSoundEngine.posted.Clear();
+            Host.Run(3.6f);
+            Console.WriteLine($"the valley: {actor.model.name} gathers {actor.jutsu.name}; after the clash the scene is gone {!valley}, sounds: "
+                + string.Join(", ", AkSoundEngine.posted.Select(p => p.eventName)));
         }
 
         static void PlayBoss()

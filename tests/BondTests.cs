@@ -50,10 +50,10 @@ namespace Tests
             return list;
         }
 
-        static CharacterBody Sasuke(Vector3 at = default)
+        static CharacterBody Sasuke()
         {
             Host.StartStage();
-            var body = Host.SpawnSasuke(at);
+            var body = Host.SpawnSasuke(Vector3.zero);
             Host.Run(3f);
             return body;
         }
