@@ -5,6 +5,6 @@ namespace SasukeMangekyouMod.Modules
     public static class Config
     {
         public static ConfigEntry<T> BindAndOptions<T>(string section, string name, T defaultValue, string description, bool restartRequired)
-            => SasukeMangekyouPlugin.instance.Config.Bind(section, name, defaultValue, restartRequired ? description + " (restart required)" : description);
+            => SasukeMangekyouPlugin.instance.Config.Bind(section, name, defaultValue, description);
     }
 }
