@@ -85,7 +85,8 @@ namespace Tests
             Assert.Equal("BossSusAwaken", Host.StateOf(boss, "Body"));
             Cmd("tkboss_branch random");
         }
-            [Fact]
+
+        [Fact]
         public void LitEyeReadsABigBlowAndCounters()
         {
             var (sasuke, boss, rival) = Stage(new Vector3(0f, 0f, -60f));

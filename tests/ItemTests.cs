@@ -62,10 +62,10 @@ namespace Tests
             Assert.Equal(hp, sasuke.healthComponent.health);
             Assert.True(front.healthComponent.health < foeHp);
 
-            // The ribcage: a blow from behind that would leave him under 30% is blocked.
+            // The ribcage: a blow from behind that would leave him under 30% is blocked by the item itself.
             Hit(back, sasuke, hp * 0.9f);
             Assert.Equal(hp, sasuke.healthComponent.health);
-            Assert.True(sasuke.HasBuff(RoR2Content.Buffs.HiddenInvincibility));
+            Assert.True(sasuke.HasBuff(SusanooRibcageItem.activeBuff));
         }
 
         [Fact]

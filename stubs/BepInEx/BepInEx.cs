@@ -18,15 +18,6 @@ namespace BepInEx
         public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = new Version(Version); }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class BepInDependency : Attribute
-    {
-        [Flags] public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { this.DependencyGUID = DependencyGUID; this.Flags = Flags; }
-    }
-
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; internal set; }
@@ -36,7 +27,6 @@ namespace BepInEx
 
     public static class Paths
     {
-        public static string PluginPath => AppContext.BaseDirectory;
         public static string ConfigPath => Path.Combine(AppContext.BaseDirectory, "config");
     }
 
@@ -72,12 +62,9 @@ namespace BepInEx.Logging
             messages.Add((level, data?.ToString()));
             LogEvent?.Invoke(this, level, data);
         }
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
         public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
     }
 }
 
@@ -94,21 +81,7 @@ namespace BepInEx.Configuration
 
     public abstract class AcceptableValueBase
     {
-        public Type ValueType { get; }
-        protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
         public abstract object Clamp(object value);
-    }
-
-    public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
-    {
-        public T MinValue { get; }
-        public T MaxValue { get; }
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T)) { MinValue = minValue; MaxValue = maxValue; }
-        public override object Clamp(object value)
-        {
-            var v = (T)value;
-            return v.CompareTo(MinValue) < 0 ? MinValue : v.CompareTo(MaxValue) > 0 ? MaxValue : v;
-        }
     }
 
     public class ConfigDescription
@@ -128,7 +101,6 @@ namespace BepInEx.Configuration
         public ConfigDescription Description { get; }
         public Type SettingType { get; }
         public object DefaultValue { get; }
-        public abstract object BoxedValue { get; set; }
         protected ConfigEntryBase(ConfigFile file, ConfigDefinition definition, Type type, object defaultValue, ConfigDescription description)
         { ConfigFile = file; Definition = definition; SettingType = type; DefaultValue = defaultValue; Description = description ?? ConfigDescription.Empty; }
     }
@@ -152,7 +124,6 @@ namespace BepInEx.Configuration
                 ConfigFile.OnSettingChanged(this);
             }
         }
-        public override object BoxedValue { get => Value; set => Value = (T)value; }
     }
 
     public class SettingChangedEventArgs : EventArgs
@@ -166,11 +137,8 @@ namespace BepInEx.Configuration
     {
         private readonly Dictionary<ConfigDefinition, ConfigEntryBase> entries = new Dictionary<ConfigDefinition, ConfigEntryBase>();
         public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
         public ConfigFile(string configPath, bool saveOnInit) { ConfigFilePath = configPath; }
-        public IEnumerable<ConfigEntryBase> Values => entries.Values;
-        public int Count => entries.Count;
 
         public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
         {
@@ -179,16 +147,8 @@ namespace BepInEx.Configuration
             entries[configDefinition] = entry;
             return entry;
         }
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
-            => Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
             => Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
-        public bool TryGetEntry<T>(ConfigDefinition configDefinition, out ConfigEntry<T> entry)
-        {
-            entry = entries.TryGetValue(configDefinition, out var e) ? e as ConfigEntry<T> : null;
-            return entry != null;
-        }
-        public void Save() { }
         internal void OnSettingChanged(ConfigEntryBase entry) => SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
     }
 
@@ -196,7 +156,6 @@ namespace BepInEx.Configuration
     public struct KeyboardShortcut
     {
         private readonly KeyCode[] keys;
-        public static readonly KeyboardShortcut Empty = new KeyboardShortcut(KeyCode.None);
         public KeyboardShortcut(KeyCode mainKey, params KeyCode[] modifiers)
         {
             keys = new KeyCode[(modifiers?.Length ?? 0) + 1];
@@ -207,8 +166,6 @@ namespace BepInEx.Configuration
         public IEnumerable<KeyCode> Modifiers { get { if (keys != null) for (int i = 1; i < keys.Length; i++) yield return keys[i]; } }
         private bool ModifiersHeld() { foreach (var m in Modifiers) if (!Input.GetKey(m)) return false; return true; }
         public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && ModifiersHeld();
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && ModifiersHeld();
-        public bool IsUp() => MainKey != KeyCode.None && Input.GetKeyUp(MainKey) && ModifiersHeld();
         public override string ToString() => MainKey == KeyCode.None ? "Not set" : string.Join(" + ", Array.ConvertAll(keys, k => k.ToString()));
     }
 }

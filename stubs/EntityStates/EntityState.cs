@@ -13,7 +13,6 @@ namespace EntityStates
     {
         public string typeName;
         public SerializableEntityStateType(Type stateType) { typeName = stateType?.AssemblyQualifiedName; }
-        public SerializableEntityStateType(string typeName) { this.typeName = typeName; }
         public Type stateType
         {
             get => string.IsNullOrEmpty(typeName) ? null : Type.GetType(typeName);
@@ -30,7 +29,6 @@ namespace EntityStates
         public virtual void OnExit() { }
         public virtual void FixedUpdate() { fixedAge += Time.fixedDeltaTime; }
         public virtual void Update() { age += Time.deltaTime; }
-        public virtual void ModifyNextState(EntityState nextState) { }
         public virtual InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Any;
         public virtual void OnSerialize(NetworkWriter writer) { }
         public virtual void OnDeserialize(NetworkReader reader) { }
@@ -40,7 +38,6 @@ namespace EntityStates
         protected bool isAuthority => outer && outer.hasAuthority;
         protected bool isGrounded => characterMotor && characterMotor.isGrounded;
         protected T GetComponent<T>() where T : Component => outer ? outer.GetComponent<T>() : null;
-        protected Component GetComponent(Type type) => outer ? outer.GetComponent(type) : null;
 
         public CharacterBody characterBody => GetComponent<CharacterBody>();
         protected CharacterMotor characterMotor => GetComponent<CharacterMotor>();
@@ -48,9 +45,7 @@ namespace EntityStates
         protected InputBankTest inputBank => GetComponent<InputBankTest>();
         protected SkillLocator skillLocator => GetComponent<SkillLocator>();
         public HealthComponent healthComponent => GetComponent<HealthComponent>();
-        protected TeamComponent teamComponent => GetComponent<TeamComponent>();
         protected ModelLocator modelLocator => GetComponent<ModelLocator>();
-        protected Rigidbody rigidbody => GetComponent<Rigidbody>();
 
         protected Transform GetModelTransform() { var ml = modelLocator; return ml ? ml.modelTransform : null; }
         protected Animator GetModelAnimator() { var t = GetModelTransform(); return t ? t.GetComponent<Animator>() : null; }
@@ -79,8 +74,6 @@ namespace EntityStates
             if (characterBody) characterBody.SetAimTimer(duration);
         }
 
-        // Animation calls reach the model's animator, which stores them.
-        protected void PlayAnimation(string layerName, string animationStateName) => PlayAnimationOnAnimator(GetModelAnimator(), layerName, animationStateName);
         protected void PlayAnimation(string layerName, string animationStateName, string playbackRateParam, float duration, float transition = 0f)
         {
             var a = GetModelAnimator();
@@ -110,9 +103,7 @@ namespace EntityStates
 
         protected static void Destroy(UnityEngine.Object obj) => UnityEngine.Object.Destroy(obj);
         protected static void Destroy(UnityEngine.Object obj, float t) => UnityEngine.Object.Destroy(obj, t);
-        protected static T Instantiate<T>(T original) where T : UnityEngine.Object => UnityEngine.Object.Instantiate(original);
         protected static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) => UnityEngine.Object.Instantiate(original, position, rotation);
-        protected static GameObject Instantiate(GameObject original, Transform parent) => UnityEngine.Object.Instantiate(original, parent);
     }
 
     public partial class BaseState : EntityState

@@ -1,13 +1,5 @@
-// Stand-in for the game's helper library (HG): array helpers.
+// Stand-in for the game's helper library (HG): imported by the code, no member is used.
 namespace HG
 {
-    public static class ArrayUtils
-    {
-        public static void ArrayAppend<T>(ref T[] array, in T value)
-        {
-            System.Array.Resize(ref array, (array?.Length ?? 0) + 1);
-            array[array.Length - 1] = value;
-        }
-        public static T GetSafe<T>(T[] array, int index, T defaultValue = default) => array != null && index >= 0 && index < array.Length ? array[index] : defaultValue;
-    }
+    public static class ArrayUtils { }
 }

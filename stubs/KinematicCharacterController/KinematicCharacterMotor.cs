@@ -16,12 +16,9 @@ namespace KinematicCharacterController
             if (!c) return;
             c.radius = radius; c.height = Mathf.Max(height, radius * 2f); c.center = new Vector3(0f, yOffset, 0f);
         }
-        public Vector3 TransientPosition => transform.position;
         public void SetPosition(Vector3 position, bool bypassInterpolation = true) => transform.position = position;
-        public void SetRotation(Quaternion rotation, bool bypassInterpolation = true) => transform.rotation = rotation;
         // The motor (CharacterMotor) must not snap to the ground while this time runs.
         public void ForceUnground(float time = 0.1f) => mustUngroundTime = Mathf.Max(mustUngroundTime, time);
-        public bool MustUnground() => mustUngroundTime > 0f;
     }
 
     // The game's character motor derives from this: it owns the kinematic motor on the same object.

@@ -28,7 +28,6 @@ namespace KizunaMod
         public static void RegisterSource(string key, Func<CharacterBody, GameObject> source) => sources[key] = source;
         public static void RegisterPlaces(string key, Func<CharacterBody, IEnumerable<Vector3>> find) => places[key] = find;
         public static void Share(string key, GameObject prefab) => shared[key] = prefab;
-        public static GameObject Shared(string key) => shared.TryGetValue(key, out var prefab) ? prefab : null;
         public static bool Check(string key, CharacterBody body) => body && checks.TryGetValue(key, out var check) && check(body);
         public static GameObject Source(string key, CharacterBody body) => body && sources.TryGetValue(key, out var source) ? source(body) : null;
         public static IEnumerable<Vector3> Places(string key, CharacterBody body) =>

@@ -116,7 +116,6 @@ namespace KizunaMod
         public Bounds[] grass;
         public Vector3 duel;
 
-        public KizunaArena(Vector3[] heads, Vector3[] plateaus, Bounds[] grass) { this.heads = heads; this.plateaus = plateaus; this.grass = grass; }
         public bool OnGrass(Vector3 at) => grass.Any(area => area.Contains(new Vector3(at.x, area.center.y, at.z)));
         // The duel's ground follows the fight.
         public void MoveDuel(Vector3 at) => duel = at;

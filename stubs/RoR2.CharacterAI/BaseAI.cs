@@ -11,7 +11,6 @@ namespace RoR2.CharacterAI
             public GameObject gameObject;
             public HurtBox bestHurtBox;
             public CharacterBody characterBody => gameObject ? gameObject.GetComponent<CharacterBody>() : null;
-            public HealthComponent healthComponent => gameObject ? gameObject.GetComponent<HealthComponent>() : null;
             public void Reset() { gameObject = null; bestHurtBox = null; }
         }
         public bool fullVision, neverRetaliateFriendlies;
@@ -21,7 +20,6 @@ namespace RoR2.CharacterAI
         public AISkillDriver skillDriverEvaluation { get; private set; }
         public CharacterMaster master => GetComponent<CharacterMaster>();
         public CharacterBody body => master ? master.GetBody() : null;
-        public InputBankTest bodyInputBank => body ? body.inputBank : null;
 
         void FixedUpdate()
         {
@@ -77,11 +75,10 @@ namespace RoR2.CharacterAI
         public enum MovementType { Stop, ChaseMoveTarget, StrafeMovetarget, FleeMoveTarget }
         public string customName;
         public SkillSlot skillSlot = SkillSlot.None;
-        public bool requireSkillReady, activationRequiresTargetLoS, activationRequiresAimConfirmation, selectionRequiresTargetLoS, ignoreNodeGraph, shouldSprint, shouldFireEquipment, noRepeat;
-        public float minDistance, maxDistance = float.PositiveInfinity, moveInputScale = 1f, driverUpdateTimerOverride = -1f, maxUserHealthFraction = float.PositiveInfinity, minUserHealthFraction = float.NegativeInfinity;
+        public bool requireSkillReady, activationRequiresTargetLoS, shouldSprint;
+        public float minDistance, maxDistance = float.PositiveInfinity, moveInputScale = 1f;
         public TargetType moveTargetType;
         public AimType aimType = AimType.AtMoveTarget;
         public MovementType movementType = MovementType.ChaseMoveTarget;
-        public AISkillDriver nextHighPriorityOverride;
     }
 }

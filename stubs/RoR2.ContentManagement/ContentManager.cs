@@ -26,20 +26,13 @@ namespace RoR2.ContentManagement
         public void ReportProgress(float progress) => this.progress = progress;
     }
     public class LoadStaticContentAsyncArgs : ProgressArgs { }
-    public class GetContentPackAsyncArgs : ProgressArgs { public ContentPack output = new ContentPack(); public int retriesRemaining; }
+    public class GetContentPackAsyncArgs : ProgressArgs { public ContentPack output = new ContentPack(); }
     public class FinalizeAsyncArgs : ProgressArgs { }
 
     public class NamedAssetCollection<T> : IEnumerable<T>
     {
         private readonly List<T> assets = new List<T>();
-        public int Count => assets.Count;
-        public int Length => assets.Count;
-        public T this[int i] => assets[i];
-        public void Add(T[] newAssets) => assets.AddRange(newAssets);
         public void Add(T newAsset) => assets.Add(newAsset);
-        public void Clear() => assets.Clear();
-        public bool Contains(T asset) => assets.Contains(asset);
-        public T[] ToArray() => assets.ToArray();
         public void CopyFrom(NamedAssetCollection<T> other) { assets.Clear(); assets.AddRange(other.assets); }
         public IEnumerator<T> GetEnumerator() => assets.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => assets.GetEnumerator();

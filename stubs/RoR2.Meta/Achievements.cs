@@ -34,8 +34,6 @@ namespace RoR2
         private static readonly List<AchievementDef> defs = new List<AchievementDef>();
         private static readonly Dictionary<LocalUser, UserAchievementManager> managers = new Dictionary<LocalUser, UserAchievementManager>();
         public static IReadOnlyList<AchievementDef> allAchievementDefs => defs;
-        public static int achievementCount => defs.Count;
-        public static AchievementDef GetAchievementDef(string identifier) => defs.Find(d => d.identifier == identifier);
 
         // Finds every BaseAchievement with [RegisterAchievement] in the loaded assemblies, then (re)installs them for the local user.
         public static void CollectAchievementDefs()
@@ -78,7 +76,6 @@ namespace RoR2
         public readonly LocalUser localUser;
         public UserProfile userProfile => localUser.userProfile;
         private readonly Dictionary<string, BaseAchievement> installed = new Dictionary<string, BaseAchievement>();
-        public IEnumerable<BaseAchievement> achievementsList => installed.Values;
 
         public UserAchievementManager(LocalUser localUser) { this.localUser = localUser; }
 
@@ -124,9 +121,6 @@ namespace RoR2.Achievements
         private bool granted;
 
         public LocalUser localUser => owner.localUser;
-        public UserProfile userProfile => owner.userProfile;
-        protected NetworkUser networkUser => localUser.currentNetworkUser;
-        protected bool isUserAlive { get { var b = localUser.cachedBody; return b && b.healthComponent && b.healthComponent.alive; } }
 
         public virtual void OnInstall()
         {
@@ -145,7 +139,6 @@ namespace RoR2.Achievements
         public virtual BodyIndex LookUpRequiredBodyIndex() => BodyIndex.None;
         public virtual void OnBodyRequirementMet() { }
         public virtual void OnBodyRequirementBroken() { }
-        public virtual float ProgressForAchievement() => 0f;
 
         private void HandleBodyChanged()
         {
@@ -184,11 +177,9 @@ namespace RoR2.Achievements
     public abstract class BaseServerAchievement
     {
         internal BaseAchievement achievement;
-        public AchievementDef achievementDef => achievement.achievementDef;
         public NetworkUser networkUser => achievement.localUser.currentNetworkUser;
         public virtual void OnInstall() { }
         public virtual void OnUninstall() { }
-        protected CharacterBody GetCurrentBody() => networkUser ? networkUser.GetCurrentBody() : null;
         protected void Grant() => achievement.Grant();
     }
 }

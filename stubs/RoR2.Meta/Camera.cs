@@ -26,14 +26,11 @@ namespace RoR2
         public static readonly ReadOnlyCollection<CameraRigController> readOnlyInstancesList = instances.AsReadOnly();
         public GameObject target;
         public NetworkUser viewer;
-        public LocalUser localUserViewer;
-        public UI.HUD hud;
         public bool enableFading = true;
         public CameraState currentCameraState = new CameraState { rotation = Quaternion.identity, fov = 60f };
         private CameraState lerpCameraState;
         private ICameraStateProvider overrideCam;
         private float overrideLerpDuration;
-        public CharacterBody targetBody => target ? target.GetComponent<CharacterBody>() : null;
         public bool hasOverride => overrideCam != null;
 
         public void SetOverrideCam(ICameraStateProvider newOverrideCam, float lerpDuration = 1f)

@@ -25,8 +25,6 @@ namespace RoR2
         public string commandName;
         public int Count => userArgs.Count;
         public string this[int i] => userArgs[i];
-        public CharacterMaster senderMaster => sender ? sender.master : null;
-        public CharacterBody senderBody => sender ? sender.GetCurrentBody() : null;
         public void CheckArgumentCount(int count) { if (Count < count) throw new ConCommandException($"{count} argument(s) required, {Count} argument(s) provided."); }
         public string GetArgString(int index) { CheckArgumentCount(index + 1); return userArgs[index]; }
         public float GetArgFloat(int index)
@@ -35,12 +33,6 @@ namespace RoR2
                 throw new ConCommandException($"Argument {index} must be a number.");
             return f;
         }
-        public int GetArgInt(int index)
-        {
-            if (!int.TryParse(GetArgString(index), out var i)) throw new ConCommandException($"Argument {index} must be an integer.");
-            return i;
-        }
-        public bool GetArgBool(int index) { var s = GetArgString(index); return s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase); }
     }
 
     public class Console

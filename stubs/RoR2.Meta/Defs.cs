@@ -9,10 +9,7 @@ namespace RoR2
     {
         public string cachedName, nameToken;
         public Sprite achievementIcon;
-        public bool hidden;
-        public int sortScore;
         public UnlockableIndex index = UnlockableIndex.None;
-        public Func<string> getHowToUnlockString, getUnlockedString;
     }
 
     public class SurvivorDef : ScriptableObject
@@ -21,7 +18,6 @@ namespace RoR2
         public GameObject bodyPrefab, displayPrefab;
         public Color primaryColor;
         public float desiredSortPosition;
-        public bool hidden;
         public UnlockableDef unlockableDef;
         public SurvivorIndex survivorIndex = SurvivorIndex.None;
     }
@@ -30,7 +26,6 @@ namespace RoR2
     public class SkinDef : ScriptableObject
     {
         [Serializable] public struct GameObjectActivation { public GameObject gameObject; public bool shouldActivate; }
-        [Serializable] public struct MeshReplacement { public Renderer renderer; public Mesh mesh; }
 
         public SkinDef[] baseSkins = Array.Empty<SkinDef>();
         public Sprite icon;
@@ -39,8 +34,6 @@ namespace RoR2
         public GameObject rootObject;
         public CharacterModel.RendererInfo[] rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
         public GameObjectActivation[] gameObjectActivations = Array.Empty<GameObjectActivation>();
-        public MeshReplacement[] meshReplacements = Array.Empty<MeshReplacement>();
-        public SkinIndex skinIndex = SkinIndex.None;
 
         public void Apply(GameObject modelObject)
         {
@@ -95,14 +88,7 @@ namespace RoR2
             public void SetSkillVariant(BodyIndex bodyIndex, int skillSlot, uint skillVariant) => skills[(bodyIndex, skillSlot)] = skillVariant;
             public uint GetSkinIndex(BodyIndex bodyIndex) => skins.TryGetValue(bodyIndex, out var v) ? v : 0u;
             public void SetSkinIndex(BodyIndex bodyIndex, uint skinIndex) => skins[bodyIndex] = skinIndex;
-            public void Copy(BodyLoadoutManager dest)
-            {
-                dest.skills.Clear(); foreach (var kv in skills) dest.skills[kv.Key] = kv.Value;
-                dest.skins.Clear(); foreach (var kv in skins) dest.skins[kv.Key] = kv.Value;
-            }
         }
-
-        public void Copy(Loadout dest) => bodyLoadoutManager.Copy(dest.bodyLoadoutManager);
     }
 
     // Text by token, per language; English is the fallback.
@@ -111,14 +97,11 @@ namespace RoR2
         private static readonly Dictionary<string, Language> languagesByName = new Dictionary<string, Language>();
         private readonly Dictionary<string, string> strings = new Dictionary<string, string>();
         public readonly string name;
-        public static event Action onCurrentLanguageChanged;
 
         private Language(string name) { this.name = name; }
 
         public static Language english => GetOrCreateLanguage("en");
         public static Language currentLanguage { get; private set; } = english;
-        public static string currentLanguageName => currentLanguage.name;
-        public static IEnumerable<Language> GetAllLanguages() => languagesByName.Values;
         public static Language FindLanguageByName(string languageName) => languageName != null && languagesByName.TryGetValue(languageName, out var l) ? l : null;
         public static Language GetOrCreateLanguage(string languageName)
         {
@@ -126,14 +109,8 @@ namespace RoR2
             if (l == null) languagesByName[languageName] = l = new Language(languageName);
             return l;
         }
-        public static void SetCurrentLanguage(string languageName)
-        {
-            currentLanguage = GetOrCreateLanguage(languageName);
-            onCurrentLanguageChanged?.Invoke();
-        }
 
         public void SetStringByToken(string token, string localizedString) => strings[token] = localizedString;
-        public bool TokenIsRegistered(string token) => token != null && strings.ContainsKey(token);
         public string GetLocalizedStringByToken(string token)
         {
             if (token == null) return "";
@@ -143,8 +120,6 @@ namespace RoR2
 
         public static string GetString(string token) => currentLanguage.GetLocalizedStringByToken(token);
         public static string GetString(string token, string language) => (FindLanguageByName(language) ?? english).GetLocalizedStringByToken(token);
-        public static string GetStringFormatted(string token, params object[] args) => string.Format(GetString(token), args);
-        public static bool IsTokenInvalid(string token) => !currentLanguage.TokenIsRegistered(token) && !english.TokenIsRegistered(token);
     }
 }
 
@@ -152,7 +127,6 @@ namespace RoR2.ExpansionManagement
 {
     public class ExpansionDef : ScriptableObject
     {
-        public string nameToken, descriptionToken;
-        public Sprite iconSprite, disabledIconSprite;
+        public string nameToken;
     }
 }

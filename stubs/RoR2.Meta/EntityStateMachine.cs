@@ -16,7 +16,6 @@ namespace RoR2
         public EntityState nextState;
         public bool destroying;
 
-        public NetworkIdentity networkIdentity => GetComponent<NetworkIdentity>();
         public bool hasAuthority => NetworkServer.active;
 
         private void Awake()
@@ -49,7 +48,6 @@ namespace RoR2
         }
 
         public bool IsInMainState() => state != null && mainStateType.stateType != null && state.GetType() == mainStateType.stateType;
-        public bool IsInInitialState() => state != null && initialStateType.stateType != null && state.GetType() == initialStateType.stateType;
         public bool HasPendingState() => nextState != null;
 
         public void SetState(EntityState newState)
@@ -61,8 +59,6 @@ namespace RoR2
             state = newState;
             state.OnEnter();
         }
-
-        public void SetStateOnHurt(EntityState newState) => SetState(newState);
 
         private void FixedUpdate()
         {
@@ -96,11 +92,8 @@ namespace RoR2
     public static class EntityStateCatalog
     {
         private static readonly List<Type> types = new List<Type>();
-        public static IReadOnlyList<Type> stateTypes => types;
         internal static void SetStateTypes(IEnumerable<Type> all) { types.Clear(); types.AddRange(all); }
-        public static int GetStateIndex(Type type) => types.IndexOf(type);
         public static EntityState InstantiateState(Type stateType) => stateType != null ? (EntityState)Activator.CreateInstance(stateType) : null;
         public static EntityState InstantiateState(SerializableEntityStateType t) => InstantiateState(t.stateType);
-        public static EntityState InstantiateState(ref SerializableEntityStateType t) => InstantiateState(t.stateType);
     }
 }

@@ -35,13 +35,7 @@ namespace RoR2
         public int maxStock => skillDef ? Math.Max(skillDef.GetMaxStock(this) + bonusStockFromBody, 1) : 1;
         public float baseRechargeInterval => skillDef ? skillDef.GetRechargeInterval(this) : 0f;
         public float finalRechargeInterval => Mathf.Min(baseRechargeInterval, Mathf.Max(0.5f, baseRechargeInterval * cooldownScale - flatCooldownReduction)) + temporaryCooldownPenalty;
-        public float cooldownRemaining => stock >= maxStock ? 0f : finalRechargeInterval - rechargeStopwatch;
-        public string skillNameToken => skillDef ? skillDef.skillNameToken : null;
-        public string skillDescriptionToken => skillDef ? skillDef.skillDescriptionToken : null;
-        public Sprite icon => skillDef ? skillDef.GetCurrentIcon(this) : null;
         public bool mustKeyPress => skillDef && skillDef.mustKeyPress;
-        public bool isCombatSkill => skillDef && skillDef.isCombatSkill;
-        public EntityStates.SerializableEntityStateType activationState => skillDef ? skillDef.activationState : default;
 
         private void Awake() { if (!baseSkill && defaultSkillDef) SetBaseSkill(defaultSkillDef); }
         private void Start()
@@ -67,8 +61,6 @@ namespace RoR2
             skillOverrides.RemoveAt(i);
             PickCurrentOverride();
         }
-
-        public bool HasSkillOverrideOfPriority(SkillOverridePriority priority) => skillOverrides.Exists(o => o.priority == priority);
 
         private void PickCurrentOverride()
         {
@@ -113,9 +105,7 @@ namespace RoR2
         public void OnExecute() => skillDef.OnExecute(this);
         public void DeductStock(int count) => stock = Math.Max(0, stock - count);
         public void AddOneStock() => stock++;
-        public void RemoveAllStocks() { stock = 0; rechargeStopwatch = 0f; }
         public void Reset() { rechargeStopwatch = 0f; stock = maxStock; }
-        public void RecalculateMaxStock() => stock = Math.Min(stock, maxStock);
     }
 
     // The four skill slots of a body and its passive.
@@ -125,17 +115,13 @@ namespace RoR2
         public struct PassiveSkill
         {
             public bool enabled;
-            public string skillNameToken, skillDescriptionToken, keywordToken;
+            public string skillNameToken, skillDescriptionToken;
             public Sprite icon;
         }
         public GenericSkill primary, secondary, utility, special;
         public PassiveSkill passiveSkill;
         public GenericSkill[] allSkills => GetComponents<GenericSkill>();
-        public int skillSlotCount => allSkills.Length;
 
-        public GenericSkill FindSkill(string skillName) => Array.Find(allSkills, s => s.skillName == skillName);
-        public GenericSkill FindSkillByFamilyName(string familyName) => Array.Find(allSkills, s => s.skillFamily && s.skillFamily.name == familyName);
-        public GenericSkill FindSkillByDef(SkillDef skillDef) => Array.Find(allSkills, s => s.skillDef == skillDef);
         public GenericSkill GetSkill(SkillSlot slot)
         {
             switch (slot)
@@ -156,9 +142,6 @@ namespace RoR2
             if (skill == special) return SkillSlot.Special;
             return SkillSlot.None;
         }
-        public int GetSkillSlotIndex(GenericSkill skill) => Array.IndexOf(allSkills, skill);
-        public GenericSkill GetSkillAtIndex(int index) { var all = allSkills; return index >= 0 && index < all.Length ? all[index] : null; }
-        public void ResetSkills() { foreach (var s in allSkills) s.Reset(); }
 
         // Gives each slot the variant the loadout picked for this body (slot = index among the body's GenericSkills).
         public void ApplyLoadoutServer(Loadout loadout, BodyIndex bodyIndex)
@@ -181,7 +164,6 @@ namespace RoR2
         public struct ButtonState
         {
             public bool down, wasDown, hasPressBeenClaimed;
-            public bool justReleased => !down && wasDown;
             public bool justPressed => down && !wasDown;
             public void PushState(bool newState)
             {
@@ -190,7 +172,7 @@ namespace RoR2
                 down = newState;
             }
         }
-        public ButtonState skill1, skill2, skill3, skill4, interact, jump, sprint, activateEquipment, ping;
+        public ButtonState skill1, skill2, skill3, skill4, jump, sprint;
         public Vector3 moveVector;
         private Vector3 _aimDirection = Vector3.forward;
         public Vector3 aimDirection
@@ -203,7 +185,6 @@ namespace RoR2
             get { var b = GetComponent<CharacterBody>(); return b ? b.aimOrigin : transform.position; }
         }
         public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
-        public bool CheckAnyButtonDown() => skill1.down || skill2.down || skill3.down || skill4.down || interact.down || jump.down || sprint.down;
     }
 }
 

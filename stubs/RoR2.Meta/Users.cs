@@ -10,7 +10,6 @@ namespace RoR2
     // What a player has earned: achievements and unlockables.
     public class UserProfile
     {
-        public string name = "Player";
         public readonly List<string> achievementsList = new List<string>();
         public readonly List<string> unlockables = new List<string>();
         public event Action<UserProfile, UnlockableDef> onUnlockableGranted;
@@ -29,10 +28,7 @@ namespace RoR2
     public class NetworkUser : NetworkBehaviour
     {
         private static readonly List<NetworkUser> instances = new List<NetworkUser>();
-        public static readonly ReadOnlyCollection<NetworkUser> readOnlyInstancesList = instances.AsReadOnly();
-        public static ReadOnlyCollection<NetworkUser> readOnlyLocalPlayersList => readOnlyInstancesList;
         public LocalUser localUser;
-        public string userName => localUser != null ? localUser.userProfile.name : "";
         public bool isLocalPlayer => localUser != null;
         public PlayerCharacterMasterController masterController
         {
@@ -48,7 +44,6 @@ namespace RoR2
     {
         public UserProfile userProfile = new UserProfile();
         private NetworkUser networkUser;
-        public CameraRigController cameraRigController;
         public CharacterBody cachedBody { get; private set; }
         public event Action onBodyChanged;
         public event Action<NetworkUser> onNetworkUserFound;
@@ -68,9 +63,7 @@ namespace RoR2
                 return networkUser;
             }
         }
-        public PlayerCharacterMasterController cachedMasterController => currentNetworkUser.masterController;
         public CharacterMaster cachedMaster => currentNetworkUser.master;
-        public GameObject cachedBodyObject => cachedBody ? cachedBody.gameObject : null;
 
         internal void UpdateCachedBody(CharacterBody dying)
         {
@@ -85,7 +78,6 @@ namespace RoR2
     public static class LocalUserManager
     {
         private static readonly List<LocalUser> users = new List<LocalUser>();
-        public static readonly ReadOnlyCollection<LocalUser> readOnlyLocalUsersList = users.AsReadOnly();
 
         static LocalUserManager()
         {
@@ -99,7 +91,6 @@ namespace RoR2
             if (users.Count == 0) users.Add(new LocalUser());
             return users[0];
         }
-        public static bool isAnyUserSignedIn => users.Count > 0;
     }
 
     // Marks a master as a player's: links it to the player's network user.
@@ -109,8 +100,6 @@ namespace RoR2
         public static readonly ReadOnlyCollection<PlayerCharacterMasterController> instances = _instances.AsReadOnly();
         private NetworkUser _networkUser;
         public CharacterMaster master => GetComponent<CharacterMaster>();
-        public CharacterBody body => master ? master.GetBody() : null;
-        public GameObject networkUserObject => networkUser ? networkUser.gameObject : null;
         public NetworkUser networkUser { get => _networkUser; set => _networkUser = value; }
 
         private void Awake()

@@ -9,7 +9,6 @@ namespace RoR2.Skills
     public partial class SkillDef : ScriptableObject
     {
         public string skillName, skillNameToken, skillDescriptionToken;
-        public string[] keywordTokens = Array.Empty<string>();
         public Sprite icon;
         public string activationStateMachineName;
         public SerializableEntityStateType activationState;
@@ -17,16 +16,13 @@ namespace RoR2.Skills
         public float baseRechargeInterval = 1f;
         public int baseMaxStock = 1, rechargeStock = 1, requiredStock = 1, stockToConsume = 1;
         public bool resetCooldownTimerOnUse, fullRestockOnAssign = true, dontAllowPastMaxStocks, beginSkillCooldownOnSkillEnd,
-            cancelSprintingOnActivation = true, forceSprintDuringState, canceledFromSprinting, isCombatSkill = true, mustKeyPress,
-            attackSpeedBuffsRestockSpeed, hideStockCount, autoHandleLuminousShot = true;
-        public float attackSpeedBuffsRestockSpeed_Multiplier = 1f;
+            cancelSprintingOnActivation = true, forceSprintDuringState, canceledFromSprinting, isCombatSkill = true, mustKeyPress;
         public int skillIndex { get; set; } = -1;
 
         public class BaseSkillInstanceData { }
 
         public virtual BaseSkillInstanceData OnAssigned(GenericSkill skillSlot) => null;
         public virtual void OnUnassigned(GenericSkill skillSlot) { }
-        public virtual Sprite GetCurrentIcon(GenericSkill skillSlot) => icon;
         public virtual int GetMaxStock(GenericSkill skillSlot) => baseMaxStock;
         public virtual float GetRechargeInterval(GenericSkill skillSlot) => baseRechargeInterval;
         public virtual int GetRechargeStock(GenericSkill skillSlot) => rechargeStock;
@@ -100,28 +96,19 @@ namespace RoR2.Skills
         {
             public SkillDef skillDef;
             public UnlockableDef unlockableDef;
-            public string unlockableName;
             public ViewablesCatalog.Node viewableNode;
         }
         public Variant[] variants = Array.Empty<Variant>();
         public uint defaultVariantIndex;
         public int catalogIndex { get; set; } = -1;
         public SkillDef defaultSkillDef => variants.Length > defaultVariantIndex ? variants[defaultVariantIndex].skillDef : null;
-        public int GetVariantIndex(string skillName) => Array.FindIndex(variants, v => v.skillDef && v.skillDef.skillName == skillName);
     }
 
     public static class SkillCatalog
     {
         private static SkillDef[] skillDefs = Array.Empty<SkillDef>();
         private static SkillFamily[] skillFamilies = Array.Empty<SkillFamily>();
-        public static IEnumerable<SkillDef> allSkillDefs => skillDefs;
-        public static IEnumerable<SkillFamily> allSkillFamilies => skillFamilies;
-        public static int skillCount => skillDefs.Length;
         internal static void SetSkillDefs(SkillDef[] defs) { skillDefs = defs; for (int i = 0; i < defs.Length; i++) defs[i].skillIndex = i; }
         internal static void SetSkillFamilies(SkillFamily[] families) { skillFamilies = families; for (int i = 0; i < families.Length; i++) families[i].catalogIndex = i; }
-        public static SkillDef GetSkillDef(int skillDefIndex) => skillDefIndex >= 0 && skillDefIndex < skillDefs.Length ? skillDefs[skillDefIndex] : null;
-        public static SkillFamily GetSkillFamily(int skillFamilyIndex) => skillFamilyIndex >= 0 && skillFamilyIndex < skillFamilies.Length ? skillFamilies[skillFamilyIndex] : null;
-        public static int FindSkillIndexByName(string skillName) => Array.FindIndex(skillDefs, d => d.skillName == skillName);
-        public static string GetSkillName(int skillDefIndex) => GetSkillDef(skillDefIndex)?.skillName;
     }
 }

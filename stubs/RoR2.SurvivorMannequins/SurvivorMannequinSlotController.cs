@@ -6,6 +6,5 @@ namespace RoR2.SurvivorMannequins
     public class SurvivorMannequinSlotController : MonoBehaviour
     {
         public NetworkUser networkUser;
-        public SurvivorDef currentSurvivorDef;
     }
 }

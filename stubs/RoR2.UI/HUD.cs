@@ -8,10 +8,8 @@ namespace RoR2.UI
     public class HUD : MonoBehaviour
     {
         private static readonly List<HUD> instances = new List<HUD>();
-        public static readonly ReadOnlyCollection<HUD> readOnlyInstanceList = instances.AsReadOnly();
         public GameObject mainContainer;
         public SkillIcon[] skillIcons = new SkillIcon[0];
-        public CameraRigController cameraRigController;
         public LocalUser localUserViewer;
         public CharacterMaster targetMaster;
         public GameObject targetBodyObject
@@ -50,8 +48,6 @@ namespace RoR2.UI
 
     public class SkillIcon : MonoBehaviour
     {
-        public GenericSkill targetSkill;
-        public SkillSlot targetSkillSlot;
         public TMPro.TextMeshProUGUI stockText, cooldownText;
     }
 }

@@ -11,11 +11,8 @@ namespace RoR2
     {
         public int intVal;
         public LayerMask mask => (LayerMask)(1 << intVal);
-        public LayerMask collisionMask => world.mask;
-        public static readonly LayerIndex defaultLayer = new LayerIndex { intVal = 0 }, world = new LayerIndex { intVal = 11 },
-            entityPrecise = new LayerIndex { intVal = 22 }, debris = new LayerIndex { intVal = 13 }, ragdoll = new LayerIndex { intVal = 17 },
-            noCollision = new LayerIndex { intVal = 10 }, fakeActor = new LayerIndex { intVal = 14 }, projectile = new LayerIndex { intVal = 15 },
-            pickups = new LayerIndex { intVal = 12 }, uiWorldSpace = new LayerIndex { intVal = 5 };
+        public static readonly LayerIndex world = new LayerIndex { intVal = 11 },
+            entityPrecise = new LayerIndex { intVal = 22 }, projectile = new LayerIndex { intVal = 15 };
     }
 
     // What the attacks share: the living bodies an attack of a team may hit, and a hurt box for each.
@@ -104,7 +101,7 @@ namespace RoR2
         public TeamIndex teamIndex = TeamIndex.None;
         public AttackerFiltering attackerFiltering = AttackerFiltering.NeverHitSelf;
         public Vector3 forceVector;
-        public float pushAwayForce, damage = 1f, procCoefficient = 1f, retriggerTimeout;
+        public float pushAwayForce, damage = 1f, procCoefficient = 1f;
         public bool isCrit;
         public ProcChainMask procChainMask;
         public DamageTypeCombo damageType;
@@ -112,8 +109,6 @@ namespace RoR2
         public HitBoxGroup hitBoxGroup;
         public NetworkSoundEventIndex impactSound = NetworkSoundEventIndex.Invalid;
         public readonly List<HealthComponent> ignoredHealthComponentList = new List<HealthComponent>();
-
-        public void ResetIgnoredHealthComponents() => ignoredHealthComponentList.Clear();
 
         static bool InBox(HitBox box, Vector3 p, float pad)
         {
@@ -162,18 +157,15 @@ namespace RoR2
             public HurtBox hitHurtBox;
             public GameObject entityObject;
             public HurtBox.DamageModifier damageModifier;
-            public bool isSniperHit;
         }
         public delegate bool HitCallback(BulletAttack bulletAttack, ref BulletHit hitInfo);
         public delegate void ModifyOutgoingDamageCallback(BulletAttack bulletAttack, ref BulletHit hitInfo, DamageInfo damageInfo);
         public GameObject owner, weapon, tracerEffectPrefab, hitEffectPrefab;
-        public string muzzleName = "";
         public Vector3 origin, aimVector;
-        public float minSpread, maxSpread, maxDistance = 200f, radius, damage = 1f, force, procCoefficient = 1f, spreadPitchScale = 1f, spreadYawScale = 1f;
+        public float minSpread, maxSpread, maxDistance = 200f, radius, damage = 1f, force, procCoefficient = 1f;
         public uint bulletCount = 1;
-        public bool isCrit, smartCollision, sniper;
+        public bool isCrit, smartCollision;
         public LayerMask stopperMask = (LayerMask)(LayerIndex.world.mask.value | LayerIndex.entityPrecise.mask.value);
-        public LayerMask hitMask = (LayerMask)(LayerIndex.world.mask.value | LayerIndex.entityPrecise.mask.value);
         public FalloffModel falloffModel = FalloffModel.DefaultBullet;
         public DamageTypeCombo damageType;
         public DamageColorIndex damageColorIndex;
@@ -245,11 +237,10 @@ namespace RoR2
     public class BullseyeSearch
     {
         public enum SortMode { None, Distance, Angle, DistanceAndAngle }
-        public CharacterBody viewer;
         public Vector3 searchOrigin, searchDirection;
         public float minDistanceFilter, maxDistanceFilter = float.PositiveInfinity, minAngleFilter, maxAngleFilter = 180f;
         public TeamMask teamMaskFilter = TeamMask.all;
-        public bool filterByLoS = true, filterByDistinctEntity;
+        public bool filterByLoS = true;
         public SortMode sortMode = SortMode.Distance;
         List<(HurtBox box, float dist, float angle)> candidates = new List<(HurtBox, float, float)>();
 

@@ -10,9 +10,8 @@ namespace RoR2
         BuffIndex _index = BuffIndex.None;
         public BuffIndex buffIndex { get => _index; set { _index = value; if (value != BuffIndex.None) byIndex[value] = this; } }
         public Color buffColor = Color.white;
-        public bool canStack, isDebuff, isCooldown, isHidden, ignoreGrowthNectar;
+        public bool canStack, isDebuff, isHidden;
         public Sprite iconSprite;
-        public ScriptableObject eliteDef;
         public static BuffDef FromIndex(BuffIndex i) => byIndex.TryGetValue(i, out var d) ? d : null;
         internal static BuffDef Make(string name, int index, bool canStack = false, bool isDebuff = false, bool isHidden = false)
         {

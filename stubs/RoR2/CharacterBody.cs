@@ -40,8 +40,8 @@ namespace RoR2
         public GameObject preferredPodPrefab, _defaultCrosshairPrefab;
         public Texture portraitIcon;
         public Color bodyColor = Color.white;
-        public bool isChampion, rootMotionInMainState, hideCrosshair, autoCalculateLevelStats = true;
-        public float sortPosition, spreadBloomDecayTime = 0.45f;
+        public bool isChampion, autoCalculateLevelStats = true;
+        public float sortPosition;
         public Transform aimOriginTransform, coreTransform;
         public float baseMaxHealth = 110f, levelMaxHealth = 33f, baseRegen = 1f, levelRegen = 0.2f, baseMaxShield, levelMaxShield,
             baseMoveSpeed = 7f, levelMoveSpeed, baseAcceleration = 80f, baseJumpPower = 15f, levelJumpPower, baseDamage = 12f, levelDamage = 2.4f,
@@ -51,7 +51,6 @@ namespace RoR2
         public float maxHealth { get; set; }
         public float regen { get; set; }
         public float maxShield { get; set; }
-        public float maxBarrier => maxHealth + maxShield;
         public float moveSpeed { get; set; }
         public float acceleration { get; set; }
         public float jumpPower { get; set; }
@@ -61,7 +60,6 @@ namespace RoR2
         public float crit { get; set; }
         public float critMultiplier { get; set; } = 2f;
         public float armor { get; set; }
-        public float cursePenalty { get; set; } = 1f;
         public float level { get; set; } = 1f;
         public bool statsDirty { get; set; } = true;
 
@@ -70,7 +68,6 @@ namespace RoR2
         public bool isElite { get; set; }
         public bool isBoss => teamComponent && teamComponent.teamIndex == TeamIndex.Monster && isChampion;
         public bool isPlayerControlled => master && master.playerCharacterMasterController;
-        public bool outOfCombat => Time.fixedTime - lastDamagedOrAttacked >= 5f;
         public bool outOfDanger => Time.fixedTime - lastDamaged >= 7f;
         internal float lastDamaged = float.NegativeInfinity, lastDamagedOrAttacked = float.NegativeInfinity;
         public bool shouldAim => inputBank && Time.fixedTime < aimTimer;
@@ -91,8 +88,6 @@ namespace RoR2
         public HurtBoxGroup hurtBoxGroup { get { var m = modelLocator; return m && m.modelTransform ? m.modelTransform.GetComponent<HurtBoxGroup>() : null; } }
         public HurtBox mainHurtBox { get { var g = hurtBoxGroup; return g ? g.mainHurtBox : null; } }
         public bool hasEffectiveAuthority => true;
-        public bool isRemoteOp => false;
-        public GameObject defaultCrosshairPrefab => _defaultCrosshairPrefab;
 
         public float radius { get { var c = GetComponent<CapsuleCollider>(); return c ? c.radius : 0.5f; } }
         public float bestFitRadius { get { var c = GetComponent<CapsuleCollider>(); return c ? Mathf.Max(c.radius, c.height * 0.5f) : 1f; } }
@@ -108,23 +103,15 @@ namespace RoR2
         }
 
         public string GetDisplayName() => Language.GetString(baseNameToken);
-        public string GetSubtitle() => Language.GetString(subtitleNameToken);
-        public string GetUserName() => GetDisplayName();
         public bool RollCrit() => Util.CheckRoll(crit, master);
 
         // ---- buffs ----
         readonly Dictionary<BuffDef, int> buffs = new Dictionary<BuffDef, int>();
         private readonly List<TimedBuff> timedBuffs = new List<TimedBuff>();
-        public List<BuffIndex> activeBuffsList { get { var l = new List<BuffIndex>(); foreach (var kv in buffs) if (kv.Value > 0) l.Add(kv.Key.buffIndex); return l; } }
-        public int activeBuffsListCount { get { int n = 0; foreach (var kv in buffs) if (kv.Value > 0) n++; return n; } }
         public bool HasBuff(BuffDef d) => GetBuffCount(d) > 0;
-        public bool HasBuff(BuffIndex i) => GetBuffCount(i) > 0;
         public int GetBuffCount(BuffDef d) => d != null && buffs.TryGetValue(d, out var n) ? n : 0;
-        public int GetBuffCount(BuffIndex i) => GetBuffCount(BuffDef.FromIndex(i));
         public void AddBuff(BuffDef d) { if (d) SetBuffCount(d, d.canStack ? GetBuffCount(d) + 1 : 1); }
-        public void AddBuff(BuffIndex i) => AddBuff(BuffDef.FromIndex(i));
         public void RemoveBuff(BuffDef d) { if (d) SetBuffCount(d, GetBuffCount(d) - 1); }
-        public void RemoveBuff(BuffIndex i) => RemoveBuff(BuffDef.FromIndex(i));
         public void SetBuffCount(BuffIndex i, int count) => SetBuffCount(BuffDef.FromIndex(i), count);
         void SetBuffCount(BuffDef d, int count)
         {
@@ -143,23 +130,10 @@ namespace RoR2
             timedBuffs.Add(new TimedBuff { buffIndex = d.buffIndex, def = d, timer = duration, totalDuration = duration });
             AddBuff(d);
         }
-        public void AddTimedBuff(BuffDef d, float duration, int maxStacks)
-        {
-            if (d && GetBuffCount(d) >= maxStacks)
-            {
-                TimedBuff oldest = null;
-                foreach (var t in timedBuffs) if (t.def == d && (oldest == null || t.timer < oldest.timer)) oldest = t;
-                if (oldest != null) { oldest.timer = duration; oldest.totalDuration = duration; }
-                return;
-            }
-            AddTimedBuff(d, duration);
-        }
-        public void AddTimedBuff(BuffIndex i, float duration) => AddTimedBuff(BuffDef.FromIndex(i), duration);
         public void ClearTimedBuffs(BuffDef d)
         {
             for (int k = timedBuffs.Count - 1; k >= 0; k--) if (timedBuffs[k].def == d) { timedBuffs.RemoveAt(k); RemoveBuff(d); }
         }
-        public void ClearTimedBuffs(BuffIndex i) => ClearTimedBuffs(BuffDef.FromIndex(i));
         void UpdateBuffs(float dt)
         {
             for (int k = timedBuffs.Count - 1; k >= 0; k--)

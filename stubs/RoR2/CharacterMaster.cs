@@ -11,15 +11,13 @@ namespace RoR2
         public GameObject bodyPrefab;
         [SerializeField] TeamIndex _teamIndex = TeamIndex.None;
         public TeamIndex teamIndex { get => _teamIndex; set { _teamIndex = value; var b = GetBody(); if (b && b.teamComponent) b.teamComponent.teamIndex = value; } }
-        public bool godMode, isBoss, destroyOnBodyDeath = true, spawnOnStart, lostBodyToDeath;
-        public uint money;
+        public bool lostBodyToDeath;
         public readonly Loadout loadout = new Loadout();
         public GameObject bodyInstanceObject { get; private set; }
         public event Action<CharacterBody> onBodyStart, onBodyDeath;
         public Inventory inventory => GetComponent<Inventory>();
         public MinionOwnership minionOwnership => GetComponent<MinionOwnership>();
         public PlayerCharacterMasterController playerCharacterMasterController => GetComponent<PlayerCharacterMasterController>();
-        public bool hasBody => bodyInstanceObject;
         public CharacterBody GetBody() => bodyInstanceObject ? bodyInstanceObject.GetComponent<CharacterBody>() : null;
         public GameObject GetBodyObject() => bodyInstanceObject;
 
@@ -50,7 +48,6 @@ namespace RoR2
     public class MinionOwnership : NetworkBehaviour
     {
         public CharacterMaster ownerMaster { get; private set; }
-        public void SetOwner(CharacterMaster owner) => ownerMaster = owner;
     }
 
     // Puts the body's death state on its state machine and quiets the others.
@@ -71,16 +68,13 @@ namespace RoR2
     {
         public uint goldReward, expReward;
         public PickupDropTable bossDropTable;
-        public GameObject logUnlockableDef;
     }
 
     public class SetStateOnHurt : NetworkBehaviour, IOnTakeDamageServerReceiver
     {
         public EntityStateMachine targetStateMachine;
         public EntityStateMachine[] idleStateMachine = new EntityStateMachine[0];
-        public SerializableEntityStateType hurtState;
         public bool canBeHitStunned = true, canBeStunned = true, canBeFrozen = true;
-        public float hitThreshold = 0.1f;
         public float lastStunDuration { get; private set; }
 
         EntityStateMachine Target => targetStateMachine ? targetStateMachine : EntityStateMachine.FindByCustomName(gameObject, "Body");

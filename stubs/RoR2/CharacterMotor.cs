@@ -15,7 +15,7 @@ namespace RoR2
     {
         public Vector3 velocity, moveDirection, rootMotion;
         public float mass = 100f, airControl = 0.25f, gravityScale = 1f;
-        public bool disableAirControlUntilCollision, isFlying, isAirControlForced, generateParametersOnAwake = true;
+        public bool disableAirControlUntilCollision, isFlying, isAirControlForced;
         public int jumpCount;
         public CharacterGravityParameters gravityParameters;
         public bool useGravity => gravityParameters.CheckShouldUseGravity();
@@ -27,7 +27,6 @@ namespace RoR2
         public float walkSpeed => body ? body.moveSpeed : 7f;
         public float acceleration => body ? body.acceleration : 80f;
         public float capsuleRadius { get { var c = GetComponent<CapsuleCollider>(); return c ? c.radius : 0.5f; } }
-        public float capsuleHeight { get { var c = GetComponent<CapsuleCollider>(); return c ? c.height : 1.82f; } }
         public Vector3 previousPosition { get; private set; }
 
         public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
@@ -36,14 +35,6 @@ namespace RoR2
             if (force.y > 0f && Motor) Motor.ForceUnground();
             velocity += force / mass;
             if (disableAirControlUntilCollision) this.disableAirControlUntilCollision = true;
-        }
-        public void Jump(float horizontalMultiplier, float verticalMultiplier, bool vault = false)
-        {
-            var b = body;
-            velocity = new Vector3(moveDirection.x * walkSpeed * horizontalMultiplier, (b ? b.jumpPower : 15f) * verticalMultiplier, moveDirection.z * walkSpeed * horizontalMultiplier);
-            if (Motor) Motor.ForceUnground();
-            isGrounded = false;
-            jumpCount++;
         }
 
         void FixedUpdate()
@@ -96,14 +87,12 @@ namespace RoR2
         public Transform targetTransform;
         public Animator modelAnimator;
         public float turnSpeed = 360f;
-        public bool driveFromRootRotation;
         public float yaw;
         public Vector3 forward
         {
             get => Quaternion.Euler(0f, yaw, 0f) * Vector3.forward;
             set { value.y = 0f; if (value.sqrMagnitude > 0f) { yaw = Quaternion.LookRotation(value, Vector3.up).eulerAngles.y; Apply(); } }
         }
-        public Vector3 animatorForward => forward;
         void Start() { if (targetTransform) yaw = targetTransform.eulerAngles.y; }
         void Apply() { if (targetTransform) targetTransform.rotation = Quaternion.Euler(0f, yaw, 0f); }
         void Update()

@@ -26,19 +26,10 @@ namespace RoR2
         public static DamageTypeCombo GenericUtility => new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Utility);
         public static DamageTypeCombo GenericSpecial => new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Special);
         public static implicit operator DamageTypeCombo(DamageType t) => new DamageTypeCombo(t, DamageTypeExtended.Generic, DamageSource.NoneSpecified);
-        public static implicit operator DamageTypeCombo(DamageTypeExtended e) => new DamageTypeCombo(DamageType.Generic, e, DamageSource.NoneSpecified);
-        public static implicit operator DamageTypeCombo(DamageSource s) => new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, s);
-        public static DamageTypeCombo operator |(DamageTypeCombo a, DamageTypeCombo b) => new DamageTypeCombo(a.damageType | b.damageType, a.damageTypeExtended | b.damageTypeExtended, a.damageSource | b.damageSource);
-        public static DamageTypeCombo operator &(DamageTypeCombo a, DamageTypeCombo b) => new DamageTypeCombo(a.damageType & b.damageType, a.damageTypeExtended & b.damageTypeExtended, a.damageSource & b.damageSource);
         public static DamageTypeCombo operator |(DamageTypeCombo a, DamageType b) => new DamageTypeCombo(a.damageType | b, a.damageTypeExtended, a.damageSource);
-        public static DamageTypeCombo operator &(DamageTypeCombo a, DamageType b) => new DamageTypeCombo(a.damageType & b, DamageTypeExtended.Generic, DamageSource.NoneSpecified);
-        public static DamageTypeCombo operator |(DamageTypeCombo a, DamageSource b) => new DamageTypeCombo(a.damageType, a.damageTypeExtended, a.damageSource | b);
-        public static bool operator ==(DamageTypeCombo a, DamageTypeCombo b) => a.Equals(b);
-        public static bool operator !=(DamageTypeCombo a, DamageTypeCombo b) => !a.Equals(b);
         public bool Equals(DamageTypeCombo o) => damageType == o.damageType && damageTypeExtended == o.damageTypeExtended && damageSource == o.damageSource;
         public override bool Equals(object o) => o is DamageTypeCombo c && Equals(c);
         public override int GetHashCode() => ((int)damageType * 397) ^ damageTypeExtended.GetHashCode() ^ ((int)damageSource << 24);
-        public bool IsDamageSourceSkillBased => (damageSource & (DamageSource.Primary | DamageSource.Secondary | DamageSource.Utility | DamageSource.Special)) != 0;
         public override string ToString() => $"{damageType}|{damageTypeExtended}|{damageSource}";
     }
 
@@ -65,7 +56,6 @@ namespace RoR2
         public DamageColorIndex damageColorIndex;
         public DotController.DotIndex dotIndex = DotController.DotIndex.None;
         public HurtBox inflictedHurtbox;
-        public bool delayedDamageSecondHalf, firstHitOfDelayedDamageSecondHalf;
     }
 
     public class DamageReport
@@ -78,7 +68,7 @@ namespace RoR2
         public TeamIndex victimTeamIndex = TeamIndex.None, attackerTeamIndex = TeamIndex.None;
         public BodyIndex victimBodyIndex = BodyIndex.None, attackerBodyIndex = BodyIndex.None;
         public float damageDealt, combinedHealthBeforeDamage;
-        public bool dotType, isFallDamage;
+        public bool isFallDamage;
         public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt, float combinedHealthBeforeDamage)
         {
             this.damageInfo = damageInfo; this.victim = victim; this.damageDealt = damageDealt; this.combinedHealthBeforeDamage = combinedHealthBeforeDamage;
@@ -89,8 +79,6 @@ namespace RoR2
             if (attackerBody) { attackerMaster = attackerBody.master; attackerTeamIndex = attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.None; attackerBodyIndex = attackerBody.bodyIndex; }
             isFallDamage = (damageInfo.damageType.damageType & DamageType.FallDamage) != 0;
         }
-        public bool victimIsBoss => victimBody && victimBody.isBoss;
-        public bool victimIsChampion => victimBody && victimBody.isChampion;
     }
 
     public struct InflictDotInfo
@@ -108,7 +96,6 @@ namespace RoR2
         public enum DotIndex { None = -1, Bleed, Burn, Helfire, PercentBurn, Poison, Blight, SuperBleed, StrongerBurn, Count }
         class Stack { public DotIndex dotIndex; public GameObject attacker; public float perTick, left, interval, timer; }
         readonly System.Collections.Generic.List<Stack> stacks = new System.Collections.Generic.List<Stack>();
-        public GameObject victimObject => gameObject;
         public static void InflictDot(GameObject victimObject, GameObject attackerObject, DotIndex dotIndex, float duration = 8f, float damageMultiplier = 1f, uint? maxStacksFromAttacker = null)
         {
             var info = new InflictDotInfo { victimObject = victimObject, attackerObject = attackerObject, dotIndex = dotIndex, duration = duration, damageMultiplier = damageMultiplier, maxStacksFromAttacker = maxStacksFromAttacker };
@@ -127,7 +114,6 @@ namespace RoR2
             if (total <= 0f || perTick <= 0f) return;
             dc.stacks.Add(new Stack { dotIndex = info.dotIndex, attacker = info.attackerObject, perTick = perTick, left = total, interval = interval });
         }
-        public bool HasDotActive(DotIndex i) => stacks.Exists(s => s.dotIndex == i);
         void FixedUpdate()
         {
             var hc = GetComponent<HealthComponent>();

@@ -10,25 +10,15 @@ namespace RoR2
         public Quaternion rotation = Quaternion.identity;
         public float scale = 1f, genericFloat;
         public uint genericUInt;
-        public bool genericBool;
         public Color32 color = new Color32(255, 255, 255, 255);
         public GameObject rootObject;
         public short modelChildIndex = -1;
-        public NetworkSoundEventIndex networkSoundEventIndex = NetworkSoundEventIndex.Invalid;
-        HurtBoxReference hurtBoxReference;
         public EffectData() { }
-        public EffectData(Vector3 origin) { this.origin = origin; }
         public EffectData Clone() => (EffectData)MemberwiseClone();
-        public void SetHurtBoxReference(HurtBox h) => hurtBoxReference = HurtBoxReference.FromHurtBox(h);
-        public void SetHurtBoxReference(GameObject go) => hurtBoxReference = HurtBoxReference.FromRootObject(go);
-        public void SetNetworkedObjectReference(GameObject go) { rootObject = go; }
-        public GameObject ResolveNetworkedObjectReference() => rootObject;
-        public GameObject ResolveHurtBoxReference() => hurtBoxReference.ResolveGameObject();
     }
 
     public class EffectComponent : MonoBehaviour
     {
-        public EffectIndex effectIndex = EffectIndex.Invalid;
         public EffectData effectData;
         public bool positionAtReferencedTransform, parentToReferencedTransform, applyScale, disregardZScale;
         public string soundName;
@@ -46,12 +36,8 @@ namespace RoR2
     public class VFXAttributes : MonoBehaviour
     {
         public enum VFXPriority { Low, Medium, Always }
-        public enum VFXIntensity { Low, Medium, High }
         public VFXPriority vfxPriority;
-        public VFXIntensity vfxIntensity;
         public bool DoNotPool;
-        public Light[] optionalLights;
-        public ParticleSystem[] secondaryParticleSystem;
     }
 
     public class DestroyOnTimer : MonoBehaviour
@@ -78,13 +64,8 @@ namespace RoR2
             var ec = go.GetComponent<EffectComponent>();
             if (ec) ec.effectData = effectData;
         }
-        public static void SpawnEffect(EffectIndex effectIndex, EffectData effectData, bool transmit) => SpawnEffect(EffectCatalog.GetEffectDef(effectIndex)?.prefab, effectData, transmit);
-        public static void SimpleEffect(GameObject effectPrefab, Vector3 position, Quaternion rotation, bool transmit)
-            => SpawnEffect(effectPrefab, new EffectData { origin = position, rotation = rotation }, transmit);
         public static void SimpleImpactEffect(GameObject effectPrefab, Vector3 hitPos, Vector3 normal, bool transmit)
             => SpawnEffect(effectPrefab, new EffectData { origin = hitPos, rotation = normal == Vector3.zero ? Quaternion.identity : Quaternion.LookRotation(normal) }, transmit);
-        public static void SimpleImpactEffect(GameObject effectPrefab, Vector3 hitPos, Vector3 normal, Color color, bool transmit)
-            => SpawnEffect(effectPrefab, new EffectData { origin = hitPos, rotation = normal == Vector3.zero ? Quaternion.identity : Quaternion.LookRotation(normal), color = color }, transmit);
         public static void SimpleMuzzleFlash(GameObject effectPrefab, GameObject obj, string muzzleName, bool transmit)
         {
             if (!obj) return;
@@ -100,13 +81,12 @@ namespace RoR2
     public struct Wave
     {
         public float amplitude, frequency, cycleOffset;
-        public float Evaluate(float t) => Mathf.Sin(2f * Mathf.PI * (frequency * t + cycleOffset)) * amplitude;
     }
 
     public class ShakeEmitter : MonoBehaviour
     {
         public static readonly List<ShakeEmitter> instances = new List<ShakeEmitter>();
-        public bool shakeOnStart = true, shakeOnEnable, scaleShakeRadiusWithLocalScale, amplitudeTimeDecay = true;
+        public bool amplitudeTimeDecay = true;
         public Wave wave;
         public float duration, radius, age;
         void OnEnable() => instances.Add(this);
@@ -124,12 +104,10 @@ namespace RoR2
 
     public class TemporaryOverlayInstance
     {
-        public float duration = 1f, stopwatch;
-        public bool animateShaderAlpha, destroyComponentOnEnd, destroyObjectOnEnd;
-        public AnimationCurve alphaCurve;
+        public bool animateShaderAlpha;
         public Material originalMaterial, materialInstance;
         public GameObject assignedGameObject;
-        public CharacterModel assignedCharacterModel, inspectorCharacterModel;
+        public CharacterModel assignedCharacterModel;
         internal bool removed;
         public void AddToCharacterModel(CharacterModel model)
         {

@@ -12,7 +12,7 @@ namespace RoR2
         {
             get { if (!_instance) { var go = new GameObject("GlobalEventManager"); _instance = go.AddComponent<GlobalEventManager>(); } return _instance; }
         }
-        public static event Action<DamageReport> onServerDamageDealt, onCharacterDeathGlobal, onClientDamageNotified;
+        public static event Action<DamageReport> onServerDamageDealt, onCharacterDeathGlobal;
         public static event Action<DamageInfo, GameObject> onHitEnemyServer, onHitAllServer;
 
         public static void ServerDamageDealt(DamageReport damageReport) => onServerDamageDealt?.Invoke(damageReport);

@@ -10,8 +10,7 @@ namespace RoR2
     public partial class HealthComponent : NetworkBehaviour
     {
         public float health, shield, barrier;
-        public bool godMode, dontShowHealthbar, alive = true;
-        public float globalDeathEventChanceCoefficient = 1f;
+        public bool godMode, alive = true;
         public GameObject lastHitAttacker;
         public float lastHitTime = float.NegativeInfinity;
         float lastFullHealth, lastFullShield;
@@ -22,10 +21,6 @@ namespace RoR2
         public float fullBarrier => fullHealth + fullShield;
         public float fullCombinedHealth => fullHealth + fullShield;
         public float combinedHealth => health + shield + barrier;
-        public float combinedHealthFraction => fullCombinedHealth > 0 ? combinedHealth / fullCombinedHealth : 0f;
-        public float missingCombinedHealth => fullCombinedHealth - combinedHealth;
-        public bool isHealthLow => fullCombinedHealth > 0 && (health + shield) / fullCombinedHealth <= 0.25f;
-        public bool isInFrozenState => false;
 
         void Start()
         {

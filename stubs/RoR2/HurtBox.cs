@@ -12,10 +12,7 @@ namespace RoR2
         public bool isBullseye, isSniperTarget;
         public DamageModifier damageModifier;
         public short indexInGroup = -1;
-        public TeamIndex teamIndex = TeamIndex.None;
         public Collider collider;
-        public Vector3 randomVolumePoint => transform.position;
-        public static GameObject FindEntityObject(HurtBox h) => h && h.healthComponent ? h.healthComponent.gameObject : null;
     }
 
     public class HurtBoxGroup : MonoBehaviour
@@ -23,7 +20,6 @@ namespace RoR2
         public HurtBox[] hurtBoxes = new HurtBox[0];
         public HurtBox mainHurtBox;
         public int bullseyeCount;
-        public int hurtBoxesDeactivatorCounter;
     }
 
     public struct HurtBoxReference
@@ -35,7 +31,6 @@ namespace RoR2
             rootObject = h.healthComponent ? h.healthComponent.gameObject : null,
             hurtBoxIndexPlusOne = (byte)(h.indexInGroup + 1)
         } : default;
-        public static HurtBoxReference FromRootObject(GameObject root) => new HurtBoxReference { rootObject = root };
         public GameObject ResolveGameObject()
         {
             if (hurtBoxIndexPlusOne == 0) return rootObject;

@@ -14,7 +14,6 @@ namespace RoR2
     public class ItemTierDef : ScriptableObject
     {
         public ItemTier tier;
-        public bool isDroppable = true, canScrap = true, canRestack = true;
     }
 
     public partial class ItemDef : ScriptableObject
@@ -25,15 +24,12 @@ namespace RoR2
         [Obsolete] public ItemTier deprecatedTier = ItemTier.NoTier;
         public Sprite pickupIconSprite;
         public GameObject pickupModelPrefab;
-        public bool canRemove = true, hidden, isConsumed;
+        public bool canRemove = true, hidden;
         public ItemTag[] tags = new ItemTag[0];
         public ExpansionDef requiredExpansion;
-        public UnlockableDef unlockableDef;
 #pragma warning disable CS0612
         public ItemTier tier { get => _itemTierDef ? _itemTierDef.tier : deprecatedTier; set { deprecatedTier = value; _itemTierDef = null; } }
 #pragma warning restore CS0612
-        public bool ContainsTag(ItemTag tag) => tags != null && Array.IndexOf(tags, tag) >= 0;
-        public bool DoesNotContainTag(ItemTag tag) => !ContainsTag(tag);
     }
 
     public class Inventory : NetworkBehaviour
@@ -44,9 +40,7 @@ namespace RoR2
         public static event Action<Inventory> onInventoryChangedGlobal;
 
         public int GetItemCount(ItemDef itemDef) => itemDef && counts.TryGetValue(itemDef, out var n) ? n : 0;
-        public int GetItemCount(ItemIndex itemIndex) => GetItemCount(ItemCatalog.GetItemDef(itemIndex));
         public int GetItemCountEffective(ItemDef itemDef) => GetItemCount(itemDef);
-        public int GetItemCountEffective(ItemIndex itemIndex) => GetItemCount(itemIndex);
         public void GiveItem(ItemDef itemDef, int count = 1)
         {
             if (!itemDef || count <= 0) return;
@@ -55,7 +49,6 @@ namespace RoR2
             if (n == 0) itemAcquisitionOrder.Add(itemDef.itemIndex);
             Changed();
         }
-        public void GiveItem(ItemIndex itemIndex, int count = 1) => GiveItem(ItemCatalog.GetItemDef(itemIndex), count);
         public void RemoveItem(ItemDef itemDef, int count = 1)
         {
             if (!itemDef || count <= 0) return;
@@ -65,7 +58,6 @@ namespace RoR2
             if (counts[itemDef] == 0) { counts.Remove(itemDef); itemAcquisitionOrder.Remove(itemDef.itemIndex); }
             Changed();
         }
-        public void RemoveItem(ItemIndex itemIndex, int count = 1) => RemoveItem(ItemCatalog.GetItemDef(itemIndex), count);
         void Changed()
         {
             onInventoryChanged?.Invoke();
@@ -81,13 +73,10 @@ namespace RoR2
         public readonly int value;
         public PickupIndex(int value) { this.value = value < 0 ? -1 : value; }
         public static readonly PickupIndex none = new PickupIndex(-1);
-        public bool isValid => value >= 0;
         public ItemIndex itemIndex { get { var d = PickupCatalog.GetPickupDef(this); return d != null ? d.itemIndex : ItemIndex.None; } }
         public bool Equals(PickupIndex o) => value == o.value;
         public override bool Equals(object o) => o is PickupIndex p && Equals(p);
         public override int GetHashCode() => value;
-        public static bool operator ==(PickupIndex a, PickupIndex b) => a.value == b.value;
-        public static bool operator !=(PickupIndex a, PickupIndex b) => a.value != b.value;
     }
 
     public class PickupDef
@@ -104,7 +93,6 @@ namespace RoR2
     public static class PickupCatalog
     {
         static readonly List<PickupDef> defs = new List<PickupDef>();
-        public static int pickupCount => defs.Count;
         public static PickupIndex FindPickupIndex(ItemDef itemDef)
         {
             if (!itemDef) return PickupIndex.none;
@@ -116,18 +104,13 @@ namespace RoR2
             }
             return new PickupIndex(i);
         }
-        public static PickupIndex FindPickupIndex(ItemIndex itemIndex) => FindPickupIndex(ItemCatalog.GetItemDef(itemIndex));
         public static PickupDef GetPickupDef(PickupIndex pickupIndex) => pickupIndex.value >= 0 && pickupIndex.value < defs.Count ? defs[pickupIndex.value] : null;
     }
 
     public abstract class PickupDropTable : ScriptableObject
     {
-        public bool canDropBeReplaced = true;
         public PickupIndex GenerateDrop(Xoroshiro128Plus rng) => GenerateDropPreReplacement(rng);
-        public PickupIndex[] GenerateUniqueDrops(int maxDrops, Xoroshiro128Plus rng) => GenerateUniqueDropsPreReplacement(maxDrops, rng);
         protected abstract PickupIndex GenerateDropPreReplacement(Xoroshiro128Plus rng);
-        protected abstract PickupIndex[] GenerateUniqueDropsPreReplacement(int maxDrops, Xoroshiro128Plus rng);
-        public abstract int GetPickupCount();
     }
 
     public class ExplicitPickupDropTable : PickupDropTable
@@ -142,17 +125,6 @@ namespace RoR2
             foreach (var e in list) { if (roll < e.weight) return e.index; roll -= e.weight; }
             return list.Count > 0 ? list[list.Count - 1].index : PickupIndex.none;
         }
-        protected override PickupIndex[] GenerateUniqueDropsPreReplacement(int maxDrops, Xoroshiro128Plus rng)
-            => Entries().Select(e => e.index).Distinct().OrderBy(_ => rng.nextNormalizedFloat).Take(maxDrops).ToArray();
-        public override int GetPickupCount() => pickupEntries.Length;
-    }
-
-    // A dropped pickup flying to the ground; kept in a list, nothing is drawn.
-    public class PickupDropletController : MonoBehaviour
-    {
-        public static readonly List<(PickupIndex pickup, Vector3 position, Vector3 velocity)> dropped = new List<(PickupIndex, Vector3, Vector3)>();
-        public PickupIndex pickupIndex = PickupIndex.none;
-        public static void CreatePickupDroplet(PickupIndex pickupIndex, Vector3 position, Vector3 velocity) => dropped.Add((pickupIndex, position, velocity));
     }
 
     public class Xoroshiro128Plus

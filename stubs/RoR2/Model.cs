@@ -12,7 +12,6 @@ namespace RoR2
     {
         [SerializeField] Transform _modelTransform;
         public Transform modelBaseTransform;
-        public bool autoUpdateModelTransform = true, dontDetatchFromParent, noCorpse, normalizeToFloor, dontReleaseModelOnDeath, preserveModel;
         public event Action<Transform> onModelChanged;
         public Transform modelTransform { get => _modelTransform; set { if (_modelTransform == value) return; _modelTransform = value; onModelChanged?.Invoke(value); } }
     }
@@ -24,43 +23,27 @@ namespace RoR2
         {
             public Renderer renderer;
             public Material defaultMaterial;
-            public ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays, hideOnDeath, ignoresMaterialOverrides;
+            public bool ignoreOverlays;
         }
-        [Serializable] public struct LightInfo { public Light light; public Color defaultColor; }
         public CharacterBody body;
         public RendererInfo[] baseRendererInfos = new RendererInfo[0];
-        public LightInfo[] baseLightInfos = new LightInfo[0];
-        public bool autoPopulateLightInfos = true, isGhost, isDoppelganger;
-        public SkinnedMeshRenderer mainSkinnedMeshRenderer;
         public int invisibilityCount;
         public readonly List<TemporaryOverlayInstance> temporaryOverlays = new List<TemporaryOverlayInstance>();
-        public ScriptableObject itemDisplayRuleSet;
         public VisibilityLevel visibility => invisibilityCount > 0 ? VisibilityLevel.Invisible : VisibilityLevel.Visible;
-        public void ForceUpdate() { }
     }
 
     public class ChildLocator : MonoBehaviour
     {
         [Serializable] public struct NameTransformPair { public string name; public Transform transform; }
         public NameTransformPair[] transformPairs = new NameTransformPair[0];
-        public int Count => transformPairs.Length;
         public int FindChildIndex(string childName) => Array.FindIndex(transformPairs, p => p.name == childName);
-        public int FindChildIndex(Transform t) => Array.FindIndex(transformPairs, p => p.transform == t);
         public Transform FindChild(string childName) => FindChild(FindChildIndex(childName));
         public Transform FindChild(int index) => index >= 0 && index < transformPairs.Length ? transformPairs[index].transform : null;
-        public GameObject FindChildGameObject(string childName) { var t = FindChild(childName); return t ? t.gameObject : null; }
     }
 
     public class AimAnimator : MonoBehaviour
     {
-        public enum AimType { Direct, Smart }
-        public InputBankTest inputBank;
         public CharacterDirection directionComponent;
-        public float pitchRangeMin = -70f, pitchRangeMax = 70f, yawRangeMin = -90f, yawRangeMax = 90f, pitchGiveupRange, yawGiveupRange, giveupDuration, raisedApproachSpeed = 720f, loweredApproachSpeed = 360f, smoothTime = 0.1f;
-        public bool fullYaw, enableAimWeight, UseTransformedAimVector;
-        public AimType aimType;
-        public void AimImmediate() { }
     }
 
     public class ModelSkinController : MonoBehaviour
@@ -88,7 +71,6 @@ namespace RoR2
     {
         public float minPitch, maxPitch, wallCushion, pivotVerticalOffset, fov;
         public Vector3 idealLocalCameraPos;
-        public bool isFirstPerson, overrideFirstPersonFadeDuration;
     }
 
     public class CharacterCameraParams : ScriptableObject { public CharacterCameraParamsData data; }
@@ -99,7 +81,6 @@ namespace RoR2
         public struct CameraParamsOverrideRequest { public CharacterCameraParamsData cameraParamsData; public float priority; }
         public CharacterCameraParams cameraParams;
         public Transform cameraPivotTransform;
-        public float fovOverride = -1f;
         public readonly List<(CameraParamsOverrideHandle handle, CameraParamsOverrideRequest request)> overrides = new List<(CameraParamsOverrideHandle, CameraParamsOverrideRequest)>();
         int nextId;
         public CameraParamsOverrideHandle AddParamsOverride(CameraParamsOverrideRequest request, float transitionDuration = 0.2f)
@@ -113,13 +94,11 @@ namespace RoR2
             overrides.RemoveAll(o => o.handle.id == handle.id);
             return default;
         }
-        public CharacterCameraParamsData currentCameraParamsData { get { var d = cameraParams ? cameraParams.data : default; foreach (var o in overrides) d = o.request.cameraParamsData; return d; } }
     }
 
     // The model's ragdoll: its bones, left limp when the body dies (nothing simulates them here).
     public class RagdollController : MonoBehaviour
     {
         public Transform[] bones = new Transform[0];
-        public void BeginRagdoll(Vector3 force) { }
     }
 }

@@ -26,32 +26,11 @@ namespace RoR2
 
     public class SceneDef : ScriptableObject
     {
-        public string cachedName, nameToken, baseSceneNameOverride;
-        public SceneType sceneType = SceneType.Stage;
-        public int stageOrder;
-        public bool isFinalStage;
-        public string baseSceneName => !string.IsNullOrEmpty(baseSceneNameOverride) ? baseSceneNameOverride : cachedName;
     }
-    public enum SceneType { Invalid = -1, Menu, Stage, Cutscene, Intermission, TimedIntermission, UntimedStage }
 
     public static class SceneCatalog
     {
         public static SceneDef mostRecentSceneDef { get; internal set; }
-        static readonly Dictionary<string, SceneDef> defs = new Dictionary<string, SceneDef>();
-        public static SceneDef GetSceneDefFromSceneName(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            if (!defs.TryGetValue(name, out var d)) { d = ScriptableObject.CreateInstance<SceneDef>(); d.name = d.cachedName = name; d.nameToken = "MAP_" + name.ToUpperInvariant() + "_TITLE"; defs[name] = d; }
-            return d;
-        }
-    }
-
-    public class SceneInfo : MonoBehaviour
-    {
-        public static SceneInfo instance { get; private set; }
-        public SceneDef sceneDef;
-        void OnEnable() => instance = this;
-        void OnDisable() { if (instance == this) instance = null; }
     }
 
     public class Run : NetworkBehaviour
@@ -71,14 +50,10 @@ namespace RoR2
         public int stageClearCount;
         public float difficultyCoefficient { get; private set; } = 1f;
         public float compensatedDifficultyCoefficient => difficultyCoefficient;
-        public Xoroshiro128Plus treasureRng = new Xoroshiro128Plus(1);
         public bool isRunStopwatchPaused;
         float stopwatch;
-        public float time => stopwatch;
-        public float fixedTime => stopwatch;
         public int participatingPlayerCount => Math.Max(1, PlayerCharacterMasterController.instances.Count);
         public int livingPlayerCount => PlayerCharacterMasterController.instances.Count(p => p && p.master && p.master.GetBody() && p.master.GetBody().healthComponent && p.master.GetBody().healthComponent.alive);
-        public float GetRunStopwatch() => stopwatch;
         public DifficultyDef selectedDifficultyDef => DifficultyCatalog.GetDifficultyDef(selectedDifficulty);
 
         void Awake() => instance = this;
@@ -98,8 +73,7 @@ namespace RoR2
 
     public class GameEndingDef : ScriptableObject
     {
-        public bool isWin, showCredits;
-        public string endingTextToken;
+        public bool isWin;
     }
 
     public class RunReport
@@ -130,11 +104,8 @@ namespace RoR2
     {
         static Action load, update, fixedUpdate, lateUpdate;
         public static event Action onLoad { add => load += value; remove => load -= value; }
-        public static event Action onUpdate { add { update += value; Runner.Ensure(); } remove => update -= value; }
         public static event Action onFixedUpdate { add { fixedUpdate += value; Runner.Ensure(); } remove => fixedUpdate -= value; }
-        public static event Action onLateUpdate { add { lateUpdate += value; Runner.Ensure(); } remove => lateUpdate -= value; }
         public static bool loadFinished { get; private set; }
-        public static bool isInSinglePlayer => true;
         // Host entry point: the game calls this when its loading ends.
         public static void FinishLoad() { loadFinished = true; Runner.Ensure(); load?.Invoke(); }
         // Raises the application's frame events from the engine's frame step.
@@ -152,7 +123,6 @@ namespace RoR2
     {
         public static int fadeCount;
         static float alpha;
-        public static bool fullyFaded => alpha >= 1f;
     }
 
     public static class TeleportHelper

@@ -9,9 +9,7 @@ namespace RoR2
     public partial class TeamComponent : NetworkBehaviour
     {
         [SerializeField] private TeamIndex _teamIndex = TeamIndex.None;
-        public bool hideAllyCardDisplay;
         public TeamIndex teamIndex { get => _teamIndex; set => _teamIndex = value; }
-        public CharacterBody body => GetComponent<CharacterBody>();
         public static TeamIndex GetObjectTeam(GameObject go) { var t = go ? go.GetComponent<TeamComponent>() : null; return t ? t.teamIndex : TeamIndex.None; }
     }
 
@@ -22,15 +20,12 @@ namespace RoR2
         public static TeamMask all => new TeamMask { a = 0x1F };
         public static TeamMask allButNeutral => new TeamMask { a = 0x1E };
         public bool HasTeam(TeamIndex t) => t >= 0 && t < TeamIndex.Count && (a & (1 << (int)t)) != 0;
-        public void AddTeam(TeamIndex t) { if (t >= 0 && t < TeamIndex.Count) a |= (byte)(1 << (int)t); }
         public void RemoveTeam(TeamIndex t) { if (t >= 0 && t < TeamIndex.Count) a &= (byte)~(1 << (int)t); }
         public static TeamMask GetEnemyTeams(TeamIndex t) { var m = allButNeutral; m.RemoveTeam(t); return m; }
-        public static TeamMask AllExcept(TeamIndex t) { var m = all; m.RemoveTeam(t); return m; }
     }
 
     public class TeamManager : MonoBehaviour
     {
-        public static TeamManager instance;
         public static bool IsTeamEnemy(TeamIndex a, TeamIndex b) => a != b || a == TeamIndex.None;
     }
 

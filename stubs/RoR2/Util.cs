@@ -27,13 +27,6 @@ namespace RoR2
             return best;
         }
         public static bool CheckRoll(float percentChance, CharacterMaster master) => CheckRoll(percentChance, 0f, master);
-        public static string GetBestBodyName(GameObject bodyObject)
-        {
-            var b = bodyObject ? bodyObject.GetComponent<CharacterBody>() : null;
-            return b ? b.GetDisplayName() : bodyObject ? bodyObject.name : "???";
-        }
-        public static string GetBestMasterName(CharacterMaster master) => master ? (master.GetBody() ? GetBestBodyName(master.GetBodyObject()) : master.name) : "Null Master";
         public static Quaternion QuaternionSafeLookRotation(Vector3 forward) => forward == Vector3.zero ? Quaternion.identity : Quaternion.LookRotation(forward);
-        public static Quaternion QuaternionSafeLookRotation(Vector3 forward, Vector3 upwards) => forward == Vector3.zero ? Quaternion.identity : Quaternion.LookRotation(forward, upwards);
     }
 }

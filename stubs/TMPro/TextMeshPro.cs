@@ -16,7 +16,6 @@ namespace TMPro
     public class TMP_Asset : ScriptableObject { }
     public class TMP_FontAsset : TMP_Asset
     {
-        public Material material { get; set; }
     }
     public class TMP_Settings : ScriptableObject { public static TMP_FontAsset defaultFontAsset { get; } = new TMP_FontAsset { name = "LiberationSans SDF" }; }
 
@@ -29,11 +28,7 @@ namespace TMPro
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public bool enableWordWrapping { get; set; } = true;
-        public float lineSpacing { get; set; }
-        public Vector4 margin { get; set; }
         public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
-        public float preferredWidth => text.Length * fontSize * 0.5f;
-        public float preferredHeight => fontSize;
     }
     public class TextMeshProUGUI : TMP_Text { }
 }

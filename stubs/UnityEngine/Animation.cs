@@ -5,29 +5,22 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
-
     public class AnimatorControllerParameter
     {
         public string name;
-        public AnimatorControllerParameterType type;
         public float defaultFloat; public int defaultInt; public bool defaultBool;
         public int nameHash => Animator.StringToHash(name);
     }
 
     public class AnimationEvent
     {
-        public float time, floatParameter;
-        public string functionName, stringParameter;
     }
 
     public class AnimationClip : Object
     {
         public float length { get; set; } = 1f;
-        public WrapMode wrapMode { get; set; }
         List<AnimationEvent> evts = new List<AnimationEvent>();
         internal override void AfterClone() => evts = new List<AnimationEvent>(evts);
-        public AnimationEvent[] events { get => evts.ToArray(); set => evts = new List<AnimationEvent>(value ?? new AnimationEvent[0]); }
     }
 
     /// <summary>A controller lists its layers (each with its states), parameters and clips; a blank placeholder has only the base layer and nothing else.</summary>
@@ -38,14 +31,6 @@ namespace UnityEngine
         public readonly List<AnimatorControllerParameter> parameterList = new List<AnimatorControllerParameter>();
         public readonly List<AnimationClip> clips = new List<AnimationClip>();
         public virtual AnimationClip[] animationClips => clips.ToArray();
-        /// <summary>Host entry: declares a state (and its clip, named after it) on a layer, adding the layer when new.</summary>
-        public void AddState(string layer, string state, float length = 1f)
-        {
-            var l = layers.FirstOrDefault(x => x.name == layer);
-            if (l == null) layers.Add(l = new Layer { name = layer });
-            l.states[Animator.StringToHash(state)] = state;
-            if (!clips.Any(c => c.name == state)) clips.Add(new AnimationClip { name = state, length = length });
-        }
         internal float LengthOf(string state) => clips.FirstOrDefault(c => c.name == state)?.length ?? 1f;
     }
 
@@ -62,8 +47,6 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
-        public Vector3 velocity => Vector3.zero;
-        public Vector3 angularVelocity => Vector3.zero;
 
         public static int StringToHash(string name)
         {
@@ -88,26 +71,8 @@ namespace UnityEngine
         }
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => values[id] = value;
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(StringToHash(name), value, dampTime, deltaTime);
-        public void SetFloat(int id, float value, float dampTime, float deltaTime)
-        {
-            float cur = GetFloat(id);
-            values[id] = dampTime <= 0f ? value : cur + (value - cur) * Mathf.Clamp01(deltaTime / dampTime);
-        }
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => Get(id, 0f);
-        public void SetBool(string name, bool value) => values[StringToHash(name)] = value;
-        public void SetBool(int id, bool value) => values[id] = value;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
-        public bool GetBool(int id) => Get(id, false);
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public int GetInteger(int id) => Get(id, 0);
-        public void SetTrigger(string name) => values[StringToHash(name)] = true;
-        public void SetTrigger(int id) => values[id] = true;
-        public void ResetTrigger(string name) => values[StringToHash(name)] = false;
-        public void ResetTrigger(int id) => values[id] = false;
-        /// <summary>Whether a trigger was set and not reset (a host/test reading).</summary>
-        public bool IsTriggerSet(string name) => Get(StringToHash(name), false);
 
         List<RuntimeAnimatorController.Layer> Layers => runtimeAnimatorController ? runtimeAnimatorController.layers : null;
         public int GetLayerIndex(string layerName) => Layers?.FindIndex(l => l.name == layerName) ?? -1;
@@ -130,13 +95,7 @@ namespace UnityEngine
             playing[layer] = new Playing { hash = hash, name = name, start = Time.time - offset, fade = fade };
         }
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Start(StringToHash(stateName), stateName, layer, 0f, normalizedTime);
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => Start(stateNameHash, null, layer, 0f, normalizedTime);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Start(StringToHash(stateName), stateName, layer, normalizedTransitionDuration, normalizedTimeOffset);
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Start(stateHashName, null, layer, normalizedTransitionDuration, normalizedTimeOffset);
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Start(StringToHash(stateName), stateName, layer, fixedTransitionDuration, 0f);
-        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Start(stateHashName, null, layer, fixedTransitionDuration, 0f);
-        /// <summary>The name of the state a layer plays (null when none or unnamed), a host/test reading.</summary>
-        public string PlayingState(int layer = 0) => playing.TryGetValue(layer, out var p) ? p.name : null;
 
         public void Update(float deltaTime) { }
     }
@@ -147,5 +106,5 @@ namespace UnityEngine
 namespace UnityEngine.Animations
 {
     // Nothing of this namespace is called: it stands so that `using UnityEngine.Animations;` resolves.
-    public struct ConstraintSource { public Transform sourceTransform { get; set; } public float weight { get; set; } }
+    public struct ConstraintSource { }
 }

@@ -17,13 +17,8 @@ namespace UnityEngine
             if (t == LogType.Error || t == LogType.Exception) Console.Error.WriteLine("[" + t + "] " + s);
         }
         public static void Log(object message) => Add(LogType.Log, message);
-        public static void Log(object message, Object context) => Add(LogType.Log, message);
-        public static void LogWarning(object message) => Add(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Add(LogType.Warning, message);
         public static void LogError(object message) => Add(LogType.Error, message);
-        public static void LogError(object message, Object context) => Add(LogType.Error, message);
         public static void LogException(Exception exception) => Add(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => Add(LogType.Exception, exception);
     }
 
     public enum KeyCode
@@ -42,28 +37,19 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
     }
 
-    /// <summary>Keys are pressed by the host: Input.SetKey(key, down). GetKeyDown/GetKeyUp hold for the next frame step after the change.</summary>
+    /// <summary>Keys are pressed by the host: Input.SetKey(key, down). GetKeyDown holds for the next frame step after the press.</summary>
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
         public static void SetKey(KeyCode key, bool pressed)
         {
             if (pressed && held.Add(key)) down.Add(key);
-            else if (!pressed && held.Remove(key)) up.Add(key);
+            else if (!pressed) held.Remove(key);
         }
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetKey(string name) => Enum.TryParse(name, true, out KeyCode k) && GetKey(k);
-        public static bool GetKeyDown(string name) => Enum.TryParse(name, true, out KeyCode k) && GetKeyDown(k);
-        public static bool GetKeyUp(string name) => Enum.TryParse(name, true, out KeyCode k) && GetKeyUp(k);
-        internal static void EndFrame() { down.Clear(); up.Clear(); }
+        internal static void EndFrame() => down.Clear();
         internal static void Reset() { held.Clear(); EndFrame(); }
-    }
-
-    public static class Application
-    {
-        public static string version => "1.0";
     }
 
     public static class Screen

@@ -12,7 +12,6 @@ namespace UnityEngine
         readonly Dictionary<(string, Type), Object> assets = new Dictionary<(string, Type), Object>();
 
         public static AssetBundle LoadFromFile(string path) => LoadFromFile(path, 0, 0);
-        public static AssetBundle LoadFromFile(string path, uint crc) => LoadFromFile(path, crc, 0);
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
@@ -20,16 +19,8 @@ namespace UnityEngine
             if (!loaded.TryGetValue(full, out var b) || !b) loaded[full] = b = new AssetBundle { name = Path.GetFileName(path) };
             return b;
         }
-        public T[] LoadAllAssets<T>() where T : Object => assets.Values.OfType<T>().Where(a => a).ToArray();
-        public Object[] LoadAllAssets() => assets.Values.Where(a => a).ToArray();
-        public Object[] LoadAllAssets(Type type) => assets.Values.Where(a => a && type.IsInstanceOfType(a)).ToArray();
-        public static AssetBundle LoadFromMemory(byte[] binary) => binary == null ? null : new AssetBundle { name = "memory" };
-        public static AssetBundle LoadFromMemory(byte[] binary, uint crc) => LoadFromMemory(binary);
 
-        /// <summary>Every asset name stands as a placeholder.</summary>
-        public bool Contains(string name) => !string.IsNullOrEmpty(name);
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(GameObject));
         public Object LoadAsset(string name, Type type)
         {
             if (string.IsNullOrEmpty(name)) throw new ArgumentException("The input asset name cannot be null or empty.");

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's player loop (UnityEngine): the host's frame step, engine messages, Instantiate's tree copy, Destroy, coroutines, Invoke.
+// Stand-in for the Unity engine's player loop (UnityEngine): the host's frame step, engine messages, Instantiate's tree copy, Destroy.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,13 +13,10 @@ namespace UnityEngine
     public static class Engine
     {
         internal static readonly List<GameObject> all = new List<GameObject>();
-        internal static readonly List<Coroutine> routines = new List<Coroutine>();
-        internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<(Object obj, float at)> doomed = new List<(Object, float)>();
         public static readonly List<Exception> errors = new List<Exception>();
         public static bool throwOnError;
         public static bool inFrame { get; private set; }
-        internal class Invocation { public MonoBehaviour owner; public string method; public float at, every; }
 
         /// <summary>Makes an empty prefab (out of the live world), with the given components.</summary>
         public static GameObject Prefab(string name, params Type[] components)
@@ -43,10 +40,10 @@ namespace UnityEngine
         {
             // the scene goes: its behaviours get OnDisable and OnDestroy (what they spawn meanwhile goes too)
             foreach (var g in all.ToArray()) if (!g.destroyed && !g.InPrefab() && !g.Kept())
-                foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour m && m.awoken) { if (m.enabled && Running(g)) Send(m, "OnDisable"); Send(m, "OnDestroy"); StopAll(m); }
+                foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour m && m.awoken) { if (m.enabled && Running(g)) Send(m, "OnDisable"); Send(m, "OnDestroy"); }
             foreach (var g in all.ToArray()) if (!g.InPrefab() && !g.Kept()) { g.destroyed = true; foreach (var c in g.comps) c.destroyed = true; }
             all.RemoveAll(g => g.destroyed);
-            routines.Clear(); invokes.Clear(); doomed.Clear(); errors.Clear();
+            doomed.Clear(); errors.Clear();
             Time.Reset(); Input.Reset(); all.Remove(Physics.ground); Physics.ground = null;
             Networking.NetworkServer.Reset();
         }
@@ -62,18 +59,8 @@ namespace UnityEngine
                 foreach (var b in live) Start(b);
                 foreach (var b in live) Frame(b, "FixedUpdate");
                 Rigidbody.Simulate(Time.fixedDeltaTime);
-                Resume(r => r.waiting is WaitForFixedUpdate);
                 foreach (var b in Behaviours()) Frame(b, "Update");
-                Resume(r => r.waiting == null || r.waiting is WaitForSeconds && Time.time >= r.until || r.waiting is CustomYieldInstruction cy && !cy.keepWaiting
-                    || r.waiting is Coroutine inner && inner.done || r.waiting is AsyncOperation ao && ao.isDone);
-                foreach (var i in invokes.ToArray())
-                {
-                    if (Time.time < i.at || !invokes.Contains(i)) continue;
-                    if (i.every >= 0) i.at += Mathf.Max(i.every, 1e-4f); else invokes.Remove(i);
-                    if (i.owner && Running(i.owner.gameObject)) Call(i.owner, i.method, null);
-                }
                 foreach (var b in Behaviours()) Frame(b, "LateUpdate");
-                Resume(r => r.waiting is WaitForEndOfFrame);
                 Flush();
             }
             finally { inFrame = false; Input.EndFrame(); }
@@ -111,11 +98,6 @@ namespace UnityEngine
             if (m == null) return;
             Invoke(target, m, m.GetParameters().Length == 1 ? new[] { arg } : null);
         }
-        internal static object Call(object target, string msg, object arg)
-        {
-            var m = Find(target.GetType(), msg, 0);
-            return m == null ? null : Invoke(target, m, null);
-        }
         static object Invoke(object target, MethodInfo m, object[] args)
         {
             try { return m.Invoke(target, args); }
@@ -141,45 +123,7 @@ namespace UnityEngine
             if (now) foreach (var x in g.Tree(false).ToArray()) foreach (var c in x.comps.ToArray())
                     { if (c is MonoBehaviour m && !m.awoken) Wake(m); else if (c is MonoBehaviour m2 && m2.enabled) Send(m2, "OnEnable"); }
             else foreach (var x in new[] { g }.Concat(g.transform.children.SelectMany(ch => ch.gameObject.Tree(false))).ToArray())
-                    foreach (var c in x.comps.ToArray()) if (c is MonoBehaviour m && m.awoken && m.enabled) { Send(m, "OnDisable"); StopAll(m); }
-        }
-        static void StopAll(MonoBehaviour m) { foreach (var r in routines) if (r.owner == m) r.done = true; }
-
-        // ---- coroutines ----
-        internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator e)
-        {
-            var r = new Coroutine { owner = owner };
-            if (e == null) { r.done = true; return r; }
-            r.stack.Push(e);
-            routines.Add(r);
-            Advance(r);
-            return r;
-        }
-        static void Resume(Func<Coroutine, bool> ready)
-        {
-            foreach (var r in routines.ToArray())
-            {
-                if (r.done || !r.owner || !Running(r.owner.gameObject)) { r.done = true; continue; }
-                if ((r.frame < Time.frameCount || r.waiting is WaitForEndOfFrame) && ready(r)) Advance(r);
-            }
-            routines.RemoveAll(r => r.done);
-        }
-        static void Advance(Coroutine r)
-        {
-            while (!r.done)
-            {
-                if (r.stack.Count == 0) { r.done = true; return; }
-                var top = r.stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception e) { r.done = true; Fail(e); return; }
-                if (!more) { r.stack.Pop(); continue; }
-                var y = top.Current;
-                if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { r.stack.Push(nested); continue; }
-                r.waiting = y; r.frame = Time.frameCount;
-                if (y is WaitForSeconds w) r.until = Time.time + w.seconds;
-                return;
-            }
+                    foreach (var c in x.comps.ToArray()) if (c is MonoBehaviour m && m.awoken && m.enabled) Send(m, "OnDisable");
         }
 
         // ---- destroy ----
@@ -206,12 +150,11 @@ namespace UnityEngine
                             if (c is MonoBehaviour m && m.awoken)
                             {
                                 if (run && m.enabled && x.activeInHierarchy) Send(m, "OnDisable");
-                                Send(m, "OnDestroy"); StopAll(m);
+                                Send(m, "OnDestroy");
                             }
                             c.destroyed = true;
                         }
                         x.destroyed = true;
-                        invokes.RemoveAll(i => i.owner != null && i.owner.gameObject == x);
                     }
                     g.transform.parentT?.children.Remove(g.transform);
                     g.transform.parentT = null;
@@ -222,8 +165,7 @@ namespace UnityEngine
                     if (c is MonoBehaviour mb && mb.awoken)
                     {
                         if (Running(c.gameObject) && mb.enabled) Send(mb, "OnDisable");
-                        Send(mb, "OnDestroy"); StopAll(mb);
-                        invokes.RemoveAll(i => i.owner == mb);
+                        Send(mb, "OnDestroy");
                     }
                     c.gameObject?.comps.Remove(c);
                     c.destroyed = true;

@@ -19,14 +19,11 @@ namespace UnityEngine
         static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly List<string> idNames = new List<string>();
-        internal static readonly Dictionary<string, object> globals = new Dictionary<string, object>();
-        internal static readonly HashSet<string> globalKeywords = new HashSet<string>();
         /// <summary>Every shader name is known (the game's shaders stand as placeholders).</summary>
         public static Shader Find(string name) { if (!found.TryGetValue(name, out var s)) found[name] = s = new Shader { name = name }; return s; }
         public static int PropertyToID(string name) { if (!ids.TryGetValue(name, out var i)) { ids[name] = i = idNames.Count; idNames.Add(name); } return i; }
         internal static string NameOf(int id) => id >= 0 && id < idNames.Count ? idNames[id] : "#" + id;
         public int renderQueue { get; set; } = 2000;
-        public static void EnableKeyword(string keyword) => globalKeywords.Add(keyword);
     }
 
     /// <summary>Stores every property set on it; any shader takes any property (HasProperty is true).</summary>
@@ -41,70 +38,28 @@ namespace UnityEngine
         public Material(Material source) { CopyPropertiesFromMaterial(source); sh = source.sh; queue = source.queue; name = source.name; }
         internal override void AfterClone() { props = new Dictionary<string, object>(props); keywords = new HashSet<string>(keywords); tags = new Dictionary<string, string>(tags); }
         public Shader shader { get => sh; set => sh = value; }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public int renderQueue { get => queue >= 0 ? queue : sh != null ? sh.renderQueue : 2000; set => queue = value; }
 
         T Get<T>(string n, T def) => props.TryGetValue(n, out var v) && v is T t ? t : def;
         public bool HasProperty(string name) => true;
-        public bool HasProperty(int nameID) => true;
         public void SetFloat(string name, float value) => props[name] = value;
-        public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOf(nameID), value);
         public float GetFloat(string name) => Get(name, 0f);
-        public float GetFloat(int nameID) => GetFloat(Shader.NameOf(nameID));
-        public void SetInt(string name, int value) => props[name] = (float)value;
-        public void SetInt(int nameID, int value) => SetInt(Shader.NameOf(nameID), value);
-        public int GetInt(string name) => (int)Get(name, 0f);
-        public int GetInt(int nameID) => GetInt(Shader.NameOf(nameID));
-        public int GetInteger(string name) => GetInt(name);
         public void SetColor(string name, Color value) => props[name] = value;
-        public void SetColor(int nameID, Color value) => SetColor(Shader.NameOf(nameID), value);
         public Color GetColor(string name) => props.TryGetValue(name, out var v) ? v is Color c ? c : v is Vector4 q ? (Color)q : default : default;
-        public Color GetColor(int nameID) => GetColor(Shader.NameOf(nameID));
         public void SetVector(string name, Vector4 value) => props[name] = value;
-        public void SetVector(int nameID, Vector4 value) => SetVector(Shader.NameOf(nameID), value);
-        public Vector4 GetVector(string name) => props.TryGetValue(name, out var v) ? v is Vector4 q ? q : v is Color c ? (Vector4)c : default : default;
-        public Vector4 GetVector(int nameID) => GetVector(Shader.NameOf(nameID));
         public void SetTexture(string name, Texture value) => props[name] = value;
-        public void SetTexture(int nameID, Texture value) => SetTexture(Shader.NameOf(nameID), value);
         public Texture GetTexture(string name) => Get<Texture>(name, null);
-        public Texture GetTexture(int nameID) => GetTexture(Shader.NameOf(nameID));
-        public void SetTextureOffset(string name, Vector2 value) => props[name + "_ST_offset"] = value;
-        public void SetTextureOffset(int nameID, Vector2 value) => SetTextureOffset(Shader.NameOf(nameID), value);
-        public void SetTextureScale(string name, Vector2 value) => props[name + "_ST_scale"] = value;
-        public void SetTextureScale(int nameID, Vector2 value) => SetTextureScale(Shader.NameOf(nameID), value);
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void CopyPropertiesFromMaterial(Material mat) { props = new Dictionary<string, object>(mat.props); keywords = new HashSet<string>(mat.keywords); tags = new Dictionary<string, string>(mat.tags); }
-        public void Lerp(Material start, Material end, float t)
-        {
-            foreach (var kv in start.props)
-            {
-                if (!end.props.TryGetValue(kv.Key, out var e)) continue;
-                if (kv.Value is float a && e is float b) props[kv.Key] = Mathf.Lerp(a, b, t);
-                else if (kv.Value is Color ca && e is Color cb) props[kv.Key] = Color.Lerp(ca, cb, t);
-            }
-        }
     }
 
     public sealed class MaterialPropertyBlock
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
         public void Clear() => props.Clear();
-        public void SetFloat(string name, float value) => props[name] = value;
         public void SetFloat(int nameID, float value) => props[Shader.NameOf(nameID)] = value;
-        public void SetInt(string name, int value) => props[name] = (float)value;
-        public void SetColor(string name, Color value) => props[name] = value;
         public void SetColor(int nameID, Color value) => props[Shader.NameOf(nameID)] = value;
-        public void SetVector(string name, Vector4 value) => props[name] = value;
-        public void SetVector(int nameID, Vector4 value) => props[Shader.NameOf(nameID)] = value;
-        public void SetTexture(string name, Texture value) => props[name] = value;
-        public void SetTexture(int nameID, Texture value) => props[Shader.NameOf(nameID)] = value;
-        public float GetFloat(string name) => props.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public float GetFloat(int nameID) => GetFloat(Shader.NameOf(nameID));
-        public Color GetColor(string name) => props.TryGetValue(name, out var v) && v is Color c ? c : default;
-        public Color GetColor(int nameID) => GetColor(Shader.NameOf(nameID));
-        public Vector4 GetVector(string name) => props.TryGetValue(name, out var v) && v is Vector4 c ? c : default;
-        public Texture GetTexture(string name) => props.TryGetValue(name, out var v) ? v as Texture : null;
         internal void CopyTo(MaterialPropertyBlock o) { o.props.Clear(); foreach (var kv in props) o.props[kv.Key] = kv.Value; }
     }
 
@@ -119,20 +74,13 @@ namespace UnityEngine
     {
         Color[] px;
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-        public bool isReadable => true;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { this.width = width; this.height = height; format = textureFormat; px = new Color[Math.Max(0, width * height)]; }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
         internal override void AfterClone() => px = (Color[])px?.Clone();
-        static Texture2D Solid(Color c) { var t = new Texture2D(4, 4) { name = "" }; t.SetPixels(Enumerable.Repeat(c, 16).ToArray()); return t; }
-        int Idx(int x, int y) => Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1);
-        public void SetPixel(int x, int y, Color color) { if (px.Length > 0) px[Idx(x, y)] = color; }
         public void SetPixels(Color[] colors) { px = (Color[])colors.Clone(); if (px.Length != width * height) { width = px.Length; height = 1; } }
-        public void SetPixels(int x, int y, int w, int h, Color[] colors) { for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) SetPixel(x + i, y + j, colors[j * w + i]); }
         public void SetPixels32(Color32[] colors) => SetPixels(colors.Select(c => (Color)c).ToArray());
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-        public bool Resize(int w, int h) { width = w; height = h; px = new Color[w * h]; return true; }
     }
 
 
@@ -143,7 +91,6 @@ namespace UnityEngine
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
             => new Sprite { texture = texture, rect = rect, pivot = pivot * 1f, pixelsPerUnit = pixelsPerUnit, border = border, name = texture ? texture.name : "" };
@@ -170,15 +117,11 @@ namespace UnityEngine
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout) { verts = new Vector3[0]; norms = new Vector3[0]; uv0 = new Vector2[0]; uv1 = new Vector2[0]; cols = new Color[0]; tans = new Vector4[0]; subs = new List<int[]> { new int[0] }; bounds = default; }
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
         public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else uv2 = uvs.ToArray(); }
-        public void SetUVs(int channel, Vector2[] uvs) { if (channel == 0) uv = uvs; else uv2 = uvs; }
         public void SetTriangles(int[] tris, int submesh) => SetTriangles(tris, submesh, true);
         public void SetTriangles(int[] tris, int submesh, bool calculateBounds) { subMeshCount = Math.Max(subMeshCount, submesh + 1); subs[submesh] = (int[])tris.Clone(); }
         public void SetTriangles(List<int> tris, int submesh) => SetTriangles(tris.ToArray(), submesh);
-        public void SetTriangles(List<int> tris, int submesh, bool calculateBounds) => SetTriangles(tris.ToArray(), submesh);
         public int[] GetTriangles(int submesh) => (int[])subs[submesh].Clone();
-        public void GetTriangles(List<int> t, int submesh) { t.Clear(); t.AddRange(subs[submesh]); }
         public void RecalculateBounds()
         {
             if (verts.Length == 0) { bounds = default; return; }
@@ -210,7 +153,6 @@ namespace UnityEngine
             get { Instance(); return shared.Length > 0 ? shared[0] : null; }
             set { sharedMaterial = value; instanced = true; }
         }
-        public Material[] materials { get { Instance(); return (Material[])shared.Clone(); } set { sharedMaterials = value; instanced = true; } }
         void Instance()
         {
             if (instanced) return;
@@ -219,12 +161,8 @@ namespace UnityEngine
         }
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
         public virtual Bounds bounds { get => new Bounds(transform.position, transform.lossyScale); set { } }
         public void SetPropertyBlock(MaterialPropertyBlock properties) { block = block ?? new MaterialPropertyBlock(); if (properties == null) block.Clear(); else properties.CopyTo(block); }
-        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) => SetPropertyBlock(properties);
-        public void GetPropertyBlock(MaterialPropertyBlock dest) { if (block != null) block.CopyTo(dest); else dest.Clear(); }
-        public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => GetPropertyBlock(dest);
     }
 
     public partial class MeshFilter : Component
@@ -232,7 +170,6 @@ namespace UnityEngine
         Mesh m;
         bool own;
         public Mesh sharedMesh { get => m; set { m = value; own = false; } }
-        public Mesh mesh { get { if (!own && m) { m = Object.Instantiate(m); own = true; } else if (!m) { m = new Mesh(); own = true; } return m; } set { m = value; own = true; } }
         internal override void AfterClone() => own = false;
     }
     public partial class MeshRenderer : Renderer
@@ -268,7 +205,6 @@ namespace UnityEngine
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
         public LineTextureMode textureMode { get; set; }
         public LineAlignment alignment { get; set; }
     }
@@ -281,12 +217,7 @@ namespace UnityEngine
         public float minVertexDistance { get; set; } = 0.1f;
         public float widthMultiplier { get; set; } = 1f;
         public AnimationCurve widthCurve { get; set; } = AnimationCurve.Constant(0f, 1f, 1f);
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
         public bool emitting { get; set; } = true;
-        public LineTextureMode textureMode { get; set; }
-        public LineAlignment alignment { get; set; }
-        public int positionCount => pts.Count;
         public void Clear() => pts.Clear();
     }
 
@@ -297,20 +228,11 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public LightShadows shadows { get; set; }
-        public Flare flare { get; set; }
     }
-    public class Flare : Object { }
 
     public class Camera : Behaviour
     {
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Object.FindObjectOfType<Camera>();
-        public static Camera current => main;
-        public float depth { get; set; }
-        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height);
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
-        public float aspect { get => pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; set { } }
     }
 
 }

@@ -32,7 +32,6 @@ public static class AkSoundEngine
         playing.Add(id);
         return id;
     }
-    public static uint PostEvent(uint eventId, GameObject gameObject) => PostEvent(eventId.ToString(), gameObject);
     public static void StopPlayingID(uint playingId) => playing.Remove(playingId);
     public static void StopPlayingID(uint playingId, int transitionDuration, AkCurveInterpolation fadeCurve) => playing.Remove(playingId);
     public static AKRESULT AddBasePath(string basePath) { basePaths.Add(basePath); return AKRESULT.AK_Success; }
