@@ -1,4 +1,4 @@
-// Stand-in for the game's projectiles (RoR2.Projectile): FireProjectile spawns the prefab, which flies straight and blasts or hits what it reaches.
+// Stand-in for the game's projectiles (RoR2.Projectile): a projectile flies straight for its lifetime and blasts or hits what it reaches.
 using UnityEngine;
 
 namespace RoR2.Projectile
