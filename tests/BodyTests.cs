@@ -43,7 +43,7 @@ namespace Tests
             Host.StartStage();
             var s = Host.SpawnSasuke(Vector3.zero);
             var machine = EntityStateMachine.FindByCustomName(s.gameObject, "Body");
-            machine.SetState(EntityStateCatalog.InstantiateState(s.preferredInitialStateType));   // the game's first entry
+            s.SetBodyStateToPreferredInitialState();   // the game's first entry
             var model = s.modelLocator.modelTransform.GetComponent<CharacterModel>();
             Host.Run(0.3f);
             Assert.IsType<SasukeIntro>(machine.state);
@@ -59,7 +59,7 @@ namespace Tests
             Assert.IsType<SasukeMain>(machine.state);
             Assert.False(s.HasBuff(RoR2Content.Buffs.HiddenInvincibility));
 
-            machine.SetState(EntityStateCatalog.InstantiateState(s.preferredInitialStateType));
+            s.SetBodyStateToPreferredInitialState();
             Host.Run(1.1f);
             s.inputBank.moveVector = Vector3.forward;   // moving skips it once the arrival has played
             Host.Run(0.1f);

@@ -16,7 +16,7 @@ namespace UnityEngine
         bool prefab;
         internal bool kept;
         public bool inWorld => !destroyed && !InPrefab();
-        internal bool Kept() { var x = t; while (x.parentT != null) x = x.parentT; return x.gameObject.kept; }
+        internal bool Kept() => t.root.gameObject.kept;
         internal bool InPrefab() { for (var x = t; x != null; x = x.parentT) if (x.gameObject.prefab) return true; return false; }
 
         public GameObject() : this("New Game Object") { }
