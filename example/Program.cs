@@ -72,10 +72,13 @@ namespace Example
             }
             FormGauge.Add(sasuke, 30f);
             Play(sasuke, "form key with 30 gauge", 1.5f, frame => Input.SetKey(KeyCode.X, frame == 0));
-            Console.WriteLine($"    in the form: {FormController.Shown(sasuke)}, skills {string.Join(", ", sasuke.skillLocator.allSkills.Take(4).Select(k => k.skillDef.skillName))}, gauge {FormGauge.Of(sasuke).value:0.0}");
+            PrintForm(sasuke);
             Play(sasuke, "form key again", 1f, frame => Input.SetKey(KeyCode.X, frame == 0));
-            Console.WriteLine($"    in the form: {FormController.Shown(sasuke)}, skills {string.Join(", ", sasuke.skillLocator.allSkills.Take(4).Select(k => k.skillDef.skillName))}, gauge {FormGauge.Of(sasuke).value:0.0}");
+            PrintForm(sasuke);
         }
+
+        static void PrintForm(CharacterBody sasuke) =>
+            Console.WriteLine($"    in the form: {FormController.Shown(sasuke)}, skills {string.Join(", ", sasuke.skillLocator.allSkills.Take(4).Select(k => k.skillDef.skillName))}, gauge {FormGauge.Of(sasuke).value:0.0}");
 
         /// <summary>Puts a fresh enemy 3 m before him, steps frames with the given input, and prints the states that ran and what the enemy got.</summary>
         static void Play(CharacterBody sasuke, string what, float seconds, Action<int> input)

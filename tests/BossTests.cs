@@ -7,6 +7,7 @@ using SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss;
 using SasukeMangekyouMod.Survivors.SasukeMangekyou.Items;
 using UnityEngine;
 using Xunit;
+using static Tests.SkillTests;
 
 namespace Tests
 {
@@ -23,8 +24,6 @@ namespace Tests
         }
 
         static void Cmd(string cmd) => RoR2.Console.instance.SubmitCmd(LocalUserManager.GetFirstLocalUser().currentNetworkUser, cmd);
-
-        static float Hp(CharacterBody body) => body.healthComponent.health;
 
         static void Hit(CharacterBody boss, float damage, GameObject attacker = null) =>
             boss.healthComponent.TakeDamage(new DamageInfo { attacker = attacker, damage = damage, position = boss.corePosition, damageType = DamageType.BypassArmor });

@@ -12,6 +12,7 @@ using SasukeMangekyouMod.Survivors.SasukeMangekyou.SusanooForm;
 using SasukeMangekyouMod.Survivors.SasukeMangekyou.SkillStates;
 using UnityEngine;
 using Xunit;
+using static Tests.SkillTests;
 
 namespace Tests
 {
@@ -35,11 +36,7 @@ namespace Tests
             e.healthComponent.health = hp;
             return e;
         }
-        static void Key() { Input.SetKey(KeyCode.X, true); Engine.Step(Host.Frame); Input.SetKey(KeyCode.X, false); Engine.Step(Host.Frame); }
-        static void Enter(CharacterBody s, float gauge = 100f) { FormGauge.Add(s, gauge); Key(); Host.Run(0.8f); }
-        static void Tap(CharacterBody b, int skill) { Host.Button(b, skill, true); Host.Run(Host.Frame); Host.Button(b, skill, false); Host.Run(Host.Frame); }
-        static EntityState State(CharacterBody b, string machine) => EntityStateMachine.FindByCustomName(b.gameObject, machine).state;
-        static float Hp(CharacterBody b) => b.healthComponent.health;
+        static void Enter(CharacterBody s, float gauge = 100f) { FormGauge.Add(s, gauge); Host.FormKey(); Host.Run(0.8f); }
         static float Gauge(CharacterBody s) => FormGauge.Of(s).value;
         static string[] Skills(CharacterBody s) => new[] { s.skillLocator.primary, s.skillLocator.secondary, s.skillLocator.utility, s.skillLocator.special }.Select(g => g.skillDef.skillName).ToArray();
         static void Hit(CharacterBody victim, CharacterBody by, float damage, DamageType type = DamageType.Generic) =>
@@ -72,7 +69,7 @@ namespace Tests
             var s = Sasuke();
             var near = Enemy(1f, 10f); var far = Enemy(1f, 40f);
             FormGauge.Add(s, 30f);
-            Key();
+            Host.FormKey();
             Assert.IsType<MangekyouAwaken>(State(s, "Body"));
             Assert.True(MangekyouContent.IsTransformed(s));
             Assert.Equal(new[] { "SasukeMangekyouAwakenedKusanagi", "SasukeMangekyouGenjutsu", "SasukeMangekyouExecution", "SasukeMangekyouStare" }, Skills(s));
@@ -85,7 +82,7 @@ namespace Tests
             AmaterasuFlames.IgniteFor(s.gameObject, near.healthComponent, 5f);
             var burn = near.GetComponent<AmaterasuBurn>();
             float intensity = burn.intensity, left = Gauge(s);
-            Key();
+            Host.FormKey();
             Assert.InRange(burn.intensity - intensity, left - 0.1f, left);   // the gauge left feeds his burns
             Assert.IsType<MangekyouRevert>(State(s, "Body"));
             Assert.False(MangekyouContent.IsTransformed(s));
@@ -99,12 +96,12 @@ namespace Tests
         {
             var s = Sasuke();
             FormGauge.Add(s, 23.5f);   // 24 stacks
-            Key(); Host.Run(0.1f);
+            Host.FormKey(); Host.Run(0.1f);
             Assert.False(MangekyouContent.IsTransformed(s));
             Assert.IsType<SasukeMain>(State(s, "Body"));
 
             FormGauge.Add(s, 2f);
-            Key(); Host.Run(0.1f);
+            Host.FormKey(); Host.Run(0.1f);
             Assert.True(MangekyouContent.IsTransformed(s));
             Host.Run(5.5f);   // 25.5 at 5 per second
             Assert.False(MangekyouContent.IsTransformed(s));
@@ -186,7 +183,7 @@ namespace Tests
             Hit(s, e, 10f);
             Assert.Equal(50f, Gauge(s), 3);
 
-            Key(); Host.Run(0.7f);
+            Host.FormKey(); Host.Run(0.7f);
             float gauge = Gauge(s);
             Hit(e, s, 1f);
             Assert.InRange(Gauge(s), gauge - 0.1f, gauge);   // no gain in the form, only the drain
@@ -253,7 +250,7 @@ namespace Tests
             Assert.True(hp - Hp(e) >= 30f);   // 2.5x blast
             Assert.NotNull(e.GetComponent<AmaterasuBurn>());
             Assert.Equal(armor + 60f, s.armor);
-            Key();
+            Host.FormKey();
             Assert.IsType<SusanooFade>(State(s, "Body"));
             Host.Run(0.1f);
             Assert.Equal(armor, s.armor);
@@ -339,7 +336,7 @@ namespace Tests
             Host.Run(0.1f);
             Assert.Equal(new[] { "SasukeEmsSword", "SasukeEmsShield", "SasukeEmsCharge", "SasukeEmsKagutsuchi" }, Skills(s));
             Assert.Equal(armor + 100f, s.armor);
-            Key(); Host.Run(0.5f);
+            Host.FormKey(); Host.Run(0.5f);
             Assert.Equal("SasukeMangekyouKusanagi", Skills(s)[0]);
             FormMastery.AddLevels(s, -20);
         }
@@ -400,7 +397,7 @@ namespace Tests
             var boss = Enemy(1f, 3f); boss.isChampion = true;
             Hit(boss, s, 999f);
             Assert.Equal(0, FormMastery.Level(s));   // not in the form
-            Key(); Host.Run(0.7f);
+            Host.FormKey(); Host.Run(0.7f);
             boss = Enemy(1f, 3f); boss.isChampion = true;
             Hit(boss, s, 999f);
             Hit(Enemy(1f, 4f), s, 999f);
