@@ -169,6 +169,8 @@ namespace Tests
             Hit(e, s, 1f);
             Assert.Equal(0.5f, Gauge(s));   // 0.5 x proc
             Hit(e, s, 1f, DamageType.DoT);
+            AmaterasuFlames.IgniteFor(s.gameObject, e.healthComponent, 5f);
+            Host.Run(1f);   // his burn's ticks add nothing either
             Assert.Equal(0.5f, Gauge(s));
             Hit(Enemy(1f, 5f), s, 999f);
             Assert.Equal(4f, Gauge(s), 3);   // + 0.5 and 3 for a kill

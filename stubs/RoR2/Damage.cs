@@ -8,8 +8,8 @@ namespace RoR2
     {
         Generic = 0, NonLethal = 1, BypassArmor = 2, ResetCooldownsOnKill = 4, SlowOnHit = 8, WeakPointHit = 16, Stun1s = 32,
         BypassBlock = 64, IgniteOnHit = 128, Freeze2s = 256, ClayGoo = 512, BleedOnHit = 1024, SuperBleedOnCrit = 2048,
-        PoisonOnHit = 4096, BypassOneShotProtection = 8192, Silent = 16384, DoT = 32768, AOE = 65536, BonusToLowHealth = 131072,
-        CrippleOnHit = 262144, Shock5s = 524288, FallDamage = 1048576
+        PoisonOnHit = 4096, BypassOneShotProtection = 8192, Silent = 16384, AOE = 65536, BonusToLowHealth = 131072,
+        CrippleOnHit = 262144, Shock5s = 524288, FallDamage = 1048576, DoT = 67108864
     }
     [Flags] public enum DamageTypeExtended : ulong { Generic = 0 }
     [Flags] public enum DamageSource : uint { NoneSpecified = 0, Primary = 1, Secondary = 2, Utility = 4, Special = 8, Equipment = 16, Hazard = 32 }
