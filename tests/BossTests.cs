@@ -86,6 +86,17 @@ namespace Tests
         }
 
         [Fact]
+        public void DelayedFireballsLandOnAStartedStage()
+        {
+            var (sasuke, boss, _) = Stage(new Vector3(0f, 0f, -20f));
+            Cmd("tkboss_pattern Kagutsuchi");
+            for (int i = 0; i < 600 && Host.StateOf(boss, "Body") != "BossKagutsuchi"; i++) Host.Run(Host.Frame);
+            float hp = Hp(sasuke);
+            Host.Run(2.5f);   // the fireballs land after their flight, through BossStrike
+            Assert.True(Hp(sasuke) < hp);
+        }
+
+        [Fact]
         public void LitEyeReadsABigBlowAndCounters()
         {
             var (sasuke, boss, rival) = Stage(new Vector3(0f, 0f, -60f));

@@ -112,7 +112,7 @@ namespace RoR2
         class Runner : MonoBehaviour
         {
             static Runner current;
-            internal static void Ensure() { if (!current) current = new GameObject("RoR2Application").AddComponent<Runner>(); }
+            internal static void Ensure() { if (!current) { current = new GameObject("RoR2Application").AddComponent<Runner>(); UnityEngine.Object.DontDestroyOnLoad(current.gameObject); } }
             void Update() => update?.Invoke();
             void FixedUpdate() => fixedUpdate?.Invoke();
             void LateUpdate() => lateUpdate?.Invoke();
