@@ -331,12 +331,16 @@ namespace Tests
         public void EmsPhaseComesAtMasteryTwentyAndChangesInTheForm()
         {
             var s = Sasuke(form: 1, mastery: 19);
+            var tip = Part(Hud(Host.playerMaster), "FormIcon").GetComponent<RoR2.UI.TooltipProvider>();
             float armor = s.armor;
             Enter(s);
             Assert.Equal("SasukeSusanooSword", Skills(s)[0]);
+            Assert.Equal(("QUANENIA_SASUKEMANGEKYOU_SUSANOO_NAME", "QUANENIA_SASUKEMANGEKYOU_SUSANOO_DESCRIPTION"), (tip.titleToken, tip.bodyToken));
+            Assert.Equal(FormController.DefinitionOf(s).color, tip.titleColor);
             FormMastery.AddLevels(s, 1);
             Host.Run(0.1f);
             Assert.Equal(new[] { "SasukeEmsSword", "SasukeEmsShield", "SasukeEmsCharge", "SasukeEmsKagutsuchi" }, Skills(s));
+            Assert.Equal(("QUANENIA_SASUKEMANGEKYOU_EMS_NAME", "QUANENIA_SASUKEMANGEKYOU_EMS_DESCRIPTION"), (tip.titleToken, tip.bodyToken));
             Assert.Equal(armor + 100f, s.armor);
             Host.FormKey(); Host.Run(0.5f);
             Assert.Equal("SasukeMangekyouKusanagi", Skills(s)[0]);

@@ -10,6 +10,7 @@ namespace SasukeMangekyouMod.Forms
     {
         HUD hud;
         Image icon, bar;
+        TooltipProvider tooltip;
 
         public static void Init()
         {
@@ -23,6 +24,7 @@ namespace SasukeMangekyouMod.Forms
         void Start()
         {
             icon = Part("FormIcon", new Vector2(0f, 150f), new Vector2(40f, 40f));
+            tooltip = icon.gameObject.AddComponent<TooltipProvider>();
             bar = Part("FormGauge", new Vector2(0f, 120f), new Vector2(200f, 10f));
             bar.type = Image.Type.Filled;
             bar.fillMethod = Image.FillMethod.Horizontal;
@@ -45,7 +47,12 @@ namespace SasukeMangekyouMod.Forms
             icon.enabled = bar.enabled = definition != null;
             if (definition == null) return;
             int gauge = body.GetBuffCount(definition.gaugeBuff);
-            icon.sprite = definition.phaseIcons != null ? definition.phaseIcons[definition.phaseOf(body)] : definition.icon;
+            int phase = definition.phaseOf != null ? definition.phaseOf(body) : 0;
+            icon.sprite = definition.phaseIcons != null ? definition.phaseIcons[phase] : definition.icon;
+            // The shown phase's name and description, or the form's own where the phase has none.
+            tooltip.titleToken = definition.phaseNameTokens?[phase] ?? definition.nameToken;
+            tooltip.bodyToken = definition.phaseDescriptionTokens?[phase] ?? definition.descriptionToken;
+            tooltip.titleColor = definition.color;
             // Grey until the gauge holds enough to enter.
             icon.color = gauge >= definition.enterThreshold || body.HasBuff(definition.formBuff) ? Color.white : Color.gray;
             bar.color = definition.color;
