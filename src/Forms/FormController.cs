@@ -90,17 +90,15 @@ namespace SasukeMangekyouMod.Forms
                 // An empty gauge ends the form.
                 if (body.hasEffectiveAuthority && body.GetBuffCount(definition.gaugeBuff) == 0) SetState(definition.exitState());
             }
-            if (shown != null && Phase(shown) != phase)
+            if (shown != null && shown.PhaseOf(body) != phase)
             {
-                phase = Phase(shown);
+                phase = shown.PhaseOf(body);
                 Apply(shown, true);
                 shown.onPhaseChanged?.Invoke(body, Model(), phase);
             }
         }
 
         void SetState(EntityState state) => EntityStateMachine.FindByCustomName(gameObject, "Body").SetInterruptState(state, InterruptPriority.PrioritySkill);
-
-        int Phase(FormDefinition definition) => definition.phaseOf != null ? definition.phaseOf(body) : 0;
 
         Transform Model() => body.modelLocator ? body.modelLocator.modelTransform : null;
 
@@ -110,7 +108,7 @@ namespace SasukeMangekyouMod.Forms
             FormDefinition definition = on ? DefinitionOf(body) : shown;
             if (definition == null) return;
             shown = on ? definition : null;
-            if (on) phase = Phase(definition);
+            if (on) phase = definition.PhaseOf(body);
             Apply(definition, on);
             Transform model = Model();
             if (model) model.localScale *= on ? definition.modelScale : 1f / definition.modelScale;

@@ -34,6 +34,7 @@ namespace SasukeMangekyouMod.Forms
         public Action<CharacterBody, Transform, bool> onVisuals;
         // Phases: phaseOf picks one; each per-phase array is indexed by it, a null entry keeps the form's own.
         public Func<CharacterBody, int> phaseOf;
+        public int PhaseOf(CharacterBody body) => phaseOf != null ? phaseOf(body) : 0;
         public SkillDef[][] phaseSkills;
         public Func<CharacterBody, float> animatorValueOf;
         public Func<CharacterBody, (Vector3, float)> cameraOf;

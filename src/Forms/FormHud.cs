@@ -47,7 +47,7 @@ namespace SasukeMangekyouMod.Forms
             icon.enabled = bar.enabled = definition != null;
             if (definition == null) return;
             int gauge = body.GetBuffCount(definition.gaugeBuff);
-            int phase = definition.phaseOf != null ? definition.phaseOf(body) : 0;
+            int phase = definition.PhaseOf(body);
             icon.sprite = definition.phaseIcons != null ? definition.phaseIcons[phase] : definition.icon;
             // The shown phase's name and description, or the form's own where the phase has none.
             tooltip.titleToken = definition.phaseNameTokens?[phase] ?? definition.nameToken;
