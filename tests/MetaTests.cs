@@ -56,10 +56,16 @@ namespace Tests
             AkSoundEngine.posted.Clear();
             Hit(enemy, sasuke, sasuke.healthComponent.fullCombinedHealth * 0.3f);
             Host.Run(0.1f);
-            Assert.NotEmpty(Said(sasuke.gameObject, SasukeVoiceLines.Hurt));
+            Host.Run(4.5f);
+            Hit(enemy, sasuke, sasuke.healthComponent.fullCombinedHealth * 0.3f);
+            Host.Run(0.1f);
+            var hurt = AkSoundEngine.posted.Where(p => p.gameObject == sasuke.gameObject && SasukeVoiceLines.Hurt.Contains(p.eventName)).ToArray();
+            Assert.Equal(2, hurt.Length);
+            // The death line cuts off both hurt lines, the second said over the first.
             Hit(enemy, sasuke, 1e6f, DamageType.BypassBlock);
             Host.Run(0.1f);
             Assert.Single(Said(sasuke.gameObject, SasukeVoiceLines.Death));
+            Assert.DoesNotContain(hurt, p => AkSoundEngine.playing.Contains(p.playingId));
 
             var display = Object.Instantiate(SurvivorCatalog.FindSurvivorDefFromBody(BodyCatalog.FindBodyPrefab(Host.SasukeBody)).displayPrefab);
             Host.Run(0.5f);

@@ -45,21 +45,21 @@ namespace SasukeMangekyouMod.Modules
             VoiceBox box = speaker.GetComponent<VoiceBox>();
             if (!box) box = speaker.AddComponent<VoiceBox>();
             if (interrupt) VoiceBox.Hush(speaker);
-            box.line = AkSoundEngine.PostEvent(line, speaker);
+            box.lines.Add(AkSoundEngine.PostEvent(line, speaker));
         }
     }
 
-    // The line a speaker is saying.
+    // The lines a speaker has said and not hushed.
     public class VoiceBox : MonoBehaviour
     {
-        internal uint line;
+        internal readonly List<uint> lines = new List<uint>();
 
         public static void Hush(GameObject speaker)
         {
             VoiceBox box = speaker.GetComponent<VoiceBox>();
-            if (!box || box.line == 0) return;
-            AkSoundEngine.StopPlayingID(box.line);
-            box.line = 0;
+            if (!box) return;
+            foreach (uint line in box.lines) AkSoundEngine.StopPlayingID(line);
+            box.lines.Clear();
         }
     }
 }
