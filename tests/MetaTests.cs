@@ -55,7 +55,6 @@ namespace Tests
             var (sasuke, enemy) = Pair();
             AkSoundEngine.posted.Clear();
             Hit(enemy, sasuke, sasuke.healthComponent.fullCombinedHealth * 0.3f);
-            Host.Run(0.1f);
             Host.Run(4.5f);
             Hit(enemy, sasuke, sasuke.healthComponent.fullCombinedHealth * 0.3f);
             Host.Run(0.1f);
