@@ -32,7 +32,7 @@ namespace Tests
         static void Hit(CharacterBody from, CharacterBody to, float damage, DamageType type = DamageType.Generic) =>
             to.healthComponent.TakeDamage(new DamageInfo { attacker = from.gameObject, inflictor = from.gameObject, damage = damage, position = to.corePosition, procCoefficient = 1f, damageType = type });
 
-        static string[] Said(GameObject speaker, string[] pool) => AkSoundEngine.posted.Where(p => p.gameObject == speaker && pool.Contains(p.eventName)).Select(p => p.eventName).ToArray();
+        static AkSoundEngine.Posted[] Said(GameObject speaker, string[] pool) => AkSoundEngine.posted.Where(p => p.gameObject == speaker && pool.Contains(p.eventName)).ToArray();
 
         static (CharacterBody sasuke, CharacterBody enemy) Pair()
         {
@@ -58,7 +58,7 @@ namespace Tests
             Host.Run(4.5f);
             Hit(enemy, sasuke, sasuke.healthComponent.fullCombinedHealth * 0.3f);
             Host.Run(0.1f);
-            var hurt = AkSoundEngine.posted.Where(p => p.gameObject == sasuke.gameObject && SasukeVoiceLines.Hurt.Contains(p.eventName)).ToArray();
+            var hurt = Said(sasuke.gameObject, SasukeVoiceLines.Hurt);
             Assert.Equal(2, hurt.Length);
             // The death line cuts off both hurt lines, the second said over the first.
             Hit(enemy, sasuke, 1e6f, DamageType.BypassBlock);
