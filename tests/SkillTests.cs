@@ -268,6 +268,10 @@ namespace Tests
             Host.Run(0.5f);
             Assert.Equal(5, crowd.Count(AmaterasuBurn.Burning));
             Assert.False(AmaterasuBurn.Burning(crowd[0]) || AmaterasuBurn.Burning(crowd[6]));   // the farthest marked are dropped
+            AmaterasuFlames.IgniteFor(s.gameObject, crowd[6].healthComponent, 5f);   // a timed burn takes no room
+            Assert.True(AmaterasuFlames.Ignite(s.gameObject, crowd[6].healthComponent, false, false, true));
+            Assert.Equal(5, crowd.Count(AmaterasuBurn.Burning));   // lighting it for good puts out the oldest
+            Assert.Equal(5, s.GetBuffCount(SasukeBuffs.amaterasuFlamesBuff));
 
             foreach (var c in crowd) c.healthComponent.Suicide();
             Host.Run(1f);

@@ -149,7 +149,7 @@ public static class AmaterasuFlames
         var existing = body.GetComponent<AmaterasuBurn>();
         // A burn already put out but still attached is treated as absent.
         if (existing && existing.extinguished) existing = null;    // an extinguished one doesn't count
-        if (existing && existing.attacker == attacker)
+        if (existing && existing.attacker == attacker && FlamesOf(attacker).Contains(existing))
         {
             var own = FlamesOf(attacker);
             own.Remove(existing);
