@@ -134,7 +134,7 @@ public static class AmaterasuFlames
         // A burn already put out but not yet destroyed is treated as absent, and a fresh component
         // is added.
         if (onIt && onIt.extinguished) onIt = null;
-        if (onIt && onIt.attacker == attacker)
+        if (onIt && onIt.attacker == attacker && FlamesOf(attacker).Contains(onIt))
         {
             // own flame: it becomes the newest one
             List<AmaterasuBurn> own = FlamesOf(attacker);
