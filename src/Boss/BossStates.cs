@@ -91,8 +91,8 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
         {
             // A state missing from the animator falls back to the given state. The 0.05-second
             // floor keeps the playback rate finite for tiny durations.
-            string state2 = SasukeAnimator.Resolve(base.GetModelAnimator(), "FullBody, Override", state, fallback);
-            base.PlayCrossfade("FullBody, Override", state2, "Roll.playbackRate", Mathf.Max(0.05f, duration), crossfade);
+            string resolved = SasukeAnimator.Resolve(base.GetModelAnimator(), "FullBody, Override", state, fallback);
+            base.PlayCrossfade("FullBody, Override", resolved, "Roll.playbackRate", Mathf.Max(0.05f, duration), crossfade);
         }
 
         protected void Loop(string state, float crossfade = 0.1f)
@@ -144,7 +144,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
             {
                 // Degrees become radians here. Example: 30 degrees is about 0.52 radians, so one
                 // call turns him at most that far.
-                base.characterDirection.forward = Vector3.RotateTowards(this.Forward, v.normalized, most * 0.017453292f, 0f);
+                base.characterDirection.forward = Vector3.RotateTowards(this.Forward, v.normalized, most * Mathf.Deg2Rad, 0f);
             }
         }
 
@@ -203,11 +203,11 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
             Vector3 v = BossStrike.Flat(to - from);
             // He lands this far from the target. Example: radius 1 is raised to 1.5, plus 2, for
             // 3.5.
-            float num = Mathf.Max(base.characterBody.radius, 1.5f) + 2f;
+            float gap = Mathf.Max(base.characterBody.radius, 1.5f) + 2f;
             // When from and to are under 0.5 apart, his own facing gives the direction.
             v = (v.sqrMagnitude > 0.25f) ? v.normalized : this.Forward;
             // The near side along his approach is tried first, then the far side.
-            foreach (float num2 in new float[]
+            foreach (float side in new float[]
             {
                 -1f,
                 1f
@@ -216,7 +216,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
                 RaycastHit raycastHit;
                 // A ray is cast from 4 above straight down 8. A hit counts only within 3 of the
                 // target's height, so ledges and pits are refused.
-                if (Physics.Raycast(to + v * num * num2 + Vector3.up * 4f, Vector3.down, out raycastHit, 8f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore) && Mathf.Abs(raycastHit.point.y - to.y) < 3f)
+                if (Physics.Raycast(to + v * gap * side + Vector3.up * 4f, Vector3.down, out raycastHit, 8f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore) && Mathf.Abs(raycastHit.point.y - to.y) < 3f)
                 {
                     return raycastHit.point;
                 }
@@ -271,16 +271,16 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
         /// <summary>Lights the Chidori blade on his sword.</summary>
         protected GameObject LightBlade()
         {
-            Transform transform = base.FindModelChild("BladeCenter");
-            if (!transform || !SasukeAssets.chidoriBladePrefab)
+            Transform bladeCenter = base.FindModelChild("BladeCenter");
+            if (!bladeCenter || !SasukeAssets.chidoriBladePrefab)
             {
                 return null;
             }
-            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(SasukeAssets.chidoriBladePrefab, transform);
-            gameObject.transform.localPosition = Vector3.zero;
-            gameObject.transform.localRotation = Quaternion.identity;
+            GameObject blade = UnityEngine.Object.Instantiate<GameObject>(SasukeAssets.chidoriBladePrefab, bladeCenter);
+            blade.transform.localPosition = Vector3.zero;
+            blade.transform.localRotation = Quaternion.identity;
             Util.PlaySound(SasukeSounds.bladeLightning, base.gameObject);
-            return gameObject;
+            return blade;
         }
 
         public override void OnExit()
@@ -332,23 +332,23 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
             // The ground is sought under his feet once, and the fire ring, the burst and the blast
             // all use that point.
             this.feet = BossStrike.Ground(base.characterBody.footPosition, 3f, 10f);
-            CharacterBody characterBody = null;
-            float num = float.PositiveInfinity;
-            foreach (CharacterBody characterBody2 in CharacterBody.readOnlyInstancesList)
+            CharacterBody nearest = null;
+            float nearestDistance = float.PositiveInfinity;
+            foreach (CharacterBody player in CharacterBody.readOnlyInstancesList)
             {
-                if (characterBody2.isPlayerControlled && characterBody2.healthComponent && characterBody2.healthComponent.alive)
+                if (player.isPlayerControlled && player.healthComponent && player.healthComponent.alive)
                 {
-                    float sqrMagnitude = (characterBody2.corePosition - this.feet).sqrMagnitude;
-                    if (sqrMagnitude < num)
+                    float sqrMagnitude = (player.corePosition - this.feet).sqrMagnitude;
+                    if (sqrMagnitude < nearestDistance)
                     {
-                        num = sqrMagnitude;
-                        characterBody = characterBody2;
+                        nearestDistance = sqrMagnitude;
+                        nearest = player;
                     }
                 }
             }
-            if (characterBody)
+            if (nearest)
             {
-                this.Face(characterBody.footPosition);
+                this.Face(nearest.footPosition);
             }
             // Facing is stored once so the ring stays fixed even if he turns later.
             this.forward = this.Forward;
@@ -368,22 +368,21 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
         {
             base.FixedUpdate();
             this.Hold();
-            float fixedAge = base.fixedAge;
             // A fire is lit every 0.05 seconds, and a slow tick catches up several at once. Twelve
             // fires fill 0.6 seconds.
-            while (this.lit < 12 && fixedAge >= (float)this.lit * 0.05f)
+            while (this.lit < 12 && fixedAge >= this.lit * 0.05f)
             {
-                int num = (this.lit + 1) / 2;
-                float num2 = (this.lit % 2 == 0) ? 1f : -1f;
+                int pair = (this.lit + 1) / 2;
+                float side = (this.lit % 2 == 0) ? 1f : -1f;
                 // The fires fan out from behind him, alternating sides, and close in front. Lit 0
                 // is at 180 degrees, 1 at 150, 2 at 210, and 11 at 0. Each is 8 from his feet.
-                float d = 180f + num2 * (float)num * 30f;
-                Vector3 vector = BossStrike.Ground(this.feet + Quaternion.AngleAxis(d, Vector3.up) * this.forward * 8f, 4f, 8f);
+                float bearing = 180f + side * pair * 30f;
+                Vector3 spot = BossStrike.Ground(this.feet + Quaternion.AngleAxis(bearing, Vector3.up) * this.forward * 8f, 4f, 8f);
                 if (SasukeAssets.amaterasuIgniteEffect)
                 {
                     EffectManager.SpawnEffect(SasukeAssets.amaterasuIgniteEffect, new EffectData
                     {
-                        origin = vector,
+                        origin = spot,
                         scale = 2.6f
                     }, false);
                 }
@@ -429,10 +428,10 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
             {
                 this.eye = true;
                 SharinganEyes.Mangekyou(base.gameObject, 2.6000001f);
-                Transform transform = Child("EyePoint");
-                if (transform && SasukeAssets.mangekyouFlashPrefab)
+                Transform eyePoint = Child("EyePoint");
+                if (eyePoint && SasukeAssets.mangekyouFlashPrefab)
                 {
-                    UnityEngine.Object.Destroy(UnityEngine.Object.Instantiate<GameObject>(SasukeAssets.mangekyouFlashPrefab, transform.position, transform.rotation, transform), 1f);
+                    UnityEngine.Object.Destroy(UnityEngine.Object.Instantiate<GameObject>(SasukeAssets.mangekyouFlashPrefab, eyePoint.position, eyePoint.rotation, eyePoint), 1f);
                 }
                 Util.PlaySound(SasukeSounds.perfectDodge, base.gameObject);
                 this.Say(SasukeVoiceLines.Intro, true);
@@ -546,18 +545,18 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            float a = base.fixedAge - this.blowStart;
+            float sinceBlow = base.fixedAge - this.blowStart;
             // After the last blow he stands for 0.9 seconds, then returns to main.
             if (this.recovering)
             {
                 this.Hold();
-                if (base.isAuthority && a >= 0.9f)
+                if (base.isAuthority && sinceBlow >= 0.9f)
                 {
                     this.outer.SetNextStateToMain();
                 }
                 return;
             }
-            if (this.blow == 0 && !this.paced && a >= this.hitAt)
+            if (this.blow == 0 && !this.paced && sinceBlow >= this.hitAt)
             {
                 this.paced = true;
                 this.Pace(BossCombo.states[0], TakaBossValues.comboDurations[0]);
@@ -569,21 +568,21 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
                 base.characterMotor.velocity = new Vector3(0f, Mathf.Min(0f, base.characterMotor.velocity.y), 0f);
                 // The step distance grows linearly until the hit and then stops. stepped holds
                 // what is already applied, so each tick adds only the difference as root motion.
-                float b = TakaBossValues.comboSteps[this.blow] * Mathf.Clamp01(a / Mathf.Max(0.05f, this.hitAt));
-                if (b > this.stepped)
+                float step = TakaBossValues.comboSteps[this.blow] * Mathf.Clamp01(sinceBlow / Mathf.Max(0.05f, this.hitAt));
+                if (step > this.stepped)
                 {
-                    base.characterMotor.rootMotion += this.Forward * (b - this.stepped);
-                    this.stepped = b;
+                    base.characterMotor.rootMotion += this.Forward * (step - this.stepped);
+                    this.stepped = step;
                 }
             }
-            if (!this.struck && a >= this.hitAt)
+            if (!this.struck && sinceBlow >= this.hitAt)
             {
                 this.struck = true;
                 this.Strike();
             }
             // Blows chain straight into each other. Only after the last one does recovery start,
             // and the lightning blade goes out then.
-            if (a >= this.duration)
+            if (sinceBlow >= this.duration)
             {
                 if (!this.Last)
                 {
