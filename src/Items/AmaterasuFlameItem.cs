@@ -67,7 +67,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Items
             {
                 // The bonus applies once per hit, however many top-level flames the victim
                 // carries. Each flame's level comes from its own bearer.
-                if (NetworkServer.active && self && damageInfo != null && !dealing && ((int)damageInfo.damageType.damageType & (int)burnType) == 0)
+                if (NetworkServer.active && self && damageInfo != null && !dealing && (damageInfo.damageType.damageType & burnType) == 0)
                     foreach (var flame in self.GetComponents<ItemFlame>())
                         if (flame && !flame.gone && Level(Stack(flame.attackerBody)) >= 3)
                         {
@@ -102,7 +102,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Items
                 if (dealing || !NetworkServer.active || report == null || report.damageInfo == null
                     || !report.attackerBody || !report.victimBody) return;
                 var damageInfo = report.damageInfo;
-                if (damageInfo.procCoefficient <= 0f || ((int)damageInfo.damageType.damageType & (int)burnType) != 0
+                if (damageInfo.procCoefficient <= 0f || (damageInfo.damageType.damageType & burnType) != 0
                     || report.attackerBody == report.victimBody) return;
                 if (Stack(report.attackerBody) <= 0 || !report.victim || !report.victim.alive) return;
                 // One flame per attacker per victim. Different bearers can each burn the same

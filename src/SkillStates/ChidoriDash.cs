@@ -1,5 +1,4 @@
 using EntityStates;
-using KinematicCharacterController;
 using RoR2;
 using SasukeMangekyouMod.Survivors.SasukeMangekyou.Components;
 using UnityEngine;
@@ -86,7 +85,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.SkillStates
                 }
                 // An upward dash leaves the ground at once.
                 if (characterMotor && direction.y > liftOff)
-                    ((BaseCharacterController)characterMotor).Motor.ForceUnground(liftOff);
+                    characterMotor.Motor.ForceUnground(liftOff);
                 // Flight starts when already airborne or when the dash climbs more steeply than
                 // liftOff (0.1 on the normalized y).
                 if (!isGrounded || direction.y > liftOff)
@@ -177,7 +176,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.SkillStates
             // A surface normal with y above 0.7 means a slope under about 45.6°. A dash at most
             // slightly downward walks over that kind of floor.
             if (Physics.SphereCast(start, 0.5f, direction, out hit, reach,
-                    (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+                    LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
                 // Walkable floor under a grounded, level dash is walked across, not detonated against.
                 if (characterMotor && characterMotor.isGrounded

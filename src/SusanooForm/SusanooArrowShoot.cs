@@ -69,7 +69,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.SusanooForm
             float reach = 80f;
             // Only world geometry is tested, to cap the shot's reach at the first wall within 80
             // m.
-            bool wall = Physics.Raycast(aim, out RaycastHit hit, reach, ((int)LayerIndex.world.mask), QueryTriggerInteraction.Ignore);
+            bool wall = Physics.Raycast(aim, out RaycastHit hit, reach, LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
             if (wall)
                 reach = hit.distance;
             Vector3 end = aim.origin + aim.direction * reach;
