@@ -508,7 +508,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou
         /// tick, which skips the mark bonus, the primary stun roll, perfect dodges and every
         /// on-dealt effect below.
         /// </summary>
-        private const DamageType AMATERASU_BURN_FLAG = (DamageType)67108864;
+        private const DamageType AMATERASU_BURN_FLAG = DamageType.DoT;
 
         /// <summary>
         /// True only for bodies whose catalog index matches this survivor's body name.

@@ -35,8 +35,8 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Bonds
         static void TryGuard(HealthComponent health, DamageInfo damageInfo)
         {
             var ally = health.body;
-            // Rejected, non-positive and flag-64 hits are never answered.
-            if (!ally || damageInfo.rejected || damageInfo.damage <= 0 || (damageInfo.damageType.damageType & (DamageType)64) != 0) return;
+            // Rejected, non-positive and BypassBlock hits are never answered.
+            if (!ally || damageInfo.rejected || damageInfo.damage <= 0 || (damageInfo.damageType.damageType & DamageType.BypassBlock) != 0) return;
             // Only a hit that would leave the ally at or below the threshold is answered.
             if (health.combinedHealth - damageInfo.damage > health.fullCombinedHealth * threshold) return;
 

@@ -225,9 +225,9 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Bonds
         {
             var naruto = health ? health.body : null;
             if (!Kizuna.Is(naruto, "NarutoSageBody") || damageInfo.rejected || damageInfo.damage <= 0) return;
-            if ((damageInfo.damageType.damageType & (DamageType)64) != 0) return;
+            if ((damageInfo.damageType.damageType & DamageType.BypassBlock) != 0) return;
             // This uses the same 0.3 near-death rule as TakaGift, together with the same exclusion
-            // of flag-64 hits.
+            // of BypassBlock hits.
             if (health.combinedHealth - damageInfo.damage > health.fullCombinedHealth * 0.3f) return;
             foreach (var taka in Kizuna.Partners(naruto, "QuaneniaSasukeMangekyouBody"))
             {
@@ -259,7 +259,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Bonds
             var damageInfo = report.damageInfo;
             var attacker = report.attackerBody;
             var victim = report.victimBody;
-            if ((damageInfo.damageType.damageType & (DamageType)67108864) == 0
+            if ((damageInfo.damageType.damageType & DamageType.DoT) == 0
                 && report.victim.alive && Kizuna.Is(attacker, "SasukeShippudenBody")
                 && report.attackerTeamIndex != report.victimTeamIndex)
                 foreach (var taka in Kizuna.Partners(attacker, "QuaneniaSasukeMangekyouBody"))

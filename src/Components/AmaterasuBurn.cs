@@ -124,7 +124,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Components
                 position = body ? body.corePosition : transform.position,
                 force = Vector3.zero,
                 procCoefficient = 0.2f,
-                damageType = (DamageType)67108864,
+                damageType = DamageType.DoT,
                 damageColorIndex = DamageColorIndex.Void,
                 dotIndex = DotController.DotIndex.None,
                 inflictedHurtbox = body ? body.mainHurtBox : null

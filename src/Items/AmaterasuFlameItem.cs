@@ -32,7 +32,7 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Items
         private const float spreadRange = 12f;
 
         //the damage type flag this item's own burn damage carries, so it never re-triggers itself
-        private const DamageType burnType = (DamageType)67108864;
+        private const DamageType burnType = DamageType.DoT;
         private const DamageColorIndex burnColor = (DamageColorIndex)9;
 
         public static BuffDef burningBuff;
