@@ -9,7 +9,7 @@ using static Tests.SkillTests;
 
 namespace Tests
 {
-    // Job 8: the body and its passive (the survivor's hooks, SasukeMain, SasukeIntro, SusanooGuard).
+    // The body and its passive (the survivor's hooks, SasukeMain, SasukeIntro, SusanooGuard).
     public class BodyTests
     {
         static void Strike(CharacterBody victim, CharacterBody attacker, float damage, DamageTypeCombo type, Vector3 force = default) =>

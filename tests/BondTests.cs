@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Jobs 19-21: bond effects, bond combo parts, the gift and the valley.
+    // Bond effects, bond combo parts, the gift and the valley.
     public class BondTests
     {
         const string Lent = "SasukeLentSusanoo", Mark = "SasukeSharinganMark", Ready = "SasukeSusanooReady", Blind = "SasukeMangekyouBlind";
@@ -58,7 +58,7 @@ namespace Tests
             return body;
         }
 
-        // Job 19: his hits feed the bond's checks, sources and signals.
+        // His hits feed the bond's checks, sources and signals.
         [Fact]
         public void HisEntonHitFeedsTheBondsChecksSourcesAndSignals()
         {
@@ -76,7 +76,7 @@ namespace Tests
             Assert.Contains(caught, s => s.source == sasuke && s.other == foe);
         }
 
-        // Job 20: two partners start each part; it runs in his body machine, ends after the combo's time and strikes
+        // Two partners start each part; it runs in his body machine, ends after the combo's time and strikes
         // the foe: Enton-marked parts set it alight, sharingan-marked ones crit on the marked foe.
         [Fact]
         public void EachBondPartRunsEndsAndStrikes()
@@ -292,7 +292,7 @@ namespace Tests
             Assert.Equal(unpaired * 1.2f, Loss(foes[1]), 2);
         }
 
-        // Job 21: an ally about to fall is covered by his ribcage (the hit is taken, the ally guarded), and a sweep
+        // An ally about to fall is covered by his ribcage (the hit is taken, the ally guarded), and a sweep
         // strikes the foes around the ally once it fades.
         [Fact]
         public void GiftCoversAnAllyThenSweeps()
@@ -329,7 +329,7 @@ namespace Tests
             Assert.False(Hit(enemy, ally, 20).rejected);
         }
 
-        // Job 21: in the Sage valley scene his actor gathers a Chidori in hand, runs to the core and bursts there.
+        // In the Sage valley scene his actor gathers a Chidori in hand, runs to the core and bursts there.
         [Fact]
         public void ValleyActorGathersChidoriAndBursts()
         {

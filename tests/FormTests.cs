@@ -16,7 +16,7 @@ using static Tests.SkillTests;
 
 namespace Tests
 {
-    // Jobs 12-15: the Mangekyou form, the Susanoo form and its Ems phase, mastery, the gauge HUD and the damage modules.
+    // The Mangekyou form, the Susanoo form and its Ems phase, mastery, the gauge HUD and the damage modules.
     public class FormTests
     {
         static CharacterBody Sasuke(int form = 0, int mastery = 0, float x = 1f)

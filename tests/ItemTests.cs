@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Job 16: Amaterasu's Flame, Susanoo's Ribcage, Susanoo's Shield, their levels and the drop tables.
+    // Amaterasu's Flame, Susanoo's Ribcage, Susanoo's Shield, their levels and the drop tables.
     public class ItemTests
     {
         static void Hit(CharacterBody from, CharacterBody to, float damage, float proc = 0f) =>

@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    // Jobs 9 (voice), 10 (skins), 11 (achievements and unlocks).
+    // Voice, skins, achievements and unlocks.
     public class MetaTests
     {
         static UserProfile Profile => LocalUserManager.GetFirstLocalUser().userProfile;

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Jobs 2-7: the four skill slots and their alternatives, pressed through the host.
+    // The four skill slots and their alternatives, pressed through the host.
     public class SkillTests
     {
         internal static CharacterBody Sasuke(params (int slot, int variant)[] v)
