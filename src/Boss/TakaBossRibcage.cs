@@ -200,10 +200,10 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
                 return;
             }
             this.lastSpark = Time.fixedTime;
-            GameObject gameObject = SusanooContent.impactEffect ? SusanooContent.impactEffect : SasukeMangekyouMod.Survivors.SasukeMangekyou.SasukeAssets.hitSparkEffect;
-            if (gameObject)
+            GameObject spark = SusanooContent.impactEffect ? SusanooContent.impactEffect : SasukeMangekyouMod.Survivors.SasukeMangekyou.SasukeAssets.hitSparkEffect;
+            if (spark)
             {
-                EffectManager.SpawnEffect(gameObject, new EffectData
+                EffectManager.SpawnEffect(spark, new EffectData
                 {
                     origin = ((at != Vector3.zero) ? at : this.body.corePosition),
                     scale = 1.2f
@@ -217,14 +217,14 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
             // A copy is walked, so bodies spawned or killed by the damage do not disturb the loop.
             foreach (CharacterBody characterBody in new System.Collections.Generic.List<CharacterBody>(CharacterBody.readOnlyInstancesList))
             {
-                TakaBossRibcage component = TakaBoss.IsBoss(characterBody) ? characterBody.GetComponent<TakaBossRibcage>() : null;
-                if (component && characterBody.healthComponent)
+                TakaBossRibcage ribcage = TakaBoss.IsBoss(characterBody) ? characterBody.GetComponent<TakaBossRibcage>() : null;
+                if (ribcage && characterBody.healthComponent)
                 {
                     // With no argument, every boss with a cage raises it. With an argument, each
                     // takes that share of his full health, so 0.1 is a tenth of his bar.
                     if (args.Count == 0)
                     {
-                        component.Raise();
+                        ribcage.Raise();
                     }
                     else
                     {
@@ -245,8 +245,8 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.Boss
                         {
                             characterBody.healthComponent.combinedHealth,
                             characterBody.healthComponent.fullCombinedHealth,
-                            component.up,
-                            component.guard,
+                            ribcage.up,
+                            ribcage.guard,
                             TakaBossRibcage.Down(characterBody)
                         }));
                     }
