@@ -384,6 +384,22 @@ namespace Tests
             Assert.True(((EmsCharge)State(s, "Body")).linked);
             Host.Run(1.2f);
             Assert.InRange(s.transform.position.z - z, 29f, 31f);   // the linked 30 m charge
+
+            // a peer that did not cast goes the way the caster sent, not along its own aim
+            var sent = new System.IO.MemoryStream();
+            var bytes = new System.IO.BinaryWriter(sent);
+            bytes.Write(1f); bytes.Write(0f); bytes.Write(0f); bytes.Write(false);
+            UnityEngine.Networking.NetworkServer.active = false;
+            try
+            {
+                foreach (var remote in new EntityState[] { new EmsCharge(), new EmsKagutsuchi() })
+                {
+                    remote.OnDeserialize(new UnityEngine.Networking.NetworkReader(sent.ToArray()));
+                    EntityStateMachine.FindByCustomName(s.gameObject, "Body").SetState(remote);
+                    Assert.Equal(1f, s.GetComponent<CharacterDirection>().forward.x, 3);
+                }
+            }
+            finally { UnityEngine.Networking.NetworkServer.active = true; }
             FormMastery.AddLevels(s, -20);
         }
 

@@ -46,13 +46,13 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.SusanooForm
             if (isAuthority)
             {
                 // Only the authority reads the window, and it does so before Close below spends
-                // it. Other peers get linked from OnDeserialize.
+                // it, and only it aims the dash. Other peers get linked and way from OnDeserialize.
                 linked = EmsLink.Get(characterBody).Linkable;
-            }
 
-            way = new Vector3(aimRay.direction.x, 0f, aimRay.direction.z);
-            // Aiming near straight up or down falls back to the current facing.
-            way = way.sqrMagnitude > 0.01f ? way.normalized : EmsShared.Forward(characterDirection, transform);
+                way = new Vector3(aimRay.direction.x, 0f, aimRay.direction.z);
+                // Aiming near straight up or down falls back to the current facing.
+                way = way.sqrMagnitude > 0.01f ? way.normalized : EmsShared.Forward(characterDirection, transform);
+            }
 
             if (characterDirection)
             {

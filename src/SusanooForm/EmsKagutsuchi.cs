@@ -27,11 +27,14 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.SusanooForm
         {
             base.OnEnter();
 
-            Ray aimRay = GetAimRay();
-            way = new Vector3(aimRay.direction.x, 0f, aimRay.direction.z);
-            // A near-vertical aim keeps the current facing. way is fixed here and sent to the
-            // other peers.
-            way = way.sqrMagnitude > 0.01f ? way.normalized : EmsShared.Forward(characterDirection, transform);
+            if (isAuthority)
+            {
+                Ray aimRay = GetAimRay();
+                way = new Vector3(aimRay.direction.x, 0f, aimRay.direction.z);
+                // A near-vertical aim keeps the current facing. way is fixed here on the authority
+                // and sent to the other peers.
+                way = way.sqrMagnitude > 0.01f ? way.normalized : EmsShared.Forward(characterDirection, transform);
+            }
 
             if (characterDirection)
             {
