@@ -41,10 +41,10 @@ namespace SasukeMangekyouMod.Survivors.SasukeMangekyou.SusanooForm
         {
             base.OnEnter();
 
-            Ray aimRay = GetAimRay();
-
             if (isAuthority)
             {
+                Ray aimRay = GetAimRay();
+
                 // Only the authority reads the window, and it does so before Close below spends
                 // it, and only it aims the dash. Other peers get linked and way from OnDeserialize.
                 linked = EmsLink.Get(characterBody).Linkable;
